@@ -4,18 +4,11 @@ using UnityEngine;
 using DG.Tweening;
 using Causality;
 using Causality.Game;
-using Causality.Game.Aesthetics;
-using Causality.Game.Debug;
-using Causality.Game.Objects;
 using Causality.Game.States;
-using Causality.Game.Commands;
 using Causality.IO;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.Model.Services;
-using Causality.Traits;
-using Causality.UI;
-using GlobalControl = Singleton<Causality.GlobalControl>;
 
 using InControl;
 

@@ -1,20 +1,11 @@
 using System;
 using UnityEngine;
 using Causality;
-using Causality.Game.Debug;
-using Causality.Game.Objects;
 using Causality.Game.Display;
-using Causality.Game.Aesthetics;
 using Causality.Game.Display.FX;
 using Causality.Game.States;
-using Causality.Game.Commands;
-using Causality.Game.Events;
-using Causality.Game.Exits;
-using Causality.Game.GameMaker;
-using Causality.Game.Switches;
 using Causality.IO;
 using Causality.Model;
-using Causality.UI;
 using Causality.Model.Data;
 
 namespace Causality

@@ -7,16 +7,11 @@ using UnityEngine.SceneManagement;
 using DG.Tweening;
 using Causality.Game;
 using Causality.Game.Display;
-using Causality.Game.Objects;
-using Causality.Game.Aesthetics;
 using Causality.IO;
 using Causality.Model;
 using Causality.Model.Data;
-using Causality.UI;
 
-using GlobalControl = Singleton<Causality.GlobalControl>;
 
-using JSONSerializer = Singleton<JsonNetSerializer>;
 using System;
 
 namespace Causality.Game

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UView;
 using DG.Tweening;
-using Opencoding.Console;
 using Causality.Game;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.Game.Elements;
-using Causality.Game.Actions;
 using Causality.Game.Display;
 using Causality.View.Components;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using DG.Tweening;
 using Causality.Model;
-using Causality.Common.Components;
 using sd = System.Diagnostics;
 using Debug = UnityEngine.Debug;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Causality.Model.Data;
-using Causality.Model.TypeNames;
 using Causality.Game.States;
 
 namespace Causality.Game.Display.Connections

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Causality.Model.Data;
-using Causality.Model.TypeNames;
 using Causality.Game.States;
 
 namespace Causality.Game.Display.Connections

@@ -2,13 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
-using Causality.Elements;
-using Causality.Events;
 using Causality.Model;
 using Causality.Game.Audio;
 using Causality.Game.Elements;
 using Causality.Game.States;
-using Causality.Game.LevelEditor;
 
 namespace Causality.Game.Display.Elements
 {

@@ -1,9 +1,6 @@
-using Causality.Elements;
-using Causality.Events;
 using Causality.Game.Audio;
 using Causality.Game.Elements;
 using Causality.Game.States;
-using Causality.Game.LevelEditor;
 using UnityEngine;
 
 namespace Causality.Game.Display.Elements

@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Causality.Game.Audio;
 using Causality.Game.Elements;
-using Valrotec.Common.Shared;
 using Causality.Game.Display.Tools;
 using Causality.Model;
 

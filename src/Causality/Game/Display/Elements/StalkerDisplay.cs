@@ -2,7 +2,6 @@ using UnityEngine;
 using Causality.Game.Display;
 using Causality.Game.Elements;
 using DG.Tweening;
-using Valrotec.Common.Shared;
 using Causality.Game.States;
 using Causality.Game.Display.Tools;
 

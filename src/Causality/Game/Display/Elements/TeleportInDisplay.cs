@@ -1,12 +1,10 @@
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.UI;
 using DG.Tweening.Core.Enums;
 using Causality.Game.Display.FX;
 using Causality.Game.Audio;
 using Causality.Game.Elements;
 using Causality.Game.States;
-using Valrotec.Common.Shared;
 
 namespace Causality.Game.Display.Elements
 {

@@ -4,7 +4,6 @@
 
 using UnityEngine;
 
-using Causality.Game.Environment;
 using Causality.Game.Display.Elements;
 using Causality.Game.Elements;
 using Causality.Game.Display;

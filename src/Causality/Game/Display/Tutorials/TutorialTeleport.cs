@@ -6,7 +6,6 @@ using Causality.Game.Display;
 using Causality.Game.Display.FX;
 using Causality.Game.Display.Elements;
 using Causality.Game.Elements;
-using Causality.Game.Resources;
 using Causality.IO;
 using Causality.View;
 using Causality.View.Components;

@@ -3,11 +3,8 @@ using UnityEngine;
 using DG.Tweening;
 
 using Causality.View.Components;
-using Causality.View.Tools;
 using Causality.Model.Data;
 using Causality.Model;
-using Causality.Game.Objects;
-using Causality.Game.Objects.Tools;
 
 namespace Causality.View.Components.LevelSelect
 {
