@@ -2,13 +2,13 @@ using UnityEngine;
 
 public static class UtilsColor 
 {
-	public static Color SetAlpha(Color c, float a)
+	public static Color SetAlpha(this Color c, float a)
 	{
 		c.a = a;
 		return c;
 	}
 
-	public static Color32 SetAlpha(Color32 c, byte a)
+	public static Color32 SetAlpha(this Color32 c, byte a)
 	{
 		c.a = a;
 		return c;
@@ -52,7 +52,7 @@ public static class UtilsColor
 		return c1;
 	}
 
-	public static Color SetBrightness(Color c, float b)
+	public static Color SetBrightness(this Color c, float b)
 	{
 		c.r *= b;
 		c.g *= b;

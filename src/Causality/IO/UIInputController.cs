@@ -73,11 +73,11 @@ namespace Causality.IO
 				// instead of every frame; X takes priority over Y.
 				if (actions.selectXValue != 0 && actions.selectXValue != _lastSelectionX)
 				{
-					focused.OnSelectionChanged(this, (actions.selectXValue == -1 ? SelectDirection.left : SelectDirection.right));
+					focused.OnSelectionChanged(this, (actions.selectXValue == -1 ? SelectDirection.Left : SelectDirection.Right));
 				}
 				else if (actions.selectYValue != 0 && actions.selectYValue != _lastSelectionY)
 				{
-					focused.OnSelectionChanged(this, (actions.selectYValue == -1 ? SelectDirection.up : SelectDirection.down));
+					focused.OnSelectionChanged(this, (actions.selectYValue == -1 ? SelectDirection.Down : SelectDirection.Up));
 				}
 			}
 			// Stored every frame, even with nothing focused, so a held direction does not fire

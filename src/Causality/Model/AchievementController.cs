@@ -191,12 +191,12 @@ namespace Causality.Model
 		/// </summary>
 		private void CompleteAchievement(AchievementVO achievement)
 		{
-			ApplicationController.dataProvider.UnlockAchievement(achievement);
-
 			if (!ApplicationController.dataProvider.HasUnlockedAchievement(achievement))
 			{
 				AnalyticsController.instance.TrackAchievement(achievement.name);
 			}
+
+			ApplicationController.dataProvider.UnlockAchievement(achievement);
 		}
 
 		private void HandleDataProviderInitialised(IGameDataProvider dataProvider)

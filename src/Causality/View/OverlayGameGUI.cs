@@ -174,7 +174,7 @@ namespace Causality.View
 		protected override void OnViewUpdate()
 		{
 			// Nothing runs until HandleEventLoad has bound the timeline to the loaded level.
-			if (!_isSetup || _display.state == GameDisplayState.Loading) {
+			if (!_isSetup || _display.state == GameDisplayState.NotReady) {
 				return;
 			}
 
@@ -205,7 +205,7 @@ namespace Causality.View
 							float nextPosition = (float)_timeline.timeSlot * 1f;
 						
 							if (nextPosition != playhead) {
-								_inputController.noise.ToggleGlitchActive(true, GlitchType.Warp, true);
+								_inputController.noise.ToggleGlitchActive(true, 5, true);
 								_inputController.playheadController.MovePlayheadTo(nextPosition, 0.15f, Ease.Linear, false);
 							}
 						}

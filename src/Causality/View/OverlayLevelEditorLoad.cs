@@ -105,7 +105,7 @@ namespace Causality.View
 				string name = files[i];
 				// The result is the path relative to the store root. Files in subfolders keep
 				// their folder part, and this name is used to load and delete.
-				name = name.Substring(LevelEditorController.kFileStorePath.Length);
+				name = name.Substring(LevelEditorController.kFileStorePath.Length + 1);
 
 				ComponentLevelItem level = (ComponentLevelItem) Instantiate(_prefabLevelItem);
 				level.Setup(name, i);

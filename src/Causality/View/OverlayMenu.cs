@@ -291,7 +291,7 @@ namespace Causality.View
 
             CloseOverlay<OverlayFade>();
             CloseOverlay<OverlayMenu>();
-            _buttonBack.ToggleSelected(false);
+            _buttonBack.ToggleSelected(false, false);
         }
 
         private void HandleAboutPressed(tk2dButton source)

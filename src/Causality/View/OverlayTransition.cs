@@ -40,7 +40,7 @@ namespace Causality.View
             }
             // Always starts fully transparent so nothing covers the first frame before a
             // transition shows.
-            _spriteFade.color = UtilsColor.SetAlpha(_spriteFade.color, 0);
+            _spriteFade.color = UtilsColor.SetAlpha(_spriteFade.color, 0f);
         }
 
         public override void DestroyView()
@@ -68,7 +68,7 @@ namespace Causality.View
                 return;
             }
 
-            _spriteFade.color = UtilsColor.SetAlpha(_transition.fadeColor, 0);
+            _spriteFade.color = UtilsColor.SetAlpha(_transition.fadeColor, 0f);
 
             // Kills any running fade on this sprite first so two tweens never fight over its
             // colour.

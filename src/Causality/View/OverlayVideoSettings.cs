@@ -95,7 +95,7 @@ namespace Causality.View
 
             // Divider takes the theme colour but starts hidden; it fades in when the loop reaches
             // Apply.
-            _spriteDivider.color = UtilsColor.SetAlpha(_theme.colorLevelSelect, 0);
+            _spriteDivider.color = UtilsColor.SetAlpha(_theme.colorLevelSelect, 0f);
 
             var delay = 0.0f;
             var delayStep = OverlayVideoSettings.kDelayStep;

@@ -26,14 +26,15 @@ namespace Causality.View
 
         protected override void OnShowStart(object data)
         {
-            // Expects a LevelVO; any other argument leaves _level null and the next line throws.
+            // Expects a LevelVO, or the level XML itself when the editor tests a level; that one
+            // has no level and plays in a random theme's background scene.
             _level = data as LevelVO;
-            _levelData = Resources.Load<TextAsset>(_level.file).ToString();
-            _theme = Singleton<DataController>.instance.GetThemeForLevel(_level);
+            _levelData = _level != null ? Resources.Load<TextAsset>(_level.file).ToString() : data as string;
+            _theme = _level != null ? Singleton<DataController>.instance.GetThemeForLevel(_level) : Singleton<DataController>.instance.GetRandomTheme();
 
             // Screen name pads the tracked id to at least three digits, so trackedId 7 is reported
             // as "LevelLoad/007".
-            Singleton<AnalyticsController>.instance.TrackScreen("LevelLoad/" + _level.trackedId.ToString("000"));
+            Singleton<AnalyticsController>.instance.TrackScreen("LevelLoad/" + (_level != null ? _level.trackedId.ToString("000") : "Test"));
 
             StartCoroutine(RoutineLoad());
         }

@@ -209,7 +209,7 @@ namespace Causality.View
 				{
 					FloorTile lastTile = LevelEditorController.tileManager.GetTileAt (_lastCol, _lastRow);
 
-					if (_toolbar.mode == EditorMode.Floor)
+					if (_toolbar.mode == EditorMode.AddTile)
 					{
 						// A null result skips linking and redraw; presumably no new tile was added
 						// at this cell.

@@ -75,6 +75,9 @@ namespace Causality.Game.Display
 				UnityEngine.Object.Destroy(this.transform.gameObject);
 			}
 
+			// A placed element takes the next free editor id, so connections and saves can tell
+			// it apart.
+			this.id = ++Model.LevelEditorController.lastElementID;
 			this.transform = transform;
 			this.display = transform.GetComponent<AbstractElementDisplay>();
 			this.vo = vo;

@@ -115,10 +115,10 @@ namespace Causality.Game.Display
 
 			if(c != 0)
 			{
-				return c > 0 ? Direction.East : Direction.West;
+				return c > 0 ? Direction.Forward : Direction.Back;
 			}
 
-			return r > 0 ? Direction.North : Direction.South;
+			return r > 0 ? Direction.Up : Direction.Down;
 		}
 
 		public FloorTile GetTileAt(int c, int r)
@@ -133,7 +133,7 @@ namespace Causality.Game.Display
 			var tile = GetTileAt(c, r);
 			if(tile == null)
 			{
-				tile = new FloorTile(c , r );
+				tile = new FloorTile(c , r, 0, 0, 0, 0);
 				floor.Add(tile);
 				return tile;
 			}

@@ -9,6 +9,7 @@ namespace Causality.Model.Data
         LilyPond,
         Lava,
         Crystals,
-        SkyGarden
+        SkyGarden,
+        Home
     }
 }

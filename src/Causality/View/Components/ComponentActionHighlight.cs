@@ -58,10 +58,10 @@ namespace Causality.View.Components
 			float lineInTime = Mathf.Max(length / lineInSpeed, 0.1f);
 
 			// Reset states
-			_spriteCircle.color = UtilsColor.SetAlpha(_spriteCircle.color, 0);
+			_spriteCircle.color = UtilsColor.SetAlpha(_spriteCircle.color, 0f);
 			_spriteCircle.scale = GameDefs.vectorOne * circleInScale;
 
-			_spriteLine.color = UtilsColor.SetAlpha(_spriteLine.color, 1);
+			_spriteLine.color = UtilsColor.SetAlpha(_spriteLine.color, 1f);
 			_spriteLine.dimensions = new Vector2(0, 4);
 
 			// Tween the circle first		

@@ -41,6 +41,11 @@ namespace Causality.View.Components
 
 		public void OnHorizontalChange( int dir ) {}
 
+		public void OnSubmit()
+		{
+			Press();
+		}
+
         Transform ISelectable.transform { get { return base.transform; } }
 	}
 }

@@ -141,6 +141,12 @@ namespace Causality.View.Components
 
 		public void OnHorizontalChange( int dir ) {}
 
+		// Confirm from keys or pad presses the button as a click does.
+		public virtual void OnSubmit()
+		{
+			Press();
+		}
+
         Transform ISelectable.transform { get { return base.transform; } }
         GameObject IThemeUIComponent.gameObject { get { return base.gameObject; } }
         Transform IThemeUIComponent.transform { get { return base.transform; } }

@@ -179,7 +179,7 @@ namespace Causality.Game.Display.Elements
 			this.materialStandard = this._renderer.material;
 		}
 		
-		public override void Setup(Causality.Game.States.AbstractElementState staticState, FloorTile tile, ElementTile element)
+		public override void Setup(AbstractElementState staticState, FloorTile tile, ElementTile element)
 		{
 			Causality.Game.States.CharacterState state = staticState as Causality.Game.States.CharacterState;
 
@@ -195,7 +195,7 @@ namespace Causality.Game.Display.Elements
 			this.SetAlpha();
 		}
 
-		public override void LerpState(Causality.Game.States.AbstractElementState current, Causality.Game.States.AbstractElementState next, Causality.Game.States.AbstractElementState prev, float delta, float totalDelta)
+		public override void LerpState(AbstractElementState current, AbstractElementState next, AbstractElementState prev, float delta, float totalDelta)
 		{
 			Causality.Game.States.CharacterState state = current as Causality.Game.States.CharacterState;
 			Causality.Game.States.CharacterState nextState = next as Causality.Game.States.CharacterState;

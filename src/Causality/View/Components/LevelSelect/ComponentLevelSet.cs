@@ -2,6 +2,7 @@ using System;
 
 using UnityEngine;
 
+using Causality.Model;
 using Causality.Model.Data;
 
 namespace Causality.View.Components.LevelSelect

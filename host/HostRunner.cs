@@ -1,0 +1,79 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Causality.Host
+{
+	/// <summary>
+	/// Does Unity's part for the host and the tests: points the engine stand-in at the build's Resources and a save
+	/// folder, loads the first scene and steps frames at 60 per second of game time while commands feed input.
+	/// </summary>
+	public static class HostRunner
+	{
+		public const float FrameTime = 1f / 60f;
+		public const float CommandGap = 0.1f;
+
+		public static string ResourcesFolder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+		public static void Start(string saveDir, bool editor)
+		{
+			EngineHost.Init(ResourcesFolder, saveDir);
+			EngineHost.LoadScene(editor ? "LevelEditor" : "Main");
+		}
+
+		public static void Frames(int count)
+		{
+			for (int i = 0; i < count; i++) EngineHost.Step(FrameTime);
+		}
+
+		public static void Wait(float seconds)
+		{
+			Frames((int)Math.Round(seconds / FrameTime));
+		}
+
+		/// <summary>Runs one command line; false once the command is quit.</summary>
+		public static bool Run(string command)
+		{
+			var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0 || parts[0].StartsWith("#")) return true;
+			var arg = parts.Length > 1 ? parts[1] : "";
+			switch (parts[0].ToLowerInvariant())
+			{
+				case "quit":
+					return false;
+				case "wait":
+					Wait(Number(arg));
+					return true;
+				case "hold":
+					var hold = arg.Split(' ');
+					EngineHost.KeyDown(Key(hold[0]));
+					Wait(Number(hold[1]));
+					EngineHost.KeyUp(Key(hold[0]));
+					break;
+				case "click":
+					var xy = arg.Split(' ');
+					EngineHost.MouseMove(Number(xy[0]), Number(xy[1]));
+					EngineHost.MouseDown(0);
+					Frames(1);
+					EngineHost.MouseUp(0);
+					break;
+				case "type":
+					EngineHost.TypeText(arg);
+					break;
+				default:
+					KeyCode key;
+					if (!Enum.TryParse(parts[0], true, out key)) { Console.WriteLine("Unknown command: " + command); return true; }
+					EngineHost.KeyDown(key);
+					Frames(1);
+					EngineHost.KeyUp(key);
+					break;
+			}
+			Wait(CommandGap);
+			return true;
+		}
+
+		static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+		static float Number(string s) { return float.Parse(s.Trim(), CultureInfo.InvariantCulture); }
+	}
+}

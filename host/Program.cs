@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+using Causality.Host;
+
+// Does Unity's part: loads the first scene (or the level editor's with --editor), then reads commands from standard input.
+var save = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".causality-save");
+bool editor = false;
+for (int i = 0; i < args.Length; i++)
+{
+	if (args[i] == "--save" && i + 1 < args.Length) save = args[++i];
+	else if (args[i] == "--editor") editor = true;
+}
+HostRunner.Start(save, editor);
+HostRunner.Wait(HostRunner.CommandGap);
+string line;
+while ((line = Console.ReadLine()) != null && HostRunner.Run(line)) { }
+Console.WriteLine("Quit");

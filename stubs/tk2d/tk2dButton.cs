@@ -1,0 +1,38 @@
+// Stands in for 2D Toolkit's tk2dButton: a mouse press whose screen point hits the button's collider through its camera raises ButtonPressedEvent.
+using UnityEngine;
+
+public class tk2dButton : MonoBehaviour
+{
+	public delegate void ButtonHandlerDelegate(tk2dButton source);
+
+	public Camera viewCamera;
+	public float pressedWaitTime;
+	public float targetScale = 1f;
+
+	public event ButtonHandlerDelegate ButtonPressedEvent;
+
+	static tk2dButton() { EngineHost.BeforeUpdate += CheckPress; }
+
+	// Raises ButtonPressedEvent as a click on the button does.
+	public void Press() { ButtonPressedEvent?.Invoke(this); }
+
+	// Once a frame: on a left-button press, the nearest enabled button whose collider the pointer ray hits is pressed.
+	static void CheckPress()
+	{
+		if (!Input.GetMouseButtonDown(0)) return;
+		tk2dButton nearest = null;
+		float best = float.MaxValue;
+		foreach (var b in FindObjectsOfType<tk2dButton>())
+		{
+			var cam = b.viewCamera != null ? b.viewCamera : Camera.main;
+			if (!b.enabled || !b.gameObject.activeInHierarchy || cam == null) continue;
+			var ray = cam.ScreenPointToRay(Input.mousePosition);
+			foreach (var c in b.GetComponents<Collider>())
+			{
+				RaycastHit hit;
+				if (c.enabled && c.Raycast(ray, out hit, float.MaxValue) && hit.distance < best) { best = hit.distance; nearest = b; }
+			}
+		}
+		if (nearest != null) nearest.Press();
+	}
+}
