@@ -18,6 +18,8 @@ namespace Causality.Host
 
 		public static void Start(string saveDir, bool editor)
 		{
+			// Unity loads the game's scripts before the first scene; here the game assembly is loaded by name.
+			System.Reflection.Assembly.Load("Game");
 			EngineHost.Init(ResourcesFolder, saveDir);
 			EngineHost.LoadScene(editor ? "LevelEditor" : "Main");
 		}

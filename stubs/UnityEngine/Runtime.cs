@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -34,11 +33,12 @@ namespace UnityEngine
 
 		internal static IEnumerable<GameObject> LiveObjects() { return objects.Where(g => !g.destroyed).ToArray(); }
 
-		internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+		// Components (or objects) of the type on active objects.
+		internal static IEnumerable<Object> FindObjects(Type type)
 		{
 			foreach (var g in LiveObjects())
 			{
-				if (!includeInactive && !g.activeInHierarchy) continue;
+				if (!g.activeInHierarchy) continue;
 				if (type.IsInstanceOfType(g)) yield return g;
 				foreach (var c in g.components.ToArray()) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
 			}

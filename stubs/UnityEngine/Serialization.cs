@@ -20,8 +20,8 @@ namespace UnityEngine
 			for (var t = type; t != null && Array.IndexOf(bases, t) < 0 && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(Flags))
 				{
-					if (f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (Runtime.IsEngineType(t) || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType))) yield return f;
+					if (f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+					if (Runtime.IsEngineType(t) || (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType))) yield return f;
 				}
 		}
 
@@ -116,6 +116,12 @@ namespace UnityEngine
 				var nl = (IList)Activator.CreateInstance(t);
 				foreach (var e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
 				return nl;
+			}
+			if (v is IDictionary d)
+			{
+				var nd = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) nd[e.Key] = CopyValue(e.Value, map, depth + 1);
+				return nd;
 			}
 			if (!t.IsDefined(typeof(SerializableAttribute), false)) return v;
 			var n = Activator.CreateInstance(t, true);
@@ -242,7 +248,9 @@ namespace UnityEngine
 			if (t.IsEnum && tok.Type == JTokenType.String) return Enum.Parse(t, (string)tok);
 			if (tok is JObject jo && !t.IsPrimitive && t != typeof(string))
 			{
-				var n = Activator.CreateInstance(t, true);
+				// Like Unity's serializer, a class with no parameterless constructor is made without running one.
+				var n = t.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null || t.IsValueType
+					? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 				SetFields(n, jo);
 				return n;
 			}
@@ -267,7 +275,8 @@ namespace UnityEngine
 	// Blank stand-ins for missing engine/plug-in parts on objects made from files (and on blanks themselves).
 	internal static class Placeholders
 	{
-		static bool Blankable(Type t) { return Runtime.IsEngineType(t) && !t.IsAbstract && typeof(Object).IsAssignableFrom(t); }
+		// A blank camera would join the rendering cameras, so an empty camera field stays empty.
+		static bool Blankable(Type t) { return Runtime.IsEngineType(t) && !t.IsAbstract && typeof(Object).IsAssignableFrom(t) && t != typeof(Camera); }
 
 		internal static void Fill(object target, int depth)
 		{
@@ -276,7 +285,7 @@ namespace UnityEngine
 			foreach (var f in Serial.Fields(target.GetType()))
 			{
 				var t = f.FieldType;
-				if (!Blankable(t) || !ReferenceEquals(f.GetValue(target), null) || f.Name.StartsWith("<")) continue;
+				if (!Blankable(t) || !ReferenceEquals(f.GetValue(target), null) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
 				if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
 				{
 					if (owner == null) continue;

@@ -256,10 +256,6 @@ namespace Causality.Game.Display
 			return metrics;
 		}
 
-		/*************************************************************************************
-		 *                                      PLAYHEAD                                     *
-		 *************************************************************************************/
-
 		public void ChangePlayhead(float amount)
 		{
 			playhead = Mathf.Clamp(_playhead + amount, 0f, timeTotal);
@@ -280,10 +276,6 @@ namespace Causality.Game.Display
 				_tweenPlayhead = null;
 			}
 		}
-
-		/*************************************************************************************
-		 *                                      ACTIONS                                      *
-		 *************************************************************************************/
 
 		/// <summary>
 		/// Called before the engine drops the actions: pads spin back to their start heading and
@@ -337,10 +329,6 @@ namespace Causality.Game.Display
 				directionPads[i].SkipWait();
 			}
 		}
-
-		/*************************************************************************************
-		 *                                      PRIVATE                                      *
-		 *************************************************************************************/
 
 		private AbstractElementDisplay CreateDisplay(AbstractElement element)
 		{
