@@ -98,6 +98,7 @@ namespace UnityEngine
 				bool moved;
 				try { moved = top.MoveNext(); }
 				catch (Exception e) { Debug.LogException(e); Finish(co); return; }
+				if (co.done) return; // stopped from inside itself
 				if (!moved)
 				{
 					co.stack.Pop();
