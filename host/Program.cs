@@ -3,7 +3,7 @@ using System.IO;
 using Causality.Host;
 
 // Does Unity's part: loads the first scene (or the level editor's with --editor), then reads commands from standard input.
-var save = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".causality-save");
+var save = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-save");
 bool editor = false;
 for (int i = 0; i < args.Length; i++)
 {

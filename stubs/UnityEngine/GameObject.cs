@@ -14,9 +14,7 @@ namespace UnityEngine
 		internal Scene sceneRef;
 		Transform tr;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true) { foreach (var t in components) AddComponent(t); }
 		internal GameObject(string name, bool register)
 		{
 			this.name = name;
@@ -55,15 +53,13 @@ namespace UnityEngine
 			return t == null ? null : Placeholders.MissingComponent(this, t);
 		}
 		public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in components) if (c is T t && !c.destroyed) l.Add(t); return l.ToArray(); }
-		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { var a = GetComponentsInChildren<T>(includeInactive); return a.Length > 0 ? a[0] : default(T); }
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(this, includeInactive, l); return l.ToArray(); }
-		static void Collect<T>(GameObject g, bool includeInactive, List<T> l)
+		public T GetComponentInChildren<T>() { var a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : default(T); }
+		public T[] GetComponentsInChildren<T>() { var l = new List<T>(); Collect(this, l); return l.ToArray(); }
+		static void Collect<T>(GameObject g, List<T> l)
 		{
-			if (!includeInactive && !g.activeInHierarchy) return;
+			if (!g.activeInHierarchy) return;
 			foreach (var c in g.components) if (c is T t && !c.destroyed) l.Add(t);
-			foreach (var ch in g.tr.children) Collect(ch.gameObject, includeInactive, l);
+			foreach (var ch in g.tr.children) Collect(ch.gameObject, l);
 		}
 		public T GetComponentInParent<T>()
 		{

@@ -31,11 +31,8 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj) { Runtime.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) { Runtime.DontDestroy(target); }
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Serial.Clone(original, null, false, default(Vector3), default(Quaternion), false); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Serial.Clone(original, parent, false, default(Vector3), default(Quaternion), false); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Serial.Clone(original, parent, worldPositionStays, default(Vector3), default(Quaternion), false); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Serial.Clone(original, null, false, position, rotation, true); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Serial.Clone(original, parent, false, position, rotation, true); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Serial.Clone(original, null); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Serial.Clone(original, parent); }
 
 		public static T FindObjectOfType<T>() where T : Object { foreach (var o in Runtime.FindObjects(typeof(T))) return (T)o; return null; }
 		public static T[] FindObjectsOfType<T>() where T : Object { var l = new List<T>(); foreach (var o in Runtime.FindObjects(typeof(T))) l.Add((T)o); return l.ToArray(); }

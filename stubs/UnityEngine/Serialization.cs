@@ -40,7 +40,7 @@ namespace UnityEngine
 
 		// ---- Instantiate
 
-		internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3 pos, Quaternion rot, bool setPose)
+		internal static Object Clone(Object original, Transform parent)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			var map = new Dictionary<Object, Object>();
@@ -57,8 +57,7 @@ namespace UnityEngine
 			foreach (var p in pairs) CopyFields(p.Key, p.Value, map);
 			root.name = srcGo.name + "(Clone)";
 			RegisterTree(root);
-			if (parent != null) root.transform.Relink(parent, worldStays && !setPose);
-			if (setPose) { root.transform.position = pos; root.transform.rotation = rot; }
+			if (parent != null) root.transform.Relink(parent, false);
 			Runtime.Wake(root);
 			return map[original];
 		}
