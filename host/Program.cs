@@ -13,5 +13,11 @@ for (int i = 0; i < args.Length; i++)
 HostRunner.Start(save, editor);
 HostRunner.Wait(HostRunner.CommandGap);
 string line;
-while ((line = Console.ReadLine()) != null && HostRunner.Run(line)) { }
+while ((line = Console.ReadLine()) != null)
+{
+	try { if (!HostRunner.Run(line)) break; }
+	catch (FormatException) { Console.WriteLine("Bad command: " + line); }
+	catch (ArgumentException) { Console.WriteLine("Bad command: " + line); }
+	catch (IndexOutOfRangeException) { Console.WriteLine("Bad command: " + line); }
+}
 Console.WriteLine("Quit");

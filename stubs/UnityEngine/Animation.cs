@@ -130,6 +130,8 @@ namespace UnityEngine
 		{
 			var s = this[newName];
 			if (s == null) States.Add(s = new AnimationState { name = newName });
+			// As in Unity, the state's clip goes by the name it was added under.
+			if (c != null) c.name = newName;
 			s.clip = c;
 		}
 		public void RemoveClip(AnimationClip c) { States.RemoveAll(s => s.clip == c); }

@@ -122,8 +122,9 @@ namespace UnityEngine
 				foreach (DictionaryEntry e in d) nd[e.Key] = CopyValue(e.Value, map, depth + 1);
 				return nd;
 			}
-			if (!t.IsDefined(typeof(SerializableAttribute), false)) return v;
-			var n = Activator.CreateInstance(t, true);
+			if (!t.IsDefined(typeof(SerializableAttribute), false) && !Runtime.IsEngineType(t)) return v;
+			var n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 			foreach (var f in Fields(t)) f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
 			return n;
 		}
@@ -274,8 +275,7 @@ namespace UnityEngine
 	// Blank stand-ins for missing engine/plug-in parts on objects made from files (and on blanks themselves).
 	internal static class Placeholders
 	{
-		// A blank camera would join the rendering cameras, so an empty camera field stays empty.
-		static bool Blankable(Type t) { return Runtime.IsEngineType(t) && !t.IsAbstract && typeof(Object).IsAssignableFrom(t) && t != typeof(Camera); }
+		static bool Blankable(Type t) { return Runtime.IsEngineType(t) && !t.IsAbstract && typeof(Object).IsAssignableFrom(t); }
 
 		internal static void Fill(object target, int depth)
 		{
