@@ -5,8 +5,8 @@ namespace DigitalOpus.MB.Core
 {
 	public class MB3_MeshCombiner
 	{
-		// The box, in the renderer's local space, around every bone's position.
-		public static Bounds UpdateSkinnedMeshApproximateBoundsFromBonesStatic(Transform[] bones, SkinnedMeshRenderer smr)
+		// Sets the renderer's local bounds to the box, in its local space, around every bone's position.
+		public static void UpdateSkinnedMeshApproximateBoundsFromBonesStatic(Transform[] bones, SkinnedMeshRenderer smr)
 		{
 			Vector3 min = Vector3.zero, max = Vector3.zero;
 			for (int i = 0; i < bones.Length; i++)
@@ -15,7 +15,7 @@ namespace DigitalOpus.MB.Core
 				min = i == 0 ? p : new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
 				max = i == 0 ? p : new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
 			}
-			return new Bounds((min + max) * 0.5f, max - min);
+			smr.localBounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 	}
 }

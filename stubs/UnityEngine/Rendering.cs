@@ -45,6 +45,7 @@ namespace UnityEngine
 	{
 		public Transform[] bones = new Transform[0];
 		public bool updateWhenOffscreen;
+		public Bounds localBounds;
 	}
 
 	public class MeshFilter : Component
@@ -98,6 +99,7 @@ namespace UnityEngine
 		public void SetMatrix(int id, Matrix4x4 v) { props[id] = v; }
 		T Get<T>(string name) { object v; return props.TryGetValue(Shader.PropertyToID(name), out v) && v is T t ? t : default(T); }
 		public Color GetColor(string name) { return Get<Color>(name); }
+		public float GetFloat(string name) { return Get<float>(name); }
 	}
 
 	public class MaterialPropertyBlock

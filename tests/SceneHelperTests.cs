@@ -1,0 +1,112 @@
+using Causality.Game.Display.FX;
+using Causality.Host;
+using Causality.Model;
+using Causality.Model.Data;
+using Causality.View;
+using UnityEngine;
+using Xunit;
+
+namespace Causality.Tests
+{
+	[Collection("Engine")]
+	public class SceneHelperTests
+	{
+		[Fact]
+		public void ScaleToScreenSizesTheFadeOfOverlayFadeToTheScreenOnResolutionChange()
+		{
+			TestGame.Boot();
+			ApplicationController.viewController.OpenOverlay<OverlayFade>(null);
+			HostRunner.Frames(1);
+			var fade = Object.FindObjectOfType<OverlayFade>().transform.Find("SpriteFade").GetComponent<tk2dSlicedSprite>();
+
+			DisplayController.instance.UpdateVideoSettings(1600, 900, false, 0, false);
+			var dims = DisplayController.instance.mainCameraDimensions;
+			Assert.Equal(new Vector2(dims.x + 10, dims.y + 10), fade.dimensions);
+		}
+
+		[Fact]
+		public void ScreenScalerScalesByScreenHeightOnResolutionChange()
+		{
+			TestGame.Boot();
+			var scaler = new GameObject("UI").AddComponent<tk2dScreenScaler>();
+			HostRunner.Frames(1);
+			Assert.Equal(Vector3.one, scaler.transform.localScale);
+
+			DisplayController.instance.UpdateVideoSettings(1600, (int)(1152 * DisplayController.instance.scale), false, 0, false);
+			Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), scaler.transform.localScale);
+		}
+
+		[Fact]
+		public void IrisPushesTheSizesOfOverlayTransitionIrisToItsMaterial()
+		{
+			TestGame.Boot();
+			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewLevelSelect>());
+			HostRunner.Frames(5);
+
+			// The tween sets the sizes after Update; the iris pushes them to its material on the next frame.
+			var iris = Object.FindObjectOfType<Iris>();
+			float outer = iris.outerSize, inner = iris.innerSize;
+			HostRunner.Frames(1);
+			var material = iris.GetComponent<MeshRenderer>().material;
+			Assert.True(outer > 0);
+			Assert.Equal(outer, material.GetFloat("_Outer"));
+			Assert.Equal(inner, material.GetFloat("_Inner"));
+		}
+
+		[Fact]
+		public void NoiseRunnerGlitchesWhileEIsHeldAndScrollsNoiseWithTheVerticalAxis()
+		{
+			TestGame.Boot();
+			var runner = GameObject.Find("Noise Camera").AddComponent<NoiseRunner>();
+			runner.scrollSpeed = 2f;
+			var noise = VHSNoiseFX.instance;
+			HostRunner.Frames(1);
+
+			EngineHost.KeyDown(KeyCode.E);
+			HostRunner.Frames(1);
+			Assert.Equal(VHSNoiseFX.Mode.Glitch, noise.mode);
+			EngineHost.KeyUp(KeyCode.E);
+			HostRunner.Frames(1);
+			Assert.False(noise.EffectActive);
+
+			EngineHost.KeyDown(KeyCode.W);
+			HostRunner.Frames(1);
+			Assert.Equal(VHSNoiseFX.Mode.Noise, noise.mode);
+			Assert.Equal(2f, noise.scrollSpeed);
+			EngineHost.KeyUp(KeyCode.W);
+			HostRunner.Frames(1);
+			Assert.False(noise.EffectActive);
+		}
+
+		[Fact]
+		public void CameraAnimationAdapterHandsItsSizeToTheTk2dCamera()
+		{
+			TestGame.Boot();
+			var go = new GameObject("CameraGUI");
+			var cam = go.AddComponent<Camera>();
+			var adapter = go.AddComponent<tk2dCameraAnimationAdapter>();
+			Assert.Equal(go.GetComponent<tk2dCamera>().CameraSettings.orthographicSize, adapter.orthographicSize);
+
+			// An Animation clip drives this field; the adapter hands it to the camera.
+			adapter.orthographicSize = 3.5f;
+			HostRunner.Frames(1);
+			Assert.Equal(3.5f, go.GetComponent<tk2dCamera>().CameraSettings.orthographicSize);
+			Assert.Equal(3.5f, cam.orthographicSize);
+		}
+
+		[Fact]
+		public void SkinnedBoundsFollowTheBonesEveryFrame()
+		{
+			TestGame.Boot();
+			var go = new GameObject("Skin");
+			var smr = go.AddComponent<SkinnedMeshRenderer>();
+			var bone = new GameObject("Bone").transform;
+			smr.bones = new[] { go.transform, bone };
+			go.AddComponent<MB2_UpdateSkinnedMeshBoundsFromBones>();
+
+			bone.position = new Vector3(2, 4, 0);
+			HostRunner.Frames(1);
+			Assert.Equal(new Bounds(new Vector3(1, 2, 0), new Vector3(2, 4, 0)), smr.localBounds);
+		}
+	}
+}
