@@ -60,6 +60,17 @@ namespace Causality.Host
 					Frames(1);
 					EngineHost.MouseUp(0);
 					break;
+				case "drag":
+					// Presses at the first point, moves through the others a frame each, releases at the last.
+					var pts = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					for (int i = 0; i + 1 < pts.Length; i += 2)
+					{
+						EngineHost.MouseMove(Number(pts[i]), Number(pts[i + 1]));
+						if (i == 0) EngineHost.MouseDown(0);
+						Frames(1);
+					}
+					EngineHost.MouseUp(0);
+					break;
 				case "type":
 					EngineHost.TypeText(arg);
 					break;

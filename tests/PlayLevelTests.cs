@@ -1,44 +1,176 @@
-using System;
-using System.Linq;
+using System.IO;
 using Causality.Game;
 using Causality.Game.Display;
+using Causality.Game.Display.Elements;
+using Causality.Game.Display.FX;
+using Causality.Game.States;
 using Causality.Host;
-using Causality.IO;
 using Causality.Model;
+using Causality.Model.Data;
 using Causality.View;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Causality.Tests
 {
 	[Collection("Engine")]
 	public class PlayLevelTests
 	{
-		readonly ITestOutputHelper _out;
-		public PlayLevelTests(ITestOutputHelper o) { _out = o; }
+		// FirstSteps through its tutorial: time to the end and back, one slot on, the pad turned Forward, on to the end.
+		static readonly string[] FirstSteps = { "hold E 3", "wait 1", "hold Q 1", "wait 1", "E", "wait 1", "RightArrow", "Return", "hold E 3" };
 
-		[Fact]
-		public void Probe()
+		static GameDisplay Display { get { return Object.FindObjectOfType<GameDisplay>(); } }
+		static GameEngine Engine { get { return Object.FindObjectOfType<GameEngine>(); } }
+		static ViewGame Game { get { return ApplicationController.viewController.currentLocation as ViewGame; } }
+
+		static void Run(params string[] commands)
+		{
+			foreach (var c in commands) HostRunner.Run(c);
+		}
+
+		// Boots and opens a shipped level through the iris and ViewGameLoad, as the level select does, until play starts.
+		static void Play(int id)
 		{
 			TestGame.Boot();
-			foreach (var c in System.IO.File.ReadAllLines("/tmp/probe/cmds"))
+			Run("wait 3");
+			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewGameLoad>(DataController.instance.GetLevelForID(id)));
+			for (int i = 0; i < 900 && (Display == null || Display.state != GameDisplayState.Ready); i++) HostRunner.Frames(1);
+			Assert.Equal(id, Game.level.id);
+		}
+
+		static DirectionState PadAt(int slot)
+		{
+			var pad = Display.directionPads[0].element;
+			return (DirectionState)Engine.currentTimeline.GetSlotAt(slot).GetStateForElement(pad);
+		}
+
+		// A point on the host's 1280x720 screen.
+		static string ScreenPoint(Camera camera, Vector3 world, float rescale = 1f)
+		{
+			var p = camera.WorldToScreenPoint(world) / rescale;
+			Assert.InRange(p.x, 0f, 1280f);
+			Assert.InRange(p.y, 0f, 720f);
+			return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		[Fact]
+		public void FirstLevelPlayedWithKeysIsSavedAndGoesOnToTheNext()
+		{
+			string save = TestGame.Boot();
+			Run("wait 3", "Return", "wait 6");
+			Assert.Equal(1, Game.level.id);
+			Assert.Equal(GameDisplayState.Ready, Display.state);
+
+			Run(FirstSteps);
+			Run("wait 6");
+
+			Assert.Equal(2, Game.level.id);
+			Assert.Equal(GameDisplayState.Ready, Display.state);
+			Assert.Contains("ea=Complete&el=101", File.ReadAllText(Path.Combine(save, "GUA-offline-queue.dat")));
+			TestGame.Boot(save);
+			Assert.True(PlayerController.instance.HasCompleted(DataController.instance.GetLevelForID(1)));
+			Assert.False(PlayerController.instance.HasCompleted(DataController.instance.GetLevelForID(2)));
+		}
+
+		[Fact]
+		public void CharacterAndDoorDisplaysFollowTheTimeline()
+		{
+			Play(2);
+			// The door's clips get the content art would give them: open lowers the door (scale y 1 to 0), close raises it.
+			var door = Display.GetDisplayForElement(Engine.GetElementForID(4));
+			var anim = door.GetComponent<Animation>();
+			anim["AnimationDoorOpen"].clip.SetCurve("", typeof(Transform), "localScale.y", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0)));
+			anim["AnimationDoorClose"].clip.SetCurve("", typeof(Transform), "localScale.y", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1", "Q", "wait 1");
+
+			var character = Display.GetDisplayForElement(Engine.GetElementForID(1));
+			bool sawOpen = false, sawClosed = false;
+			for (int slot = 0; slot < Engine.timeSlots; slot++)
 			{
-				HostRunner.Run(c);
-				var d = UnityEngine.Object.FindObjectOfType<GameDisplay>();
-				var e = UnityEngine.Object.FindObjectOfType<GameEngine>();
-				var i = UnityEngine.Object.FindObjectOfType<GameInputController>();
-				var loc = ApplicationController.viewController.currentLocation;
-				if (c == "where" && d != null)
-				{
-					var gui = UnityEngine.Object.FindObjectOfType<OverlayGameGUI>();
-					foreach (var pad in d.directionPads) _out.WriteLine("pad " + pad.element.id + " screen " + d.sceneComponents.cameraGame.WorldToScreenPoint(pad.transform.position) / Causality.Game.Display.FX.VHSNoiseFX.rescale + " world " + pad.transform.position + " radius " + pad.radius);
-					for (int k = 0; k < e.timeSlots; k++) _out.WriteLine("slot " + k + " screen " + gui.cameraGameGUI.WorldToScreenPoint(gui.timeline.GetWorldPosForSlot(k)));
-					_out.WriteLine("cam " + d.sceneComponents.cameraGame.transform.position + " ortho " + d.sceneComponents.cameraGame.orthographicSize + " gui cam " + gui.cameraGameGUI.transform.position + " " + gui.cameraGameGUI.orthographicSize + " px " + gui.cameraGameGUI.pixelWidth);
-					foreach (var ch in UnityEngine.Object.FindObjectsOfType<Causality.Game.Display.Elements.CharacterDisplay>()) _out.WriteLine("char " + ch.element.id + " at " + ch.transform.position + " state " + ((Causality.Game.States.CharacterState)e.currentTimeline.GetSlotAt(d.currentSlot).GetStateForElement(ch.element)).x + "," + ((Causality.Game.States.CharacterState)e.currentTimeline.GetSlotAt(d.currentSlot).GetStateForElement(ch.element)).z);
-				}
-				_out.WriteLine(c + " -> " + (loc == null ? "-" : loc.GetType().Name) + (d == null ? "" : " ph=" + d.playhead + " slot=" + d.currentSlot + " st=" + d.state + " acts=" + e.usedActions + " complete=" + e.currentTimeline.IsComplete + " tlock=" + i.IsTimeLocked + " alock=" + i.IsActionsLocked + " sel=" + (i.selected == null ? "-" : i.selected.name) + " tchg=" + i.IsTimeChanging + " pad=" + (d.directionPads.Count>0 ? ((Causality.Game.States.DirectionState)e.currentTimeline.GetSlotAt(d.currentSlot).GetStateForElement(d.directionPads[0].element)).direction.ToString() : "") + " lvl=" + ((ViewGame)ApplicationController.viewController.currentLocation is ViewGame vg && vg.level != null ? vg.level.id : -1) + " paradox=" + e.currentTimeline.HasParadox));
+				Assert.Equal((float)slot, Display.playhead);
+				var timeslot = Engine.currentTimeline.GetSlotAt(slot);
+				var state = (CharacterState)timeslot.GetStateForElement(character.element);
+				var at = GameDefs.GetWorldPosition(state.x, state.z);
+				Assert.Equal(at.x, character.transform.localPosition.x, 3);
+				Assert.Equal(at.z, character.transform.localPosition.z, 3);
+
+				bool open = ((DoorState)timeslot.GetStateForElement(door.element)).open;
+				Assert.Equal(open ? 0f : 1f, door.transform.localScale.y, 3);
+				sawOpen |= open;
+				sawClosed |= !open;
+				Run("E", "wait 1");
 			}
+			Assert.True(sawOpen && sawClosed);
+		}
+
+		[Fact]
+		public void PlayheadComesToRestOnASlot()
+		{
+			Play(2);
+			Run("E", "wait 1");
+			Assert.Equal(1f, Display.playhead);
+			Run("hold E 0.5", "wait 1");
+			Assert.Equal(3f, Display.playhead);
+			Run("hold Q 0.2", "wait 1");
+			Assert.Equal(2f, Display.playhead);
+
+			// A click on the timeline bar takes the playhead to the slot under it.
+			var gui = Object.FindObjectOfType<OverlayGameGUI>();
+			Run("click " + ScreenPoint(gui.cameraGameGUI, gui.timeline.GetWorldPosForSlot(6)), "wait 1");
+			Assert.Equal(6f, Display.playhead);
+		}
+
+		[Fact]
+		public void PadTurnedThroughInputAddsAndRemovesItsAction()
+		{
+			Play(2);
+			var pad = Display.directionPads[0];
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1");
+			Assert.Equal(Direction.Up, PadAt(1).direction);
+			Assert.True(Engine.baseTimeline.GetSlotAt(1).HasAction(pad.element));
+			Assert.Equal(1, Engine.usedActions);
+
+			// Round the other headings back to the start one: the action goes.
+			Run("Return", "wait 1", "Return", "wait 1", "Return", "wait 1");
+			Assert.Equal(Direction.Forward, PadAt(1).direction);
+			Assert.False(Engine.baseTimeline.GetSlotAt(1).HasAction(pad.element));
+			Assert.Equal(0, Engine.usedActions);
+
+			// A click on the pad turns it too.
+			Run("click " + ScreenPoint(Display.sceneComponents.cameraGame, pad.transform.position, VHSNoiseFX.rescale), "wait 1");
+			Assert.Equal(Direction.Up, PadAt(1).direction);
+			Assert.Equal(1, Engine.usedActions);
+		}
+
+		[Fact]
+		public void ResetClearsTheActionsAndRewinds()
+		{
+			Play(2);
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1", "E", "wait 1");
+			Assert.Equal(1, Engine.usedActions);
+
+			Run("R", "wait 1");
+			Assert.Equal(0, Engine.usedActions);
+			Assert.False(Engine.baseTimeline.GetSlotAt(1).HasAction(Display.directionPads[0].element));
+			Assert.Equal(0f, Display.playhead);
+		}
+
+		[Fact]
+		public void CompletionWaitsForThePlayheadToReachTheCompletingSlot()
+		{
+			Play(2);
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1", "E", "wait 1", "E", "wait 1", "RightArrow", "Return", "wait 1", "Return", "wait 1");
+			Assert.True(Engine.currentTimeline.IsComplete);
+			Assert.True(Display.currentSlot < Engine.currentTimeline.completeSlot);
+
+			Run("wait 3");
+			Assert.Equal(2, Game.level.id);
+			Assert.Equal(GameDisplayState.Ready, Display.state);
+			Assert.False(PlayerController.instance.HasCompleted(Game.level));
+
+			Run("hold E 3", "wait 6");
+			Assert.True(PlayerController.instance.HasCompleted(DataController.instance.GetLevelForID(2)));
+			Assert.Equal(3, Game.level.id);
 		}
 	}
 }

@@ -24,7 +24,8 @@ public class tk2dButton : MonoBehaviour
 		float best = float.MaxValue;
 		foreach (var b in FindObjectsOfType<tk2dButton>())
 		{
-			var cam = b.viewCamera != null ? b.viewCamera : Camera.main;
+			// A view camera left unset in a file is a blank child of the button: the scene's camera is used, as tk2d does for an unset one.
+			var cam = b.viewCamera != null && b.viewCamera.transform.parent != b.transform ? b.viewCamera : Camera.main;
 			if (!b.enabled || !b.gameObject.activeInHierarchy || cam == null) continue;
 			var ray = cam.ScreenPointToRay(Input.mousePosition);
 			foreach (var c in b.GetComponents<Collider>())

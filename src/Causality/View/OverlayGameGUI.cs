@@ -121,8 +121,10 @@ namespace Causality.View
 
 			if (_level != null) {
 				theme = Singleton<global::Causality.Model.DataController>.instance.GetThemeForLevel(_level);
+			} else if (theme == null) {
+				theme = _display.theme;
 			}
-			// With no level the theme kept from the last show is reused.
+			// With no level the theme kept from the last show is reused, or else the display's.
 			_promptDrag.Setup(theme);
 			_actionHighlight.Setup();
 			_actionHighlight.gameObject.SetActive(false);
@@ -435,6 +437,9 @@ namespace Causality.View
 
 			if (_level != null) {
 				OpenOverlay<OverlayMenu>(_level, null);
+			} else {
+				// A level tested from the editor has no menu; it goes back to the editor.
+				FindObjectOfType<ViewGame>().ExitToMenu(null, 0f);
 			}
 		}
 

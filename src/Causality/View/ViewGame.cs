@@ -70,6 +70,10 @@ namespace Causality.View
                 Singleton<PlayerController>.instance.PlayLevel(_level);
 
             }
+            else
+            {
+                _theme = _display.theme;
+            }
 
             this.OpenOverlay<OverlayGameGUI>(_level);
             _display.Setup(_engine, _sceneComponents);
@@ -240,7 +244,8 @@ namespace Causality.View
             Singleton<MusicController>.instance.Play("musicLevelSelect", 1.0f, 2.0f, 0.5f, 1.0f);
 
             this.PlayCameraOut();
-            this.OpenOverlay<OverlayTransitionIris>(TransitionVO.InAndOut<ViewLevelSelect>(data, reverse: true));
+            // A level tested from the editor has no LevelVO and goes back to the editor.
+            this.OpenOverlay<OverlayTransitionIris>(_level == null ? TransitionVO.InAndOut<ViewLevelEditor>(null, reverse: true) : TransitionVO.InAndOut<ViewLevelSelect>(data, reverse: true));
         }
 
         private IEnumerator RoutineSetComplete(object data, float delay)

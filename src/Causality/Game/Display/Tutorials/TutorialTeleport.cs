@@ -157,6 +157,9 @@ namespace Causality.Game.Display.Tutorials
 
 		private void Update()
 		{
+			// The first Update comes before RoutineDelayedSetup has found the GUI a frame later.
+			if (_gui == null) return;
+
 			UpdateController(display.playhead);
 
 			if (_teleportController != null)

@@ -1,0 +1,229 @@
+using System.IO;
+using System.Linq;
+using Causality.Game;
+using Causality.Game.Elements;
+using Causality.Game.Display;
+using Causality.Host;
+using Causality.Model;
+using Causality.View;
+using Causality.View.Components;
+using UnityEngine;
+using Xunit;
+
+namespace Causality.Tests
+{
+	[Collection("Engine")]
+	public class LevelEditorTests
+	{
+		static ViewLevelEditor Editor(string save = null)
+		{
+			// A fresh process has no listeners on the editor's static events; views of earlier tests' worlds still do.
+			foreach (var f in typeof(LevelEditorController).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+			{
+				if (typeof(System.Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+			}
+			HostRunner.Start(save ?? TestGame.NewSaveFolder(), true);
+			HostRunner.Frames(5);
+			return Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);
+		}
+
+		static void Press(Component view, string button)
+		{
+			view.GetComponentsInChildren<tk2dButton>().First(b => b.name == button).Press();
+			HostRunner.Frames(2);
+		}
+
+		static void Tool(ViewLevelEditor view, string elementName)
+		{
+			view.GetComponentsInChildren<ComponentEditorButton>().First(b => b.element != null && b.element.name == elementName).button.Press();
+			HostRunner.Frames(1);
+		}
+
+		static Vector3 Screen(ViewLevelEditor view, int c, int r)
+		{
+			return view.sceneComponents.cameraGame.WorldToScreenPoint(GameDefs.GetWorldPosition(c, r));
+		}
+
+		/// <summary>Presses at the first cell, drags through the others and releases.</summary>
+		static void Drag(ViewLevelEditor view, params int[] cells)
+		{
+			for (int i = 0; i < cells.Length; i += 2)
+			{
+				var p = Screen(view, cells[i], cells[i + 1]);
+				EngineHost.MouseMove(p.x, p.y);
+				if (i == 0) EngineHost.MouseDown(0);
+				HostRunner.Frames(1);
+			}
+			EngineHost.MouseUp(0);
+			HostRunner.Frames(1);
+		}
+
+		static void Click(ViewLevelEditor view, int c, int r) { Drag(view, c, r); }
+
+		static LevelTileManager Tiles { get { return LevelEditorController.tileManager; } }
+
+		/// <summary>Character, pad and exit on a row of five tiles, a switch wired to a door.</summary>
+		static void BuildLevel(ViewLevelEditor view)
+		{
+			Press(view, "ButtonTileAdd");
+			Drag(view, 0, 0, 1, 0, 2, 0, 3, 0, 4, 0);
+			Drag(view, 2, 1, 2, 2);
+			Tool(view, "Character"); Click(view, 0, 0);
+			Tool(view, "Direction"); Click(view, 2, 0);
+			Tool(view, "Exit"); Click(view, 4, 0);
+			Tool(view, "Switch"); Click(view, 2, 2);
+			Tool(view, "Door"); Click(view, 3, 0);
+			Press(view, "ButtonConnections");
+			Click(view, 2, 2); Click(view, 3, 1); Click(view, 3, 0);
+		}
+
+		[Fact]
+		public void BuildsSavesAndLoadsALevel()
+		{
+			string save = TestGame.NewSaveFolder();
+			var view = Editor(save);
+			BuildLevel(view);
+
+			Assert.Equal(7, Tiles.floor.Count);
+			Assert.Equal(new[] { "Character", "Direction", "Exit", "Switch", "Door" }, Tiles.elements.Select(e => e.vo.name));
+			var connection = Assert.Single(Tiles.connections);
+			Assert.Equal(Tiles.GetElementAt(2, 2).id, connection.from);
+			Assert.Equal(Tiles.GetElementAt(3, 0).id, connection.to);
+			string before = Encoded();
+
+			Press(view, "ButtonMenu");
+			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonSave");
+			var saveOverlay = Overlay<OverlayLevelEditorSave>();
+			ClickCollider(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>());
+			EngineHost.TypeText("first");
+			HostRunner.Frames(2);
+			Press(saveOverlay, "ButtonSave");
+			HostRunner.Frames(30);
+			Assert.Equal(before, File.ReadAllText(Path.Combine(save, "first.xml")));
+
+			Press(view, "ButtonMenu");
+			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonNew");
+			HostRunner.Frames(30);
+			Assert.Empty(Tiles.floor);
+
+			Press(view, "ButtonMenu");
+			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonLoad");
+			var load = Overlay<OverlayLevelEditorLoad>();
+			load.GetComponentsInChildren<ComponentLevelItem>().Single(i => i.levelName == "first.xml").button.Press();
+			Press(load, "ButtonLoad");
+			HostRunner.Frames(30);
+			Assert.Equal("first.xml", LevelEditorController.fileName);
+			Assert.Equal(before, Encoded());
+			Assert.Equal(7, Tiles.floor.Count);
+		}
+
+		[Fact]
+		public void TestPlaysTheLevelAndComesBack()
+		{
+			var view = Editor();
+			BuildLevel(view);
+			string before = Encoded();
+
+			Press(view, "ButtonTest");
+			for (int i = 0; i < 600 && !(ApplicationController.viewController.currentLocation is ViewGame); i++) HostRunner.Frames(1);
+			Assert.IsType<ViewGame>(ApplicationController.viewController.currentLocation);
+			HostRunner.Wait(3);
+
+			// The game's back key leaves a tested level for the editor, which rebuilds the level.
+			HostRunner.Run("Escape");
+			for (int i = 0; i < 600 && !(ApplicationController.viewController.currentLocation is ViewLevelEditor); i++) HostRunner.Frames(1);
+			HostRunner.Wait(2);
+			Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);
+			Assert.Equal(before, Encoded());
+		}
+
+		[Fact]
+		public void PaintingLinksDraggedNeighboursAndRemovingUnlinksThem()
+		{
+			var view = Editor();
+			Press(view, "ButtonTileAdd");
+			Drag(view, 0, 0, 1, 0, 1, 1);
+			Click(view, 2, 0);
+			FloorTile a = Tiles.GetTileAt(0, 0), b = Tiles.GetTileAt(1, 0), c = Tiles.GetTileAt(1, 1), d = Tiles.GetTileAt(2, 0);
+			Assert.Same(b, a.neighbours[(int)Direction.Forward]);
+			Assert.Same(a, b.neighbours[(int)Direction.Back]);
+			Assert.Same(c, b.neighbours[(int)Direction.Up]);
+			Assert.Same(b, c.neighbours[(int)Direction.Down]);
+			Assert.Null(b.neighbours[(int)Direction.Forward]);
+			Assert.Null(d.neighbours[(int)Direction.Back]);
+
+			Press(view, "ButtonTileRemove");
+			Click(view, 1, 0);
+			Assert.Equal(3, Tiles.floor.Count);
+			Assert.Null(a.neighbours[(int)Direction.Forward]);
+			Assert.Null(c.neighbours[(int)Direction.Down]);
+		}
+
+		[Fact]
+		public void RemovingAnElementDropsItsConnections()
+		{
+			var view = Editor();
+			BuildLevel(view);
+			Press(view, "ButtonTileRemove");
+			Click(view, 3, 1);
+			Assert.Empty(Tiles.connections);
+
+			Press(view, "ButtonConnections");
+			Click(view, 2, 2); Click(view, 3, 1); Click(view, 3, 0);
+			Assert.Single(Tiles.connections);
+			Press(view, "ButtonTileRemove");
+			Click(view, 2, 2);
+			Assert.Null(Tiles.GetElementAt(2, 2));
+			Assert.NotNull(Tiles.GetElementAt(3, 0));
+			Assert.Empty(Tiles.connections);
+		}
+
+		[Fact]
+		public void PropertiesAreWrittenIntoTheStateAtTheSlot()
+		{
+			var view = Editor();
+			BuildLevel(view);
+			LevelEditorController.SetTimeslot(3);
+			Press(view, "ButtonEdit");
+
+			// A door's states follow the slot; a switch's are locked to slot 0.
+			Click(view, 3, 0);
+			var overlay = Overlay<OverlayLevelEditorProperties>();
+			Press(overlay, "ButtonTick");
+			Press(overlay, "ButtonDone");
+			HostRunner.Frames(30);
+			Click(view, 2, 2);
+			overlay = Overlay<OverlayLevelEditorProperties>();
+			Press(overlay, "ButtonTick");
+			Press(overlay, "ButtonDone");
+			HostRunner.Frames(30);
+
+			var door = Tiles.GetElementAt(3, 0);
+			Assert.Equal(true, door.GetStateAt(3).GetProperty(door.vo.properties[0]));
+			Assert.Equal(false, door.GetStateAt(0).GetProperty(door.vo.properties[0]));
+			var pad = Tiles.GetElementAt(2, 2);
+			Assert.Equal(true, pad.GetStateAt(0).GetProperty(pad.vo.properties[0]));
+		}
+
+		static string Encoded()
+		{
+			return LevelSerialiser.Encode(LevelEditorController.totalTimeSlots, LevelEditorController.cameraFocusPoint, 10f, 0f, Tiles);
+		}
+
+		static T Overlay<T>() where T : Component
+		{
+			HostRunner.Frames(30);
+			return Object.FindObjectOfType<T>();
+		}
+
+		static void ClickCollider(Collider collider)
+		{
+			var p = Camera.main.WorldToScreenPoint(collider.bounds.center);
+			EngineHost.MouseMove(p.x, p.y);
+			EngineHost.MouseDown(0);
+			HostRunner.Frames(1);
+			EngineHost.MouseUp(0);
+			HostRunner.Frames(1);
+		}
+	}
+}

@@ -1,0 +1,245 @@
+using System;
+using System.IO;
+using System.Linq;
+using Causality.Host;
+using Causality.Model;
+using Causality.View;
+using UnityEngine;
+using UView;
+using Xunit;
+
+namespace Causality.Tests
+{
+	/// <summary>The level select, the pause menu and its overlays, driven with host commands.</summary>
+	[Collection("Engine")]
+	public class MenuTests
+	{
+		const float kPage = 11f;
+
+		static ViewController Views { get { return ApplicationController.viewController; } }
+
+		static void Run(params string[] commands)
+		{
+			foreach (var c in commands) HostRunner.Run(c);
+		}
+
+		/// <summary>The topmost overlay but the fade, which the menu opens over itself.</summary>
+		static AbstractView Top { get { return Views.showingOverlays.LastOrDefault(v => !(v is OverlayFade)); } }
+
+		static ViewLevelSelect LevelSelect { get { return (ViewLevelSelect)Views.currentLocation; } }
+
+		/// <summary>Boots with the given levels completed (saved in a first run) and waits on the level select.</summary>
+		static string BootToLevelSelect(params int[] completed)
+		{
+			string save = TestGame.Boot();
+			if (completed.Length > 0)
+			{
+				foreach (var id in completed) PlayerController.instance.CompleteLevel(DataController.instance.GetLevelForID(id));
+				TestGame.Boot(save);
+			}
+			Run("wait 4");
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			Assert.Empty(Views.showingOverlays);
+			return save;
+		}
+
+		/// <summary>Opens the pause menu with Escape and moves the focus up from Back.</summary>
+		static void OpenFromMenu(int ups)
+		{
+			Run("Escape", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+			for (int i = 0; i < ups; i++) Run("UpArrow");
+			Run("Return", "wait 1");
+		}
+
+		static string CaptureLog(Action action)
+		{
+			var old = Console.Out;
+			var writer = new StringWriter();
+			Console.SetOut(writer);
+			try { action(); } finally { Console.SetOut(old); }
+			return writer.ToString();
+		}
+
+		[Fact]
+		public void StartupGoesOnToTheLevelSelect()
+		{
+			TestGame.Boot();
+			Run("wait 4");
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			Assert.Equal(typeof(ViewStartup), Views.lastLocation);
+			Assert.Empty(Views.showingOverlays);
+		}
+
+		[Fact]
+		public void FirstPlayConfirmGoesStraightIntoTheFirstLevel()
+		{
+			TestGame.Boot();
+			Run("wait 4", "Return", "wait 0.2");
+			Assert.IsType<OverlayTransitionIris>(Top);
+			Run("wait 3");
+			Assert.IsType<ViewGame>(Views.currentLocation);
+			Assert.Equal(1, PlayerController.instance.GetLastPlayedLevel().id);
+		}
+
+		[Fact]
+		public void LevelSelectPagesWithQAndESelectsWithArrowsAndPlaysOnConfirm()
+		{
+			BootToLevelSelect(1, 2, 3);
+			// Opens on the set of the next level to play: set 2.
+			Assert.Equal(kPage, LevelSelect.levelSetScroll, 2);
+			Run("Q", "wait 1");
+			Assert.Equal(0f, LevelSelect.levelSetScroll, 2);
+			Run("Q", "wait 1");
+			Assert.Equal(-kPage, LevelSelect.levelSetScroll, 2);
+			Run("Q", "wait 1");
+			Assert.Equal(-kPage, LevelSelect.levelSetScroll, 2);
+			Run("E", "wait 1");
+			Assert.Equal(0f, LevelSelect.levelSetScroll, 2);
+
+			// Set 1 is complete, so the first step lands on the bonus level 4, then wraps to 1, then 2.
+			Run("RightArrow", "RightArrow", "RightArrow", "Return", "wait 0.2");
+			Assert.IsType<OverlayTransitionIris>(Top);
+			Run("wait 3");
+			Assert.IsType<ViewGame>(Views.currentLocation);
+			Assert.Equal(typeof(ViewGameLoad), Views.lastLocation);
+			Assert.Equal(2, PlayerController.instance.GetLastPlayedLevel().id);
+		}
+
+		[Fact]
+		public void EscapeOpensTheMenuOverAFadeAndBackClosesBoth()
+		{
+			BootToLevelSelect();
+			Run("Escape", "wait 1");
+			Assert.True(Views.IsOverlayOpen<OverlayMenu>());
+			Assert.True(Views.IsOverlayOpen<OverlayFade>());
+			Assert.Equal(ViewState.Active, Top.state);
+			Run("Escape", "wait 1");
+			Assert.Empty(Views.showingOverlays);
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+		}
+
+		[Fact]
+		public void AboutShowsTheVersionAndMoreInfoOpensTheUrl()
+		{
+			BootToLevelSelect();
+			OpenFromMenu(4);
+			Assert.IsType<OverlayAbout>(Top);
+			Assert.False(Views.IsOverlayOpen<OverlayMenu>());
+			var log = CaptureLog(() => Run("UpArrow", "Return", "wait 0.5"));
+			Assert.True(log.Contains("Application.OpenURL: http"), log);
+			Run("Escape", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+		}
+
+		[Fact]
+		public void SettingsSetVolumesLanguageAndColourBlindMode()
+		{
+			BootToLevelSelect();
+			OpenFromMenu(3);
+			Assert.IsType<OverlaySettings>(Top);
+			float music = AudioController.instance.MusicVolume, sfx = AudioController.instance.SFXVolume;
+
+			// From Back up: Reset data, Video settings, Colour blind, Language, SFX, Music.
+			Run("UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "LeftArrow", "LeftArrow");
+			Assert.Equal(music - 0.2f, AudioController.instance.MusicVolume, 2);
+			Run("DownArrow", "LeftArrow");
+			Assert.Equal(sfx - 0.1f, AudioController.instance.SFXVolume, 2);
+			// The language list's row holds its Prev and Next buttons.
+			Run("DownArrow", "RightArrow", "Return");
+			Assert.NotEqual("en", OptionsController.instance.CurrentLanguage);
+			Assert.Equal(OptionsController.instance.CurrentLanguage, PlayerPrefs.GetString(ApplicationDefs.KEY_LANGUAGE_CODE));
+			Run("DownArrow", "Return");
+			Assert.True(OptionsController.instance.ColorBlindMode);
+			Assert.Equal(1, PlayerPrefs.GetInt(ApplicationDefs.KEY_OPTION_COLOR_BLIND_MODE));
+
+			// Leaving the settings saves the volumes.
+			Run("Escape", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+			Assert.Equal(music - 0.2f, PlayerPrefs.GetFloat(ApplicationDefs.KEY_AUDIO_MUSIC), 2);
+			Assert.Equal(sfx - 0.1f, PlayerPrefs.GetFloat(ApplicationDefs.KEY_AUDIO_SFX), 2);
+		}
+
+		[Fact]
+		public void ResetDataAsksFirstThenClearsProgressAndReturnsToTheLevelSelect()
+		{
+			BootToLevelSelect(1, 2, 3);
+			var first = DataController.instance.GetFirstLevel();
+			OpenFromMenu(3);
+			Run("UpArrow", "Return", "wait 1");
+			Assert.IsType<OverlayAlert>(Top);
+
+			// Cancel is the default answer.
+			Run("Return", "wait 1");
+			Assert.IsType<OverlaySettings>(Top);
+			Assert.True(PlayerController.instance.HasCompleted(first));
+
+			Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.2");
+			Assert.False(PlayerController.instance.HasCompleted(first));
+			Assert.True(Views.IsOverlayOpen<OverlayTransition>());
+			Run("wait 3");
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			Assert.Empty(Views.showingOverlays);
+		}
+
+		[Fact]
+		public void VideoSettingsAreKeptOnOkAndRevertedOnCancelOrTimeout()
+		{
+			BootToLevelSelect();
+			OpenFromMenu(3);
+			Run("UpArrow", "UpArrow", "Return", "wait 1");
+			Assert.IsType<OverlayVideoSettings>(Top);
+			Assert.Equal(1280, Screen.width);
+
+			// From Cancel up the column to the resolution list's Next, then back down to Apply.
+			Run("UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "Return");
+			Run("DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow", "Return", "wait 1");
+			Assert.IsType<OverlayAlert>(Top);
+			Assert.Equal(1600, Screen.width);
+			Run("Return", "wait 1");
+			Assert.IsType<OverlayVideoSettings>(Top);
+			Assert.Equal(1280, Screen.width);
+
+			Run("Return", "wait 1", "LeftArrow", "Return", "wait 1");
+			Assert.IsType<OverlayVideoSettings>(Top);
+			Assert.Equal(1600, Screen.width);
+
+			Run("UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "Return");
+			Run("DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow", "Return", "wait 1");
+			Assert.Equal(1920, Screen.width);
+			Run("wait 16");
+			Assert.IsType<OverlayVideoSettings>(Top);
+			Assert.Equal(1600, Screen.width);
+
+			Run("Escape", "wait 1");
+			Assert.IsType<OverlaySettings>(Top);
+		}
+
+		[Fact]
+		public void ControlsOpenFromTheMenuAndBackReturnsToIt()
+		{
+			BootToLevelSelect();
+			OpenFromMenu(2);
+			Assert.IsType<OverlayControls>(Top);
+			Run("Escape", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+		}
+
+		[Fact]
+		public void QuitToDesktopOnlyAfterTheAlertIsConfirmed()
+		{
+			BootToLevelSelect();
+			var log = CaptureLog(() =>
+			{
+				OpenFromMenu(1);
+				Assert.IsType<OverlayAlert>(Top);
+				Run("Escape", "wait 1");
+				Assert.IsType<OverlayMenu>(Top);
+			});
+			Assert.DoesNotContain("Application.Quit", log);
+
+			log = CaptureLog(() => Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.5"));
+			Assert.Contains("Application.Quit", log);
+		}
+	}
+}
