@@ -191,21 +191,23 @@ namespace Causality.Tests
 			Assert.IsType<OverlayVideoSettings>(Top);
 			Assert.Equal(1280, Screen.width);
 
-			// From Cancel up the column to the resolution list's Next, then back down to Apply.
-			Run("UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "Return");
-			Run("DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow", "Return", "wait 1");
+			// Up the column to the resolution list's Next, press it, back down to Apply and press it.
+			// The revert resets the list, so each Apply needs its own Next.
+			string[] nextAndApply = { "UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "Return",
+				"DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return", "wait 1" };
+			Run(nextAndApply);
 			Assert.IsType<OverlayAlert>(Top);
 			Assert.Equal(1600, Screen.width);
 			Run("Return", "wait 1");
 			Assert.IsType<OverlayVideoSettings>(Top);
 			Assert.Equal(1280, Screen.width);
 
-			Run("Return", "wait 1", "LeftArrow", "Return", "wait 1");
+			Run(nextAndApply);
+			Run("LeftArrow", "Return", "wait 1");
 			Assert.IsType<OverlayVideoSettings>(Top);
 			Assert.Equal(1600, Screen.width);
 
-			Run("UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "Return");
-			Run("DownArrow", "DownArrow", "DownArrow", "DownArrow", "LeftArrow", "Return", "wait 1");
+			Run(nextAndApply);
 			Assert.Equal(1920, Screen.width);
 			Run("wait 16");
 			Assert.IsType<OverlayVideoSettings>(Top);
