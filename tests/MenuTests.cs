@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Causality.Host;
 using Causality.Model;
+using Causality.Model.Data;
 using Causality.View;
 using UnityEngine;
 using UView;
@@ -242,6 +243,87 @@ namespace Causality.Tests
 
 			log = CaptureLog(() => Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.5"));
 			Assert.Contains("Application.Quit", log);
+		}
+	
+
+		[Fact]
+		public void UnlocksFollowTheProgressAndTheNextLevelSkipsBonusLevels()
+		{
+			TestGame.Boot();
+			var player = PlayerController.instance;
+			Func<int, LevelVO> level = DataController.instance.GetLevelForID;
+			LevelSetVO set1 = DataController.instance.GetLevelSetForID(1), set2 = DataController.instance.GetLevelSetForID(2);
+
+			// Fresh: only the first set and its first level; the bonus level waits for the whole set.
+			Assert.True(player.IsUnlocked(set1));
+			Assert.False(player.IsUnlocked(set2));
+			Assert.True(player.IsUnlocked(level(1)));
+			Assert.False(player.IsUnlocked(level(2)));
+			Assert.False(player.IsUnlocked(level(4)));
+			Assert.Equal(1, player.GetNextLevelToPlay().id);
+
+			player.CompleteLevel(level(1));
+			Assert.True(player.IsUnlocked(level(2)));
+			Assert.False(player.IsUnlocked(level(3)));
+			Assert.False(player.IsUnlocked(level(4)));
+			Assert.False(player.IsUnlocked(set2));
+			Assert.Equal(2, player.GetNextLevelToPlay().id);
+
+			// Completing the main levels opens the bonus level and the next set, whose first level only.
+			player.CompleteLevel(level(2));
+			player.CompleteLevel(level(3));
+			Assert.True(player.IsUnlocked(level(4)));
+			Assert.True(player.IsUnlocked(set2));
+			Assert.True(player.IsUnlocked(level(5)));
+			Assert.False(player.IsUnlocked(level(6)));
+			Assert.Equal(5, player.GetNextLevelToPlay().id);
+			Assert.Equal(4, player.GetNextLevelToPlay(set1).id);
+
+			// With every main level complete the next level is the last one played.
+			player.PlayLevel(level(4));
+			player.CompleteLevel(level(5));
+			player.CompleteLevel(level(6));
+			Assert.Equal(4, player.GetNextLevelToPlay().id);
+		}
+
+		[Fact]
+		public void FocusMovesToTheNearestSelectableInTheDirectionAndStaysWhenThereIsNone()
+		{
+			BootToLevelSelect();
+			Run("Escape", "wait 1");
+			var menu = Assert.IsType<OverlayMenu>(Top);
+			Func<string> focus = () => ((Component)menu.selected).name;
+
+			Assert.Equal("ButtonBack", focus());
+			Run("DownArrow", "LeftArrow", "RightArrow");
+			Assert.Equal("ButtonBack", focus());
+			Run("UpArrow");
+			Assert.Equal("ButtonQuitToDesktop", focus());
+			Run("UpArrow", "UpArrow", "UpArrow");
+			Assert.Equal("ButtonAbout", focus());
+			Run("UpArrow");
+			Assert.Equal("ButtonAbout", focus());
+			Run("DownArrow");
+			Assert.Equal("ButtonSettings", focus());
+		}
+
+		[Fact]
+		public void TransitionChangesLocationOnlyOnceTheScreenIsCovered()
+		{
+			BootToLevelSelect();
+			Views.OpenOverlay<OverlayTransition>(TransitionVO.In<ViewGameLoad>(DataController.instance.GetLevelForID(2), 0.5f, false));
+			// The delay and the half-second fade come first.
+			Run("wait 0.8");
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			Assert.True(Views.IsOverlayOpen<OverlayTransition>());
+			// Not waiting for the target, it closes right after the change.
+			Run("wait 0.4");
+			Assert.IsNotType<ViewLevelSelect>(Views.currentLocation);
+			Assert.False(Views.IsOverlayOpen<OverlayTransition>());
+			// The target got the transition's data.
+			Run("wait 3");
+			Assert.IsType<ViewGame>(Views.currentLocation);
+			Assert.Equal(2, PlayerController.instance.GetLastPlayedLevel().id);
 		}
 	}
 }
