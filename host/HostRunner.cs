@@ -49,19 +49,14 @@ namespace Causality.Host
 					return true;
 				case "hold":
 					var hold = arg.Split(' ');
-					EngineHost.KeyDown(Key(hold[0]));
+					var held = Enum.Parse<KeyCode>(hold[0], true);
+					EngineHost.KeyDown(held);
 					Wait(Number(hold[1]));
-					EngineHost.KeyUp(Key(hold[0]));
+					EngineHost.KeyUp(held);
 					break;
 				case "click":
-					var xy = arg.Split(' ');
-					EngineHost.MouseMove(Number(xy[0]), Number(xy[1]));
-					EngineHost.MouseDown(0);
-					Frames(1);
-					EngineHost.MouseUp(0);
-					break;
 				case "drag":
-					// Presses at the first point, moves through the others a frame each, releases at the last.
+					// Presses at the first point, moves through the others a frame each, releases at the last (a click has one point).
 					var pts = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					for (int i = 0; i + 1 < pts.Length; i += 2)
 					{
@@ -75,8 +70,7 @@ namespace Causality.Host
 					EngineHost.TypeText(arg);
 					break;
 				default:
-					KeyCode key;
-					if (!Enum.TryParse(parts[0], true, out key)) { Console.WriteLine("Unknown command: " + command); return true; }
+					if (!Enum.TryParse(parts[0], true, out KeyCode key)) { Console.WriteLine("Unknown command: " + command); return true; }
 					EngineHost.KeyDown(key);
 					Frames(1);
 					EngineHost.KeyUp(key);
@@ -86,7 +80,6 @@ namespace Causality.Host
 			return true;
 		}
 
-		static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 		static float Number(string s) { return float.Parse(s.Trim(), CultureInfo.InvariantCulture); }
 	}
 }

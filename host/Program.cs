@@ -16,8 +16,6 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
 	try { if (!HostRunner.Run(line)) break; }
-	catch (FormatException) { Console.WriteLine("Bad command: " + line); }
-	catch (ArgumentException) { Console.WriteLine("Bad command: " + line); }
-	catch (IndexOutOfRangeException) { Console.WriteLine("Bad command: " + line); }
+	catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("Bad command: " + line); }
 }
 Console.WriteLine("Quit");

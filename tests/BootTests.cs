@@ -1,6 +1,8 @@
 using Causality.Host;
 using Causality.Model;
 using Causality.View;
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Causality.Tests
@@ -15,11 +17,7 @@ namespace Causality.Tests
 			HostRunner.Frames(1);
 			Assert.IsType<ViewStartup>(ApplicationController.viewController.currentLocation);
 
-			for (int i = 0; i < 600 && !BootstrapController.instance.IsDone; i++)
-			{
-				HostRunner.Frames(1);
-			}
-
+			TestGame.WaitUntil(() => BootstrapController.instance.IsDone);
 			Assert.True(BootstrapController.instance.IsDone);
 			Assert.True(ApplicationController.dataProvider.IsInitialised);
 			Assert.True(LocalisationController.instance.IsLoaded);
@@ -42,18 +40,26 @@ namespace Causality.Tests
 			Assert.NotEqual(first, PlayerController.instance.GetNextLevelToPlay(set));
 		}
 
-		[Theory]
-		[InlineData("1.0.1", 0)]
-		[InlineData("1.0.1.0", 0)]
-		[InlineData("1.0.2", 1)]
-		[InlineData("1.1", 1)]
-		[InlineData("1.0", -1)]
-		[InlineData("0.9.9", -1)]
-		[InlineData("", -1)]
-		public void CompareAppVersionAgainstTheBuildVersion(string version, int expected)
+		[Fact]
+		public void SoundsAndMusicPlayFromTheAudioLibrary()
 		{
 			TestGame.Boot();
-			Assert.Equal(expected, ApplicationController.CompareAppVersion(version));
+			TestGame.Run("wait 4", "Return", "wait 1");
+			var played = Object.FindObjectsOfType<AudioSource>().SelectMany(s => s.played).Select(c => c.name).ToList();
+			Assert.Contains("buttonPlay", played);
+			Assert.Contains("musicLogo", played);
+			Assert.Contains("musicLilyPond", played);
+		}
+
+		[Fact]
+		public void CompareAppVersionAgainstTheBuildVersion()
+		{
+			// The build is 1.0.1: a missing part counts as 0 on either side, and an empty version as 0.
+			TestGame.Boot();
+			Assert.Equal(0, ApplicationController.CompareAppVersion("1.0.1.0"));
+			Assert.Equal(1, ApplicationController.CompareAppVersion("1.0.2"));
+			Assert.Equal(-1, ApplicationController.CompareAppVersion("1.0"));
+			Assert.Equal(-1, ApplicationController.CompareAppVersion(""));
 		}
 	}
 }

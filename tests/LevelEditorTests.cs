@@ -9,6 +9,7 @@ using Causality.View;
 using Causality.View.Components;
 using UnityEngine;
 using Xunit;
+using static Causality.Tests.TestGame;
 
 namespace Causality.Tests
 {
@@ -22,7 +23,7 @@ namespace Causality.Tests
 			{
 				if (typeof(System.Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
 			}
-			HostRunner.Start(save ?? TestGame.NewSaveFolder(), true);
+			HostRunner.Start(save ?? NewSaveFolder(), true);
 			HostRunner.Frames(5);
 			return Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);
 		}
@@ -39,23 +40,12 @@ namespace Causality.Tests
 			HostRunner.Frames(1);
 		}
 
-		static Vector3 Screen(ViewLevelEditor view, int c, int r)
-		{
-			return view.sceneComponents.cameraGame.WorldToScreenPoint(GameDefs.GetWorldPosition(c, r));
-		}
-
 		/// <summary>Presses at the first cell, drags through the others and releases.</summary>
 		static void Drag(ViewLevelEditor view, params int[] cells)
 		{
-			for (int i = 0; i < cells.Length; i += 2)
-			{
-				var p = Screen(view, cells[i], cells[i + 1]);
-				EngineHost.MouseMove(p.x, p.y);
-				if (i == 0) EngineHost.MouseDown(0);
-				HostRunner.Frames(1);
-			}
-			EngineHost.MouseUp(0);
-			HostRunner.Frames(1);
+			var points = Enumerable.Range(0, cells.Length / 2)
+				.Select(i => At(view.sceneComponents.cameraGame.WorldToScreenPoint(GameDefs.GetWorldPosition(cells[2 * i], cells[2 * i + 1]))));
+			Run("drag " + string.Join(" ", points));
 		}
 
 		static void Click(ViewLevelEditor view, int c, int r) { Drag(view, c, r); }
@@ -80,7 +70,7 @@ namespace Causality.Tests
 		[Fact]
 		public void BuildsSavesAndLoadsALevel()
 		{
-			string save = TestGame.NewSaveFolder();
+			string save = NewSaveFolder();
 			var view = Editor(save);
 			BuildLevel(view);
 
@@ -94,9 +84,7 @@ namespace Causality.Tests
 			Press(view, "ButtonMenu");
 			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonSave");
 			var saveOverlay = Overlay<OverlayLevelEditorSave>();
-			ClickCollider(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>());
-			EngineHost.TypeText("first");
-			HostRunner.Frames(2);
+			Run("click " + At(Camera.main.WorldToScreenPoint(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>().bounds.center)), "type first");
 			Press(saveOverlay, "ButtonSave");
 			HostRunner.Frames(30);
 			Assert.Equal(before, File.ReadAllText(Path.Combine(save, "first.xml")));
@@ -125,13 +113,13 @@ namespace Causality.Tests
 			string before = Encoded();
 
 			Press(view, "ButtonTest");
-			for (int i = 0; i < 600 && !(ApplicationController.viewController.currentLocation is ViewGame); i++) HostRunner.Frames(1);
+			WaitUntil(() => ApplicationController.viewController.currentLocation is ViewGame);
 			Assert.IsType<ViewGame>(ApplicationController.viewController.currentLocation);
 			HostRunner.Wait(3);
 
 			// The game's back key leaves a tested level for the editor, which rebuilds the level.
-			HostRunner.Run("Escape");
-			for (int i = 0; i < 600 && !(ApplicationController.viewController.currentLocation is ViewLevelEditor); i++) HostRunner.Frames(1);
+			Run("Escape");
+			WaitUntil(() => ApplicationController.viewController.currentLocation is ViewLevelEditor);
 			HostRunner.Wait(2);
 			Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);
 			Assert.Equal(before, Encoded());
@@ -214,16 +202,6 @@ namespace Causality.Tests
 		{
 			HostRunner.Frames(30);
 			return Object.FindObjectOfType<T>();
-		}
-
-		static void ClickCollider(Collider collider)
-		{
-			var p = Camera.main.WorldToScreenPoint(collider.bounds.center);
-			EngineHost.MouseMove(p.x, p.y);
-			EngineHost.MouseDown(0);
-			HostRunner.Frames(1);
-			EngineHost.MouseUp(0);
-			HostRunner.Frames(1);
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace Causality.Tests
 		public LevelRulesTests()
 		{
 			// A clean world with a DataController holding every shipped element, level set and theme.
-			EngineHost.Init(HostRunner.ResourcesFolder, Path.Combine(Path.GetTempPath(), "causality-level-tests"));
+			EngineHost.Init(HostRunner.ResourcesFolder, TestGame.NewSaveFolder());
 			var go = new GameObject("DataController");
 			go.SetActive(false);
 			var data = go.AddComponent<DataController>();

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using Causality.Host;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.View;
 using UnityEngine;
 using UView;
 using Xunit;
+using static Causality.Tests.TestGame;
 
 namespace Causality.Tests
 {
@@ -18,11 +18,6 @@ namespace Causality.Tests
 		const float kPage = 11f;
 
 		static ViewController Views { get { return ApplicationController.viewController; } }
-
-		static void Run(params string[] commands)
-		{
-			foreach (var c in commands) HostRunner.Run(c);
-		}
 
 		/// <summary>The topmost overlay but the fade, which the menu opens over itself.</summary>
 		static AbstractView Top { get { return Views.showingOverlays.LastOrDefault(v => !(v is OverlayFade)); } }
@@ -63,20 +58,11 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void StartupGoesOnToTheLevelSelect()
+		public void StartupGoesOnToTheLevelSelectWhereTheFirstConfirmPlaysTheFirstLevel()
 		{
-			TestGame.Boot();
-			Run("wait 4");
-			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			BootToLevelSelect();
 			Assert.Equal(typeof(ViewStartup), Views.lastLocation);
-			Assert.Empty(Views.showingOverlays);
-		}
-
-		[Fact]
-		public void FirstPlayConfirmGoesStraightIntoTheFirstLevel()
-		{
-			TestGame.Boot();
-			Run("wait 4", "Return", "wait 0.2");
+			Run("Return", "wait 0.2");
 			Assert.IsType<OverlayTransitionIris>(Top);
 			Run("wait 3");
 			Assert.IsType<ViewGame>(Views.currentLocation);
@@ -244,7 +230,6 @@ namespace Causality.Tests
 			log = CaptureLog(() => Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.5"));
 			Assert.Contains("Application.Quit", log);
 		}
-	
 
 		[Fact]
 		public void UnlocksFollowTheProgressAndTheNextLevelSkipsBonusLevels()

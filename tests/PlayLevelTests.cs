@@ -4,12 +4,12 @@ using Causality.Game.Display;
 using Causality.Game.Display.Elements;
 using Causality.Game.Display.FX;
 using Causality.Game.States;
-using Causality.Host;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.View;
 using UnityEngine;
 using Xunit;
+using static Causality.Tests.TestGame;
 
 namespace Causality.Tests
 {
@@ -23,18 +23,13 @@ namespace Causality.Tests
 		static GameEngine Engine { get { return Object.FindObjectOfType<GameEngine>(); } }
 		static ViewGame Game { get { return ApplicationController.viewController.currentLocation as ViewGame; } }
 
-		static void Run(params string[] commands)
-		{
-			foreach (var c in commands) HostRunner.Run(c);
-		}
-
 		// Boots and opens a shipped level through the iris and ViewGameLoad, as the level select does, until play starts.
 		static void Play(int id)
 		{
 			TestGame.Boot();
 			Run("wait 3");
 			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewGameLoad>(DataController.instance.GetLevelForID(id)));
-			for (int i = 0; i < 900 && (Display == null || Display.state != GameDisplayState.Ready); i++) HostRunner.Frames(1);
+			WaitUntil(() => Display != null && Display.state == GameDisplayState.Ready);
 			Assert.Equal(id, Game.level.id);
 		}
 
@@ -42,15 +37,6 @@ namespace Causality.Tests
 		{
 			var pad = Display.directionPads[0].element;
 			return (DirectionState)Engine.currentTimeline.GetSlotAt(slot).GetStateForElement(pad);
-		}
-
-		// A point on the host's 1280x720 screen.
-		static string ScreenPoint(Camera camera, Vector3 world, float rescale = 1f)
-		{
-			var p = camera.WorldToScreenPoint(world) / rescale;
-			Assert.InRange(p.x, 0f, 1280f);
-			Assert.InRange(p.y, 0f, 720f);
-			return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		[Fact]
@@ -116,7 +102,7 @@ namespace Causality.Tests
 
 			// A click on the timeline bar takes the playhead to the slot under it.
 			var gui = Object.FindObjectOfType<OverlayGameGUI>();
-			Run("click " + ScreenPoint(gui.cameraGameGUI, gui.timeline.GetWorldPosForSlot(6)), "wait 1");
+			Run("click " + At(gui.cameraGameGUI.WorldToScreenPoint(gui.timeline.GetWorldPosForSlot(6))), "wait 1");
 			Assert.Equal(6f, Display.playhead);
 		}
 
@@ -137,7 +123,7 @@ namespace Causality.Tests
 			Assert.Equal(0, Engine.usedActions);
 
 			// A click on the pad turns it too.
-			Run("click " + ScreenPoint(Display.sceneComponents.cameraGame, pad.transform.position, VHSNoiseFX.rescale), "wait 1");
+			Run("click " + At(Display.sceneComponents.cameraGame.WorldToScreenPoint(pad.transform.position) / VHSNoiseFX.rescale), "wait 1");
 			Assert.Equal(Direction.Up, PadAt(1).direction);
 			Assert.Equal(1, Engine.usedActions);
 		}

@@ -1,10 +1,13 @@
+using System;
+using System.Globalization;
 using System.IO;
 using Causality.Host;
 using Causality.Model;
+using UnityEngine;
 
 namespace Causality.Tests
 {
-	/// <summary>Starts the first scene the way the host does, in a fresh save folder unless one is given.</summary>
+	/// <summary>Starts the first scene the way the host does, in a fresh save folder unless one is given, and drives it.</summary>
 	public static class TestGame
 	{
 		public static string NewSaveFolder()
@@ -16,11 +19,25 @@ namespace Causality.Tests
 		{
 			save = save ?? NewSaveFolder();
 			HostRunner.Start(save, false);
-			for (int i = 0; i < 600 && !BootstrapController.instance.IsDone; i++)
-			{
-				HostRunner.Frames(1);
-			}
+			WaitUntil(() => BootstrapController.instance.IsDone);
 			return save;
+		}
+
+		/// <summary>Steps frames until done holds, at most 15 seconds of game time.</summary>
+		public static void WaitUntil(Func<bool> done)
+		{
+			for (int i = 0; i < 900 && !done(); i++) HostRunner.Frames(1);
+		}
+
+		public static void Run(params string[] commands)
+		{
+			foreach (var c in commands) HostRunner.Run(c);
+		}
+
+		/// <summary>A screen point as host command arguments.</summary>
+		public static string At(Vector3 p)
+		{
+			return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

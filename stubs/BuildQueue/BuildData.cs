@@ -7,7 +7,7 @@ namespace BuildQueue
 	{
 		public string projectName;
 		public string projectBundleIndentifier;
-		public string bundleVersion = "1.0";
+		public string bundleVersion;
 		public int buildNumber;
 		public string lastBuildDate;
 

@@ -42,39 +42,16 @@ namespace DG.Tweening
 		internal Action capture;
 		internal Action<float> apply;
 
-		internal Tweener(float duration, object target) { this.duration = duration; this.target = target; }
-
+		// The game only kills without completing.
 		public void Kill(bool complete = false)
 		{
 			if (state == TweenState.Done) return;
-			if (complete)
-			{
-				if (state == TweenState.Waiting) capture();
-				Goto(duration * Math.Max(loops, 1));
-				onComplete?.Invoke();
-			}
 			state = TweenState.Done;
 			DOTween.tweens.Remove(this);
 			onKill?.Invoke();
 		}
 
-		internal bool Matches(object o) { return Equals(id, o) || ReferenceEquals(target, o); }
-
-		// Moves the tween to a time after its delay and applies the eased value there.
-		internal void Goto(float time)
-		{
-			elapsed = time;
-			float p = 1f;
-			if (duration > 0f)
-			{
-				int loop = (int)(time / duration);
-				p = time / duration - loop;
-				if (loops >= 0 && loop >= loops) { loop = loops - 1; p = 1f; }
-				if (loopType == LoopType.Yoyo && loop % 2 == 1) p = 1f - p;
-			}
-			apply(DOTween.Evaluate(ease, p));
-		}
-
+		// Runs the delay, then applies the eased value at the tween's time (looping, a Yoyo loop backwards).
 		internal void Step(float dt)
 		{
 			if (state == TweenState.Waiting)
@@ -85,7 +62,16 @@ namespace DG.Tweening
 				state = TweenState.Running;
 				capture();
 			}
-			Goto(elapsed + dt);
+			elapsed += dt;
+			float p = 1f;
+			if (duration > 0f)
+			{
+				int loop = (int)(elapsed / duration);
+				p = elapsed / duration - loop;
+				if (loops >= 0 && loop >= loops) { loop = loops - 1; p = 1f; }
+				if (loopType == LoopType.Yoyo && loop % 2 == 1) p = 1f - p;
+			}
+			apply(DOTween.Evaluate(ease, p));
 			onUpdate?.Invoke();
 			if (loops >= 0 && elapsed >= duration * loops)
 			{
@@ -98,61 +84,59 @@ namespace DG.Tweening
 	public static class DOTween
 	{
 		internal static readonly List<Tweener> tweens = new List<Tweener>();
-		static bool safeMode = true;
 
 		static DOTween() { EngineHost.AfterUpdate += Update; }
 
-		public static void Init(bool recycleAllByDefault, bool useSafeMode, LogBehaviour logBehaviour) { safeMode = useSafeMode; }
+		// The game turns safe mode on, which this stand-in always runs in.
+		public static void Init(bool recycleAllByDefault, bool useSafeMode, LogBehaviour logBehaviour) { }
 
 		public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
 		{
-			return Add(getter, setter, endValue, duration, null, (a, b, p) => a + (b - a) * p);
+			return Add(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
 		}
 
 		public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
 		{
-			return Add(getter, setter, endValue, duration, null, (a, b, p) => (int)Math.Round(a + (b - a) * p));
+			return Add(getter, setter, endValue, duration, (a, b, p) => (int)Math.Round(a + (b - a) * p));
 		}
 
 		public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
 		{
-			return Add(getter, setter, endValue, duration, null, (a, b, p) => a + (b - a) * p);
+			return Add(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
 		}
 
 		public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
 		{
-			return Add(getter, setter, endValue, duration, null, (a, b, p) => a + (b - a) * p);
+			return Add(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
 		}
 
 		public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
 		{
-			return Add(getter, setter, endValue, duration, null, (a, b, p) => a + (b - a) * p);
+			return Add(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
 		}
 
 		// Tweens only the alpha; the colour's other channels are read fresh each step.
 		public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration)
 		{
-			return Add(() => getter().a, a => { var c = getter(); c.a = a; setter(c); }, endValue, duration, null, (a, b, p) => a + (b - a) * p);
+			return To(() => getter().a, a => { var c = getter(); c.a = a; setter(c); }, endValue, duration);
 		}
 
-		// Kills every tween whose id or target is the given object; returns how many.
-		public static int Kill(object targetOrId, bool complete = false)
+		// Kills every tween whose id or target is the given object.
+		public static void Kill(object targetOrId, bool complete = false)
 		{
-			var found = tweens.FindAll(t => t.Matches(targetOrId));
-			foreach (var t in found) t.Kill(complete);
-			return found.Count;
+			foreach (var t in tweens.FindAll(t => Equals(t.id, targetOrId) || ReferenceEquals(t.target, targetOrId))) t.Kill();
 		}
 
-		internal static Tweener Add<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, object target, Func<T, T, float, T> lerp)
+		static Tweener Add<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
 		{
 			T from = default(T);
-			return Add(duration, target, () => from = getter(), p => setter(lerp(from, endValue, p)));
+			return Add(duration, () => from = getter(), p => setter(lerp(from, endValue, p)));
 		}
 
 		// capture reads the start value when the tween starts (after its delay); apply sets the value at an eased progress.
-		internal static Tweener Add(float duration, object target, Action capture, Action<float> apply)
+		internal static Tweener Add(float duration, Action capture, Action<float> apply)
 		{
-			var t = new Tweener(duration, target) { capture = capture, apply = apply };
+			var t = new Tweener { duration = duration, capture = capture, apply = apply };
 			tweens.Add(t);
 			return t;
 		}
@@ -165,9 +149,9 @@ namespace DG.Tweening
 			{
 				if (t.state == TweenState.Done) continue;
 				// Safe mode: a tween whose target is destroyed, or that throws, is killed instead of breaking the frame.
-				if (safeMode && (Gone(t.target) || Gone(t.id))) { t.Kill(); continue; }
+				if (Gone(t.target) || Gone(t.id)) { t.Kill(); continue; }
 				try { t.Step(Time.deltaTime); }
-				catch (Exception e) when (safeMode)
+				catch (Exception e)
 				{
 					Debug.LogWarning("DOTween: tween killed after an error: " + e.Message);
 					t.Kill();
@@ -211,18 +195,15 @@ namespace DG.Tweening
 
 	public static class ShortcutExtensions
 	{
-		static Tweener V3(Component c, DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 end, float duration)
-		{
-			return DOTween.Add(getter, setter, end, duration, c, (a, b, p) => a + (b - a) * p);
-		}
+		static Tweener On(Tweener tween, object target) { tween.target = target; return tween; }
 
-		public static Tweener DOMove(this Transform t, Vector3 endValue, float duration) { return V3(t, () => t.position, v => t.position = v, endValue, duration); }
-		public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration) { return V3(t, () => t.localPosition, v => t.localPosition = v, endValue, duration); }
-		public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) { return V3(t, () => t.localScale, v => t.localScale = v, endValue, duration); }
+		public static Tweener DOMove(this Transform t, Vector3 endValue, float duration) { return On(DOTween.To(() => t.position, v => t.position = v, endValue, duration), t); }
+		public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration) { return On(DOTween.To(() => t.localPosition, v => t.localPosition = v, endValue, duration), t); }
+		public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) { return On(DOTween.To(() => t.localScale, v => t.localScale = v, endValue, duration), t); }
 
 		public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration)
 		{
-			return DOTween.Add(() => t.localPosition.x, x => { var p = t.localPosition; p.x = x; t.localPosition = p; }, endValue, duration, t, (a, b, p) => a + (b - a) * p);
+			return On(DOTween.To(() => t.localPosition.x, x => { var p = t.localPosition; p.x = x; t.localPosition = p; }, endValue, duration), t);
 		}
 
 		// Fast turns each axis the short way round; LocalAxisAdd turns by the given angles about the local axes.
@@ -231,16 +212,16 @@ namespace DG.Tweening
 			Quaternion q = Quaternion.identity;
 			Vector3 e = Vector3.zero;
 			if (mode == RotateMode.LocalAxisAdd)
-				return DOTween.Add(duration, t, () => q = t.localRotation, p => t.localRotation = q * Quaternion.Euler(endValue * p));
-			return DOTween.Add(duration, t, () => e = t.localEulerAngles, p => t.localEulerAngles = new Vector3(
-				e.x + Mathf.DeltaAngle(e.x, endValue.x) * p, e.y + Mathf.DeltaAngle(e.y, endValue.y) * p, e.z + Mathf.DeltaAngle(e.z, endValue.z) * p));
+				return On(DOTween.Add(duration, () => q = t.localRotation, p => t.localRotation = q * Quaternion.Euler(endValue * p)), t);
+			return On(DOTween.Add(duration, () => e = t.localEulerAngles, p => t.localEulerAngles = new Vector3(
+				e.x + Mathf.DeltaAngle(e.x, endValue.x) * p, e.y + Mathf.DeltaAngle(e.y, endValue.y) * p, e.z + Mathf.DeltaAngle(e.z, endValue.z) * p)), t);
 		}
 
 		public static Tweener DOOrthoSize(this Camera c, float endValue, float duration)
 		{
-			return DOTween.Add(() => c.orthographicSize, v => c.orthographicSize = v, endValue, duration, c, (a, b, p) => a + (b - a) * p);
+			return On(DOTween.To(() => c.orthographicSize, v => c.orthographicSize = v, endValue, duration), c);
 		}
 
-		public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
+		public static void DOKill(this Component target, bool complete = false) { DOTween.Kill(target, complete); }
 	}
 }

@@ -78,7 +78,7 @@ public class GoogleUniversalAnalytics
 
 	public void closeOfflineCacheFile()
 	{
-		if (_writer != null) _writer.Dispose();
+		_writer?.Dispose();
 		_writer = null;
 	}
 

@@ -18,15 +18,11 @@ namespace InControl
 		internal static void Update()
 		{
 			_tick++;
-			foreach (var manager in _deviceManagers.ToArray()) manager.Update(_tick, Time.deltaTime);
+			foreach (var manager in _deviceManagers) manager.Update(_tick, Time.deltaTime);
 			var delta = Input.mousePosition - _lastMouse;
 			_lastMouse = Input.mousePosition;
 			_sets.RemoveAll(r => !r.TryGetTarget(out _));
-			foreach (var r in _sets.ToArray())
-			{
-				PlayerActionSet set;
-				if (r.TryGetTarget(out set)) set.Update(delta);
-			}
+			foreach (var r in _sets) if (r.TryGetTarget(out var set)) set.Update(delta);
 		}
 
 		public static void AttachDevice(InputDevice device) { if (!_devices.Contains(device)) _devices.Add(device); }
@@ -61,9 +57,7 @@ namespace InControl
 	// An Xbox One pad slot; no pad is ever connected here.
 	public class XboxOneInputDevice : InputDevice
 	{
-		public uint JoystickId { get; private set; }
-
-		public XboxOneInputDevice(uint joystickId) { JoystickId = joystickId; }
+		public XboxOneInputDevice(uint joystickId) { }
 
 		public bool IsConnected { get { return false; } }
 	}

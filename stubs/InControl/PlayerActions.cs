@@ -29,7 +29,7 @@ namespace InControl
 
 		protected PlayerAction CreatePlayerAction(string name)
 		{
-			var action = new PlayerAction(name);
+			var action = new PlayerAction();
 			_actions.Add(action);
 			return action;
 		}
@@ -74,13 +74,10 @@ namespace InControl
 
 		readonly List<Binding> _bindings = new List<Binding>();
 
-		public string Name { get; private set; }
-
-		internal PlayerAction(string name) { Name = name; }
-
 		public void AddDefaultBinding(Key key) { _bindings.Add(new Binding { type = BindingSourceType.KeyBindingSource, key = key }); }
 		public void AddDefaultBinding(Mouse control) { _bindings.Add(new Binding { type = BindingSourceType.MouseBindingSource, mouse = control }); }
-		public void AddDefaultBinding(InputControlType control) { _bindings.Add(new Binding { type = BindingSourceType.DeviceBindingSource }); }
+		// A pad control never reads anything here (no pad is connected), so it never gives the action a value.
+		public void AddDefaultBinding(InputControlType control) { }
 
 		// Takes the strongest binding's value; returns the kind of binding that gave it, or None.
 		internal BindingSourceType Update(Vector3 mouseDelta)
@@ -89,8 +86,7 @@ namespace InControl
 			var source = BindingSourceType.None;
 			foreach (var b in _bindings)
 			{
-				float v = b.type == BindingSourceType.KeyBindingSource ? (Input.GetKey(KeyCodeOf(b.key)) ? 1f : 0f)
-					: b.type == BindingSourceType.MouseBindingSource ? MouseValue(b.mouse, mouseDelta) : 0f;
+				float v = b.type == BindingSourceType.KeyBindingSource ? (Input.GetKey(KeyCodeOf(b.key)) ? 1f : 0f) : MouseValue(b.mouse, mouseDelta);
 				if (v > value) { value = v; source = b.type; }
 			}
 			Set(value);

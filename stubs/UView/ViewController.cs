@@ -20,7 +20,7 @@ namespace UView
 	/// </summary>
 	public class ViewController : MonoBehaviour
 	{
-		public const string kViewsPath = "Views/";
+		const string kViewsPath = "Views/";
 
 		public string startLocation;
 
@@ -36,7 +36,7 @@ namespace UView
 		protected void Start()
 		{
 			if (string.IsNullOrEmpty(startLocation)) return;
-			var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(startLocation)).FirstOrDefault(t => t != null);
+			var type = Runtime.FindType(startLocation);
 			if (type == null) Debug.LogError("ViewController: unknown start location " + startLocation);
 			else ChangeLocation(type, null);
 		}

@@ -5,12 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum WrapMode { Default = 0, Clamp = 1 }
 
 	public struct Keyframe
 	{
-		public float time, value, inTangent, outTangent;
-		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
+		public float time, value;
+		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
 	[Serializable]
@@ -29,35 +29,27 @@ namespace UnityEngine
 		{
 			int n = keys.Length;
 			if (n == 0) return 0f;
-			float t0 = keys[0].time, t1 = keys[n - 1].time, span = t1 - t0;
-			if (span > 0 && (t < t0 || t > t1))
-			{
-				var mode = t < t0 ? preWrapMode : postWrapMode;
-				if (mode == WrapMode.Loop) t = t0 + Mathf.Repeat(t - t0, span);
-				else if (mode == WrapMode.PingPong) { float r = Mathf.Repeat(t - t0, span * 2); t = t0 + (r > span ? span * 2 - r : r); }
-			}
-			if (t <= t0) return keys[0].value;
-			if (t >= t1) return keys[n - 1].value;
+			// Outside the keys the end values hold (Clamp); every key is flat.
+			if (t <= keys[0].time) return keys[0].value;
+			if (t >= keys[n - 1].time) return keys[n - 1].value;
 			int i = 1;
 			while (keys[i].time < t) i++;
 			Keyframe a = keys[i - 1], b = keys[i];
-			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
-			float dt = b.time - a.time, s = (t - a.time) / dt, s2 = s * s, s3 = s2 * s;
-			// Cubic Hermite between the two keys.
-			return (2 * s3 - 3 * s2 + 1) * a.value + (s3 - 2 * s2 + s) * dt * a.outTangent + (-2 * s3 + 3 * s2) * b.value + (s3 - s2) * dt * b.inTangent;
+			float s = (t - a.time) / (b.time - a.time);
+			// Cubic Hermite between the two keys, with zero tangents.
+			return a.value + (b.value - a.value) * s * s * (3 - 2 * s);
 		}
 	}
 
 	public class AnimationClip : Object
 	{
-		[SerializeField] float m_Length;
 		internal struct Binding { public string path, property; public AnimationCurve curve; }
 		// Replaced, never changed in place, so an Instantiate'd copy does not share edits.
 		internal List<Binding> curves = new List<Binding>();
 
 		public float length
 		{
-			get { float l = m_Length; foreach (var b in curves) if (b.curve.keys.Length > 0) l = Mathf.Max(l, b.curve.keys[b.curve.keys.Length - 1].time); return l; }
+			get { float l = 0; foreach (var b in curves) if (b.curve.keys.Length > 0) l = Mathf.Max(l, b.curve.keys[b.curve.keys.Length - 1].time); return l; }
 		}
 
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
@@ -84,9 +76,9 @@ namespace UnityEngine
 				{
 					float dot = 0;
 					for (int k = 0; k < 4; k++) dot += nc[k][j].value * nc[k][j - 1].value;
-					if (dot < 0) for (int k = 0; k < 4; k++) { nc[k][j].value = -nc[k][j].value; nc[k][j].inTangent = -nc[k][j].inTangent; nc[k][j].outTangent = -nc[k][j].outTangent; }
+					if (dot < 0) for (int k = 0; k < 4; k++) nc[k][j].value = -nc[k][j].value;
 				}
-				for (int k = 0; k < 4; k++) l[at[k]] = new Binding { path = path, property = l[at[k]].property, curve = new AnimationCurve(nc[k]) { preWrapMode = c[k].preWrapMode, postWrapMode = c[k].postWrapMode } };
+				for (int k = 0; k < 4; k++) l[at[k]] = new Binding { path = path, property = l[at[k]].property, curve = new AnimationCurve(nc[k]) };
 			}
 			curves = l;
 		}

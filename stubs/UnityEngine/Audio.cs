@@ -1,4 +1,4 @@
-// Stands in for Unity's audio (AudioSource, AudioClip, AudioSettings, UnityEngine.Audio.AudioMixer/AudioMixerGroup): holders that keep their settings and record what is played; no sound is heard.
+// Stands in for Unity's audio (AudioSource, AudioClip, AudioSettings, UnityEngine.Audio.AudioMixer/AudioMixerGroup): holders that keep their settings; a source records what it plays; no sound is heard.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -30,13 +30,12 @@ namespace UnityEngine
 		public float volume = 1f, pitch = 1f;
 		public bool loop, playOnAwake = true;
 		public AudioMixerGroup outputAudioMixerGroup;
-		// Every clip this source was asked to play, in order.
-		public readonly List<AudioClip> played = new List<AudioClip>();
-		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = clip != null; if (clip != null) played.Add(clip); }
-		public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) played.Add(c); }
-		public void Stop() { isPlaying = false; }
+		public readonly List<AudioClip> played = new List<AudioClip>();
+
+		public void Play() { played.Add(clip); }
+		public void PlayOneShot(AudioClip c, float volumeScale) { played.Add(c); }
+		public void Stop() { }
 	}
 
 	public static class AudioSettings

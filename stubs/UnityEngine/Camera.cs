@@ -13,7 +13,6 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public float depth;
-		public Rect rect = new Rect(0, 0, 1, 1);
 		public RenderTexture targetTexture { get; set; }
 
 		// The enabled camera tagged MainCamera, else the first enabled one.
@@ -25,35 +24,23 @@ namespace UnityEngine
 				foreach (var c in FindObjectsOfType<Camera>())
 				{
 					if (!c.enabled) continue;
-					if (c.CompareTag("MainCamera")) return c;
+					if (c.gameObject.tag == "MainCamera") return c;
 					if (first == null) first = c;
 				}
 				return first;
 			}
 		}
 
-		Rect pixelRect
-		{
-			get
-			{
-				if (targetTexture != null) return new Rect(0, 0, targetTexture.width, targetTexture.height);
-				return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
-			}
-		}
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
-		float aspect { get { var r = pixelRect; return r.height > 0 ? r.width / r.height : 1f; } }
+		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
+		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+		float aspect { get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; } }
 		// Half the view's height at the given distance in front of the camera.
 		float HalfHeight(float distance) { return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2); }
 
 		public Matrix4x4 cameraToWorldMatrix
 		{
-			get
-			{
-				var m = Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
-				m.m02 = -m.m02; m.m12 = -m.m12; m.m22 = -m.m22;
-				return m;
-			}
+			// The camera looks down its -z.
+			get { return Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1, 1, -1)); }
 		}
 		public Matrix4x4 worldToCameraMatrix { get { return cameraToWorldMatrix.inverse; } }
 		public Matrix4x4 projectionMatrix
@@ -69,16 +56,14 @@ namespace UnityEngine
 		{
 			Vector3 v = worldToCameraMatrix.MultiplyPoint3x4(position);
 			float d = -v.z, h = HalfHeight(d), w = h * aspect;
-			var r = pixelRect;
-			return new Vector3(r.x + (v.x / w + 1) / 2 * r.width, r.y + (v.y / h + 1) / 2 * r.height, d);
+			return new Vector3((v.x / w + 1) / 2 * pixelWidth, (v.y / h + 1) / 2 * pixelHeight, d);
 		}
 
 		// z is the distance in front of the camera.
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			var r = pixelRect;
 			float d = position.z, h = HalfHeight(d), w = h * aspect;
-			var v = new Vector3(((position.x - r.x) / r.width * 2 - 1) * w, ((position.y - r.y) / r.height * 2 - 1) * h, -d);
+			var v = new Vector3((position.x / pixelWidth * 2 - 1) * w, (position.y / pixelHeight * 2 - 1) * h, -d);
 			return cameraToWorldMatrix.MultiplyPoint3x4(v);
 		}
 

@@ -23,7 +23,7 @@ namespace UnityEngine
 			Screen.Reset();
 		}
 
-		public static void LoadScene(string name) { SceneManager.LoadScene(name, LoadSceneMode.Single); SceneManager.RunPending(); }
+		public static void LoadScene(string name) { SceneManager.Load(name, LoadSceneMode.Single, null); }
 
 		public static void Step(float dt)
 		{

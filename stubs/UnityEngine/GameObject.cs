@@ -30,15 +30,12 @@ namespace UnityEngine
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && (tr.parentRef == null || tr.parentRef.gameObject.activeInHierarchy); } }
 		internal bool IsTemplate { get { return tr.root.gameObject.isTemplate; } }
-		public Scene scene { get { return transform.root.gameObject.sceneRef; } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value) { Runtime.SetActive(this, value); }
 
 		internal void Attach(Component c) { c.go = this; components.Add(c); }
 
-		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(Type type) { return Runtime.AddComponent(this, type); }
+		public T AddComponent<T>() where T : Component { return (T)Runtime.AddComponent(this, typeof(T)); }
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type)

@@ -15,8 +15,6 @@ namespace UnityEngine
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).magnitude < 1e-5f; }
-		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Vector2 v && x == v.x && y == v.y; }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
@@ -35,7 +33,6 @@ namespace UnityEngine
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
 		public static Vector3 right { get { return new Vector3(1, 0, 0); } }
 		public float magnitude { get { return Mathf.Sqrt(x * x + y * y + z * z); } }
-		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
@@ -84,13 +81,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				var m = Matrix4x4.Rotate(this);
-				float sx = Mathf.Clamp(-m.m12, -1, 1), ex = (float)Math.Asin(sx), ey, ez;
-				if (Mathf.Abs(sx) < 0.99999f) { ey = Mathf.Atan2(m.m02, m.m22); ez = Mathf.Atan2(m.m10, m.m11); }
-				else { ey = Mathf.Atan2(-m.m20, m.m00); ez = 0; }
+				var m = Matrix4x4.Rotate(this).n; // m.M<c><r> is row r, column c (1-based)
+				float sx = Mathf.Clamp(-m.M32, -1, 1), ex = (float)Math.Asin(sx), ey, ez;
+				if (Mathf.Abs(sx) < 0.99999f) { ey = Mathf.Atan2(m.M31, m.M33); ez = Mathf.Atan2(m.M12, m.M22); }
+				else { ey = Mathf.Atan2(-m.M13, m.M11); ez = 0; }
 				return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
 			}
-			set { this = Euler(value); }
 		}
 		static float Wrap(float rad) { float d = rad * Mathf.Rad2Deg % 360f; return d < 0 ? d + 360f : d; }
 
@@ -128,124 +124,49 @@ namespace UnityEngine
 			var t = 2f * Vector3.Cross(u, v);
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
-		public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
-		public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w; }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
-	// Column vectors; m<row><col>.
+	// Column vectors, as in Unity; held as a System.Numerics matrix, which uses row vectors (so it holds the transpose).
 	public struct Matrix4x4
 	{
-		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+		internal System.Numerics.Matrix4x4 n;
+		Matrix4x4(System.Numerics.Matrix4x4 n) { this.n = n; }
 
-		public float this[int row, int col]
-		{
-			get
-			{
-				switch (row + col * 4)
-				{
-					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
-					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
-					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
-					case 12: return m03; case 13: return m13; case 14: return m23; default: return m33;
-				}
-			}
-			set
-			{
-				switch (row + col * 4)
-				{
-					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
-					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
-					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
-					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; default: m33 = value; break;
-				}
-			}
-		}
-
-		public static Matrix4x4 identity { get { var m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1; return m; } }
-
-		public static Matrix4x4 Rotate(Quaternion q)
-		{
-			float x = q.x, y = q.y, z = q.z, w = q.w;
-			var m = identity;
-			m.m00 = 1 - 2 * (y * y + z * z); m.m01 = 2 * (x * y - z * w); m.m02 = 2 * (x * z + y * w);
-			m.m10 = 2 * (x * y + z * w); m.m11 = 1 - 2 * (x * x + z * z); m.m12 = 2 * (y * z - x * w);
-			m.m20 = 2 * (x * z - y * w); m.m21 = 2 * (y * z + x * w); m.m22 = 1 - 2 * (x * x + y * y);
-			return m;
-		}
-
+		public static Matrix4x4 identity { get { return new Matrix4x4(System.Numerics.Matrix4x4.Identity); } }
+		public static Matrix4x4 Rotate(Quaternion q) { return new Matrix4x4(System.Numerics.Matrix4x4.CreateFromQuaternion(new System.Numerics.Quaternion(q.x, q.y, q.z, q.w))); }
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
-			var m = Rotate(q);
-			for (int r = 0; r < 3; r++) { m[r, 0] *= s.x; m[r, 1] *= s.y; m[r, 2] *= s.z; }
-			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
-			return m;
+			return new Matrix4x4(System.Numerics.Matrix4x4.CreateScale(s.x, s.y, s.z) * Rotate(q).n * System.Numerics.Matrix4x4.CreateTranslation(pos.x, pos.y, pos.z));
 		}
 
+		// OpenGL-style clip space (z in -1..1), as Unity reports it.
 		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float near, float far)
 		{
-			var m = identity;
-			m.m00 = 2 / (right - left); m.m11 = 2 / (top - bottom); m.m22 = -2 / (far - near);
-			m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(far + near) / (far - near);
-			return m;
+			return new Matrix4x4(new System.Numerics.Matrix4x4(2 / (right - left), 0, 0, 0, 0, 2 / (top - bottom), 0, 0, 0, 0, -2 / (far - near), 0,
+				-(right + left) / (right - left), -(top + bottom) / (top - bottom), -(far + near) / (far - near), 1));
 		}
-
 		public static Matrix4x4 Perspective(float fov, float aspect, float near, float far)
 		{
 			float f = 1 / Mathf.Tan(fov * Mathf.Deg2Rad / 2);
-			var m = new Matrix4x4();
-			m.m00 = f / aspect; m.m11 = f; m.m22 = (far + near) / (near - far); m.m23 = 2 * far * near / (near - far); m.m32 = -1;
-			return m;
+			return new Matrix4x4(new System.Numerics.Matrix4x4(f / aspect, 0, 0, 0, 0, f, 0, 0, 0, 0, (far + near) / (near - far), -1, 0, 0, 2 * far * near / (near - far), 0));
 		}
 
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				// Gauss-Jordan elimination with partial pivoting.
-				var a = this; var r = identity;
-				for (int c = 0; c < 4; c++)
-				{
-					int p = c;
-					for (int i = c + 1; i < 4; i++) if (Math.Abs(a[i, c]) > Math.Abs(a[p, c])) p = i;
-					if (Math.Abs(a[p, c]) < 1e-12f) return new Matrix4x4();
-					for (int j = 0; j < 4; j++) { float t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t; t = r[c, j]; r[c, j] = r[p, j]; r[p, j] = t; }
-					float d = a[c, c];
-					for (int j = 0; j < 4; j++) { a[c, j] /= d; r[c, j] /= d; }
-					for (int i = 0; i < 4; i++)
-					{
-						if (i == c) continue;
-						float f = a[i, c];
-						for (int j = 0; j < 4; j++) { a[i, j] -= f * a[c, j]; r[i, j] -= f * r[c, j]; }
-					}
-				}
-				return r;
-			}
-		}
+		// A singular matrix gives all zeros.
+		public Matrix4x4 inverse { get { return System.Numerics.Matrix4x4.Invert(n, out var r) ? new Matrix4x4(r) : new Matrix4x4(); } }
 
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector4 o = this * new Vector4(v.x, v.y, v.z, 1);
-			return new Vector3(o.x / o.w, o.y / o.w, o.z / o.w);
-		}
+		public Vector3 MultiplyPoint(Vector3 v) { Vector4 o = this * new Vector4(v.x, v.y, v.z, 1); return new Vector3(o.x / o.w, o.y / o.w, o.z / o.w); }
 		public Vector3 MultiplyPoint3x4(Vector3 v) { return this * new Vector4(v.x, v.y, v.z, 1); }
 		public Vector3 MultiplyVector(Vector3 v) { return this * new Vector4(v.x, v.y, v.z, 0); }
 
 		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
 		{
-			return new Vector4(m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w, m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w, m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+			var o = System.Numerics.Vector4.Transform(new System.Numerics.Vector4(v.x, v.y, v.z, v.w), m.n);
+			return new Vector4(o.X, o.Y, o.Z, o.W);
 		}
-		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-		{
-			var m = new Matrix4x4();
-			for (int r = 0; r < 4; r++)
-				for (int c = 0; c < 4; c++)
-					m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-			return m;
-		}
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) { return new Matrix4x4(b.n * a.n); }
 	}
 
 	public struct Color
@@ -383,7 +304,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random rng = new System.Random();
-		public static void InitState(int seed) { rng = new System.Random(seed); }
 		public static float Range(float min, float max) { return min + (max - min) * (float)rng.NextDouble(); }
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 	}

@@ -30,11 +30,10 @@ namespace UnityEngine
 		Particle[] particles = new Particle[0];
 
 		public MainModule main { get { return new MainModule(this); } }
-		public bool isPlaying { get; private set; }
 
-		public void Play(bool withChildren) { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
+		public void Play(bool withChildren) { }
+		public void Stop() { }
+		public void Pause() { }
 		public void Clear() { particles = new Particle[0]; }
 
 		public void SetParticles(Particle[] source, int size)

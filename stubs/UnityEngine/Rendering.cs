@@ -4,17 +4,17 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-	public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 4 }
-	public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+	public enum ShadowCastingMode { Off }
+	public enum LightProbeUsage { Off }
+	public enum ReflectionProbeUsage { Off }
 }
 
 namespace UnityEngine
 {
-	public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum MotionVectorGenerationMode { ForceNoMotion }
+	public enum MeshTopology { Triangles, Lines, LineStrip }
+	public enum FilterMode { Bilinear }
+	public enum TextureWrapMode { Repeat }
 
 	public class Renderer : Component
 	{
@@ -32,11 +32,11 @@ namespace UnityEngine
 		}
 		public int sortingLayerID;
 		public int sortingOrder;
-		public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-		public bool receiveShadows = true;
-		public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
-		public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
-		public MotionVectorGenerationMode motionVectorGenerationMode = MotionVectorGenerationMode.Object;
+		public ShadowCastingMode shadowCastingMode;
+		public bool receiveShadows;
+		public LightProbeUsage lightProbeUsage;
+		public ReflectionProbeUsage reflectionProbeUsage;
+		public MotionVectorGenerationMode motionVectorGenerationMode;
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -61,15 +61,14 @@ namespace UnityEngine
 		public Vector2[] uv2 = new Vector2[0];
 		public Color32[] colors32 = new Color32[0];
 		readonly List<int[]> indices = new List<int[]> { new int[0] };
-		readonly List<MeshTopology> topologies = new List<MeshTopology> { MeshTopology.Triangles };
 
 		public int subMeshCount
 		{
 			get { return indices.Count; }
-			set { while (indices.Count < value) { indices.Add(new int[0]); topologies.Add(MeshTopology.Triangles); } if (value > 0) { indices.RemoveRange(value, indices.Count - value); topologies.RemoveRange(value, topologies.Count - value); } }
+			set { while (indices.Count < value) indices.Add(new int[0]); if (value > 0) indices.RemoveRange(value, indices.Count - value); }
 		}
-		public int[] triangles { get { return indices[0]; } set { subMeshCount = 1; indices[0] = value ?? new int[0]; topologies[0] = MeshTopology.Triangles; } }
-		public void SetIndices(int[] ind, MeshTopology topology, int submesh) { indices[submesh] = ind; topologies[submesh] = topology; }
+		public int[] triangles { get { return indices[0]; } set { subMeshCount = 1; indices[0] = value ?? new int[0]; } }
+		public void SetIndices(int[] ind, MeshTopology topology, int submesh) { indices[submesh] = ind; }
 		public void Clear(bool keepVertexLayout)
 		{
 			vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; colors32 = new Color32[0];
@@ -81,10 +80,9 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly Dictionary<int, object> props = new Dictionary<int, object>();
-		public Shader shader;
 		internal Renderer owner;
 		public Material() { }
-		public Material(Material source) { name = source.name; shader = source.shader; props = new Dictionary<int, object>(source.props); }
+		public Material(Material source) { name = source.name; props = new Dictionary<int, object>(source.props); }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return Get<Texture>("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -123,7 +121,7 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		public int width, height;
-		public FilterMode filterMode = FilterMode.Bilinear;
+		public FilterMode filterMode;
 		public TextureWrapMode wrapMode;
 	}
 

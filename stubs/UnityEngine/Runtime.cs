@@ -246,29 +246,22 @@ namespace UnityEngine
 
 		// ---- the frame
 
-		internal static bool inFrame;
-
 		internal static void Frame()
 		{
-			inFrame = true;
-			try
-			{
-				FlushDestroys();
-				EngineHost.RaiseBeforeUpdate();
-				foreach (var mb in Behaviours())
-					if (!mb.started && mb.live && !mb.destroyed) { mb.started = true; Messages.Send(mb, "Start", null); }
-				foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "Update", null);
-				FlushDestroys();
-				Invokes.Run();
-				Coroutines.Run(Coroutines.Phase.Update);
-				FlushDestroys();
-				foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "LateUpdate", null);
-				EngineHost.RaiseAfterUpdate();
-				FlushDestroys();
-				Coroutines.Run(Coroutines.Phase.EndOfFrame);
-				FlushDestroys();
-			}
-			finally { inFrame = false; }
+			FlushDestroys();
+			EngineHost.RaiseBeforeUpdate();
+			foreach (var mb in Behaviours())
+				if (!mb.started && mb.live && !mb.destroyed) { mb.started = true; Messages.Send(mb, "Start", null); }
+			foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "Update", null);
+			FlushDestroys();
+			Invokes.Run();
+			Coroutines.Run(Coroutines.Phase.Update);
+			FlushDestroys();
+			foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "LateUpdate", null);
+			EngineHost.RaiseAfterUpdate();
+			FlushDestroys();
+			Coroutines.Run(Coroutines.Phase.EndOfFrame);
+			FlushDestroys();
 			SceneManager.RunPending();
 		}
 

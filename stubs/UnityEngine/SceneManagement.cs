@@ -45,17 +45,9 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Reset() { loaded.Clear(); queue.Clear(); Runtime.activeScene = default(Scene); }
 
-		public static Scene GetActiveScene() { return Runtime.activeScene; }
 		public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; Runtime.activeScene = scene; return true; }
 		public static Scene GetSceneByName(string name) { return loaded.FirstOrDefault(s => s.name == name); }
 
-		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
-		public static void LoadScene(string name, LoadSceneMode mode)
-		{
-			if (Runtime.inFrame) queue.Add(() => Load(name, mode, null)); else Load(name, mode, null);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(name, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
 		{
 			var op = new AsyncOperation();
@@ -69,7 +61,6 @@ namespace UnityEngine.SceneManagement
 			queue.Add(() => { Unload(GetSceneByName(name)); op.Complete(); });
 			return op;
 		}
-		public static AsyncOperation UnloadSceneAsync(Scene scene) { return UnloadSceneAsync(scene.name); }
 
 		// Runs the loads and unloads asked for during the frame, as Unity does before the next one.
 		internal static void RunPending()
@@ -91,7 +82,7 @@ namespace UnityEngine.SceneManagement
 			Debug.Log("Scene unloaded: " + scene.name);
 		}
 
-		static void Load(string name, LoadSceneMode mode, AsyncOperation op)
+		internal static void Load(string name, LoadSceneMode mode, AsyncOperation op)
 		{
 			if (mode == LoadSceneMode.Single)
 			{

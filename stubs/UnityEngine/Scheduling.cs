@@ -58,7 +58,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal string method;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
@@ -83,7 +82,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = mb, root = routine, method = method };
+			var co = new Coroutine { owner = mb, method = method };
 			co.stack.Push(routine);
 			running.Add(co);
 			Advance(co);
@@ -148,7 +147,7 @@ namespace UnityEngine
 		internal static void Stop(MonoBehaviour mb, object which)
 		{
 			foreach (var co in running.ToArray())
-				if (co.owner == mb && (co == which || co.root == which || (which is string s && co.method == s))) Finish(co);
+				if (co.owner == mb && (co == which || (which is string s && co.method == s))) Finish(co);
 		}
 
 		internal static void StopAll(MonoBehaviour mb)
@@ -182,20 +181,9 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		internal static float unscaledTime;
-		public static float unscaledDeltaTime { get; internal set; }
-		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
 
-		internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; timeScale = 1f; frameCount = 0; }
-		internal static void Advance(float dt)
-		{
-			frameCount++;
-			unscaledDeltaTime = dt;
-			unscaledTime += dt;
-			deltaTime = dt * timeScale;
-			time += deltaTime;
-		}
+		internal static void Reset() { time = deltaTime = 0f; frameCount = 0; }
+		internal static void Advance(float dt) { frameCount++; deltaTime = dt; time += dt; }
 	}
 }

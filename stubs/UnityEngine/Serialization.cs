@@ -38,6 +38,13 @@ namespace UnityEngine
 			return Fields(type).FirstOrDefault(f => f.Name == name);
 		}
 
+		// Like Unity's serializer, a class with no parameterless constructor is made without running one.
+		internal static object New(Type t)
+		{
+			return t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+		}
+
 		// ---- Instantiate
 
 		internal static Object Clone(Object original, Transform parent)
@@ -47,9 +54,8 @@ namespace UnityEngine
 			var srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null)
 			{
-				var copy = original is ScriptableObject ? Runtime.CreateAsset(original.GetType()) : (Object)Activator.CreateInstance(original.GetType(), true);
+				var copy = Placeholders.Blank(original.GetType(), original.name + "(Clone)");
 				CopyFields(original, copy, map);
-				copy.name = original.name + "(Clone)";
 				return copy;
 			}
 			var pairs = new List<KeyValuePair<Component, Component>>();
@@ -123,8 +129,7 @@ namespace UnityEngine
 				return nd;
 			}
 			if (!t.IsDefined(typeof(SerializableAttribute), false) && !Runtime.IsEngineType(t)) return v;
-			var n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-				? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+			var n = New(t);
 			foreach (var f in Fields(t)) f.SetValue(n, CopyValue(f.GetValue(v), map, depth + 1));
 			return n;
 		}
@@ -162,8 +167,7 @@ namespace UnityEngine
 
 		internal static Object LoadAsset(JObject file, Type type, string name)
 		{
-			var a = typeof(ScriptableObject).IsAssignableFrom(type) ? Runtime.CreateAsset(type) : (Object)Activator.CreateInstance(type, true);
-			a.name = name;
+			var a = Placeholders.Blank(type, name);
 			var l = new Loader(true);
 			l.pending.Add(new KeyValuePair<object, JObject>(a, file));
 			l.Finish();
@@ -248,9 +252,7 @@ namespace UnityEngine
 			if (t.IsEnum && tok.Type == JTokenType.String) return Enum.Parse(t, (string)tok);
 			if (tok is JObject jo && !t.IsPrimitive && t != typeof(string))
 			{
-				// Like Unity's serializer, a class with no parameterless constructor is made without running one.
-				var n = t.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null || t.IsValueType
-					? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+				var n = Serial.New(t);
 				SetFields(n, jo);
 				return n;
 			}
@@ -264,10 +266,9 @@ namespace UnityEngine
 			var names = s.Substring(1).Split('/');
 			var g = roots.FirstOrDefault(r => r.name == names[0]);
 			for (int i = 1; i < names.Length && g != null; i++)
-				g = g.transform.children.Select(c => c.gameObject).FirstOrDefault(c => c.name == names[i]);
+				g = g.transform.Child(names[i])?.gameObject;
 			if (g == null) { Debug.LogError("No object " + s); return null; }
-			if (t == typeof(GameObject)) return g;
-			if (t == typeof(Object)) return g;
+			if (t == typeof(GameObject) || t == typeof(Object)) return g;
 			return g.components.FirstOrDefault(c => t.IsInstanceOfType(c));
 		}
 	}
@@ -333,9 +334,7 @@ namespace UnityEngine
 			foreach (var part in path.Split('/'))
 			{
 				if (part.Length == 0) continue;
-				Transform next = null;
-				foreach (var c in t.children) if (c.gameObject.name == part && !c.destroyed) { next = c; break; }
-				t = next ?? NewChild(t, part).transform;
+				t = t.Child(part) ?? NewChild(t, part).transform;
 			}
 			return t;
 		}

@@ -57,14 +57,13 @@ namespace UnityEngine
 		public void LookAt(Transform target)
 		{
 			var dir = target.position - position;
-			if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, Vector3.up);
+			if (dir.magnitude > 0f) rotation = Quaternion.LookRotation(dir, Vector3.up);
 		}
 
 		public Transform parent { get { return parentRef; } set { SetParent(value, true); } }
 		public Transform root { get { var t = this; while (t.parentRef != null) t = t.parentRef; return t; } }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) { Runtime.SetParent(this, p, worldPositionStays); }
 
 		// Called by Runtime.SetParent after the hierarchy link changed, to keep the world pose when asked.
@@ -87,13 +86,12 @@ namespace UnityEngine
 			foreach (var part in path.Split('/'))
 			{
 				if (part.Length == 0) continue;
-				Transform next = null;
-				foreach (var c in t.children) if (c.gameObject.name == part && !c.destroyed) { next = c; break; }
-				if (next == null) return Placeholders.MissingChild(this, path);
-				t = next;
+				t = t.Child(part);
+				if (t == null) return Placeholders.MissingChild(this, path);
 			}
 			return t;
 		}
 		public Transform FindChild(string path) { return Find(path); }
+		internal Transform Child(string name) { return children.Find(c => c.gameObject.name == name && !c.destroyed); }
 	}
 }

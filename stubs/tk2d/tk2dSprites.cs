@@ -36,10 +36,7 @@ public class tk2dTextMesh : MonoBehaviour
 }
 
 [Serializable]
-public class tk2dSpriteAnimationFrame
-{
-	public int spriteId;
-}
+public class tk2dSpriteAnimationFrame { }
 
 [Serializable]
 public class tk2dSpriteAnimationClip

@@ -107,7 +107,7 @@ namespace Causality.Game.Display
 			int r = r2 - r1;
 
 			// Only straight moves along one axis have a direction; diagonals give NotSet. Equal
-			// points fall through and give South.
+			// points fall through and give Down.
 			if(c != 0 && r != 0)
 			{
 				return Direction.NotSet;

@@ -37,10 +37,7 @@ namespace Causality.Model.Data
 
 		public void CompleteLevel(int levelID)
 		{
-			if (!completed.Contains(levelID))
-			{
-				completed.Add(levelID);
-			}
+			completed.Add(levelID);
 		}
 
 		public void Reset()

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using System;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Causality.Game.Display.Tools
 {
