@@ -34,7 +34,7 @@ namespace Causality.Host
 			Frames((int)Math.Round(seconds / FrameTime));
 		}
 
-		/// <summary>Runs one command line; false once the command is quit.</summary>
+		/// <summary>Runs one command line; false once the command is quit or the game has quit.</summary>
 		public static bool Run(string command)
 		{
 			var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -46,7 +46,7 @@ namespace Causality.Host
 					return false;
 				case "wait":
 					Wait(Number(arg));
-					return true;
+					return !EngineHost.HasQuit;
 				case "hold":
 					var hold = arg.Split(' ');
 					var held = Enum.Parse<KeyCode>(hold[0], true);
@@ -77,7 +77,7 @@ namespace Causality.Host
 					break;
 			}
 			Wait(CommandGap);
-			return true;
+			return !EngineHost.HasQuit;
 		}
 
 		static float Number(string s) { return float.Parse(s.Trim(), CultureInfo.InvariantCulture); }

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Causality.Host;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.View;
@@ -172,7 +175,7 @@ namespace Causality.Tests
 		[Fact]
 		public void VideoSettingsAreKeptOnOkAndRevertedOnCancelOrTimeout()
 		{
-			BootToLevelSelect();
+			string save = BootToLevelSelect();
 			OpenFromMenu(3);
 			Run("UpArrow", "UpArrow", "Return", "wait 1");
 			Assert.IsType<OverlayVideoSettings>(Top);
@@ -202,6 +205,10 @@ namespace Causality.Tests
 
 			Run("Escape", "wait 1");
 			Assert.IsType<OverlaySettings>(Top);
+
+			// The next run starts with the resolution kept.
+			TestGame.Boot(save);
+			Assert.Equal(1600, Screen.width);
 		}
 
 		[Fact]
@@ -215,7 +222,7 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void QuitToDesktopOnlyAfterTheAlertIsConfirmed()
+		public async Task QuitToDesktopOnlyAfterTheAlertIsConfirmedAndEndsTheRun()
 		{
 			BootToLevelSelect();
 			var log = CaptureLog(() =>
@@ -227,8 +234,25 @@ namespace Causality.Tests
 			});
 			Assert.DoesNotContain("Application.Quit", log);
 
-			log = CaptureLog(() => Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.5"));
-			Assert.Contains("Application.Quit", log);
+			// In the host, by mouse on a 1280x720 screen: Settings, a drag on the music slider, Video settings, the next
+			// resolution applied and kept with OK (now 1600x900), back twice, Quit to desktop and OK. The quit ends the run
+			// while its input is still open.
+			string save = NewSaveFolder();
+			var host = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
+				typeof(HostRunner).Assembly.Location + " --save " + save) { RedirectStandardInput = true, RedirectStandardOutput = true });
+			var output = host.StandardOutput.ReadToEndAsync();
+			var exited = host.WaitForExitAsync();
+			host.StandardInput.Write(string.Join("\n", "wait 4", "Escape", "wait 1", "click 640 376", "wait 1", "drag 675 526 600 526",
+				"click 640 326", "wait 1", "click 760 360", "click 540 130", "wait 1", "click 700 390", "wait 1",
+				"click 900 220", "wait 1", "click 800 284", "wait 1", "click 800 391", "wait 1", "click 700 390", "wait 1", ""));
+			host.StandardInput.Flush();
+			Assert.Same(exited, await Task.WhenAny(exited, Task.Delay(60000)));
+			var views = (await output).Split('\n').Where(l => l.StartsWith("[UView] ") || l.StartsWith("Application.Quit")).SkipWhile(l => !l.Contains("OverlayMenu")).Select(l => l.Replace("[UView] ", "").Replace(" (Overlay)", ""));
+			Assert.Equal(new[] { "show OverlayMenu", "show OverlayFade", "close OverlayMenu", "show OverlaySettings", "close OverlaySettings",
+				"show OverlayVideoSettings", "show OverlayAlert", "close OverlayAlert", "close OverlayVideoSettings", "show OverlaySettings",
+				"close OverlaySettings", "show OverlayMenu", "show OverlayAlert", "Application.Quit", "close OverlayAlert" }, views);
+			Assert.EndsWith("Quit\n", await output);
+			Assert.Contains("\"keyAudioMusic\": 0.12", File.ReadAllText(Path.Combine(save, "PlayerPrefs.json")));
 		}
 
 		[Fact]

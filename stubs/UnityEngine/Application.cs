@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Application, Screen, Resolution, Cursor, SystemInfo, Social, Debug and their enums.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -22,7 +23,10 @@ namespace UnityEngine
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
-		public static void Quit() { Debug.Log("Application.Quit"); }
+		internal static bool quitting;
+
+		// The player quits once the frame in progress has finished (see Runtime.Frame).
+		public static void Quit() { Debug.Log("Application.Quit"); quitting = true; }
 
 		internal static void Log(string text, string stack, LogType type) { logMessageReceived?.Invoke(text, stack, type); }
 	}
@@ -44,8 +48,20 @@ namespace UnityEngine
 		{
 			get { return new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1600, height = 900 }, new Resolution { width = 1920, height = 1080 } }; }
 		}
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-		internal static void Reset() { SetResolution(1280, 720, false); }
+		// As Unity's player, the last resolution and full-screen mode set are kept for the next run, here in the save folder.
+		static string File_ { get { return Path.Combine(Application.persistentDataPath, "Screen.txt"); } }
+
+		public static void SetResolution(int w, int h, bool full)
+		{
+			width = w; height = h; fullScreen = full;
+			File.WriteAllText(File_, w + " " + h + " " + full);
+		}
+
+		internal static void Load()
+		{
+			var kept = File.Exists(File_) ? File.ReadAllText(File_).Split(' ') : new[] { "1280", "720", "False" };
+			width = int.Parse(kept[0]); height = int.Parse(kept[1]); fullScreen = bool.Parse(kept[2]);
+		}
 	}
 
 	public static class Cursor

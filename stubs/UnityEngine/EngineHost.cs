@@ -20,13 +20,19 @@ namespace UnityEngine
 			PlayerPrefs.Reset();
 			Input.Reset();
 			Time.Reset();
-			Screen.Reset();
+			Screen.Load();
+			Application.quitting = false;
+			HasQuit = false;
 		}
+
+		// True once Application.Quit has ended the run: no frame runs after it.
+		public static bool HasQuit { get; internal set; }
 
 		public static void LoadScene(string name) { SceneManager.Load(name, LoadSceneMode.Single, null); }
 
 		public static void Step(float dt)
 		{
+			if (HasQuit) return;
 			Time.Advance(dt);
 			Input.BeginFrame();
 			Runtime.Frame();

@@ -263,6 +263,9 @@ namespace UnityEngine
 			Coroutines.Run(Coroutines.Phase.EndOfFrame);
 			FlushDestroys();
 			SceneManager.RunPending();
+			if (!Application.quitting) return;
+			foreach (var mb in Behaviours()) if (mb.live && !mb.destroyed) Messages.Send(mb, "OnApplicationQuit", null);
+			EngineHost.HasQuit = true;
 		}
 
 		static List<MonoBehaviour> Behaviours()
