@@ -34,6 +34,12 @@ namespace Causality.Tests
 			HostRunner.Frames(2);
 		}
 
+		/// <summary>Clicks the button with the mouse, at its screen point.</summary>
+		static void ClickButton(Component view, string button)
+		{
+			Run("click " + At(Camera.main.WorldToScreenPoint(view.GetComponentsInChildren<tk2dButton>().First(b => b.name == button).transform.position)));
+		}
+
 		static void Tool(ViewLevelEditor view, string elementName)
 		{
 			view.GetComponentsInChildren<ComponentEditorButton>().First(b => b.element != null && b.element.name == elementName).button.Press();
@@ -81,13 +87,16 @@ namespace Causality.Tests
 			Assert.Equal(Tiles.GetElementAt(3, 0).id, connection.to);
 			string before = Encoded();
 
+			// With the camera-point tool on, the dialog's Save button is clicked over the grid: the click only saves.
+			Press(view, "ButtonCameraPoint");
 			Press(view, "ButtonMenu");
 			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonSave");
 			var saveOverlay = Overlay<OverlayLevelEditorSave>();
 			Run("click " + At(Camera.main.WorldToScreenPoint(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>().bounds.center)), "type first");
-			Press(saveOverlay, "ButtonSave");
+			ClickButton(saveOverlay, "ButtonSave");
 			HostRunner.Frames(30);
 			Assert.Equal(before, File.ReadAllText(Path.Combine(save, "first.xml")));
+			Assert.Equal(before, Encoded());
 
 			Press(view, "ButtonMenu");
 			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonNew");
@@ -153,6 +162,13 @@ namespace Causality.Tests
 			var view = Editor();
 			BuildLevel(view);
 			Press(view, "ButtonTileRemove");
+			// The menu's Close button lies over the character's cell: clicking it only closes the menu.
+			Press(view, "ButtonMenu");
+			ClickButton(Overlay<OverlayLevelEditorMenu>(), "ButtonClose");
+			HostRunner.Frames(30);
+			Assert.Empty(ApplicationController.viewController.showingOverlays);
+			Assert.NotNull(Tiles.GetElementAt(0, 0));
+
 			Click(view, 3, 1);
 			Assert.Empty(Tiles.connections);
 
@@ -171,8 +187,17 @@ namespace Causality.Tests
 		{
 			var view = Editor();
 			BuildLevel(view);
+			Tool(view, "DeathZone"); Click(view, 1, 0);
 			LevelEditorController.SetTimeslot(3);
 			Press(view, "ButtonEdit");
+
+			// Opened and closed untouched, a death zone's properties stay as placed.
+			var zone = Tiles.GetElementAt(1, 0);
+			object placed = zone.GetStateAt(0).GetProperty(zone.vo.properties[0]);
+			Click(view, 1, 0);
+			Press(Overlay<OverlayLevelEditorProperties>(), "ButtonDone");
+			HostRunner.Frames(30);
+			Assert.Equal(placed, zone.GetStateAt(0).GetProperty(zone.vo.properties[0]));
 
 			// A door's states follow the slot; a switch's are locked to slot 0.
 			Click(view, 3, 0);

@@ -1,4 +1,4 @@
-// Stands in for 2D Toolkit's tk2dButton: a mouse press whose screen point hits the button's collider through its camera raises ButtonPressedEvent.
+// Stands in for 2D Toolkit's tk2dButton: a click (mouse down and up) whose screen point hits the button's collider through its camera raises ButtonPressedEvent.
 using UnityEngine;
 
 public class tk2dButton : MonoBehaviour
@@ -11,15 +11,26 @@ public class tk2dButton : MonoBehaviour
 
 	public event ButtonHandlerDelegate ButtonPressedEvent;
 
+	static tk2dButton down;
+
 	static tk2dButton() { EngineHost.BeforeUpdate += CheckPress; }
 
 	// Raises ButtonPressedEvent as a click on the button does.
 	public void Press() { ButtonPressedEvent?.Invoke(this); }
 
-	// Once a frame: on a left-button press, the nearest enabled button whose collider the pointer ray hits is pressed.
+	// Once a frame: a click presses a button, when the left button is released over the one it went down on.
 	static void CheckPress()
 	{
-		if (!Input.GetMouseButtonDown(0)) return;
+		if (Input.GetMouseButtonDown(0)) down = ButtonUnderPointer();
+		if (!Input.GetMouseButtonUp(0)) return;
+		var up = ButtonUnderPointer();
+		if (up != null && up == down) up.Press();
+		down = null;
+	}
+
+	// The nearest enabled button whose collider the pointer ray hits.
+	static tk2dButton ButtonUnderPointer()
+	{
 		tk2dButton nearest = null;
 		float best = float.MaxValue;
 		foreach (var b in FindObjectsOfType<tk2dButton>())
@@ -34,6 +45,6 @@ public class tk2dButton : MonoBehaviour
 				if (c.enabled && c.Raycast(ray, out hit, float.MaxValue) && hit.distance < best) { best = hit.distance; nearest = b; }
 			}
 		}
-		if (nearest != null) nearest.Press();
+		return nearest;
 	}
 }
