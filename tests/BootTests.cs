@@ -1,6 +1,7 @@
 using Causality.Host;
 using Causality.Model;
 using Causality.View;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -38,6 +39,16 @@ namespace Causality.Tests
 			TestGame.Boot(save);
 			Assert.True(PlayerController.instance.HasCompleted(first));
 			Assert.NotEqual(first, PlayerController.instance.GetNextLevelToPlay(set));
+			// The first run queued the one-off device report; the second did not repeat it.
+			string queue = Path.Combine(save, "GUA-offline-queue.dat");
+			Assert.Single(File.ReadAllLines(queue), hit => hit.Contains("ea=operatingSystem"));
+
+			// A broken save starts empty and is reported as an error with the stack of the load.
+			PlayerPrefs.SetString("keyPlayerProgress", "{\"lastPlayed\":2,");
+			PlayerPrefs.Save();
+			TestGame.Boot(save);
+			Assert.False(PlayerController.instance.HasCompleted(first));
+			Assert.Single(File.ReadAllLines(queue), hit => hit.Contains("t=exception&exd=%28Error%29Unexpected%20end") && hit.Contains("PlayerController.FinishLoad"));
 		}
 
 		[Fact]

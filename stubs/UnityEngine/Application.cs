@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.Application, Screen, Resolution, Cursor, SystemInfo, Social, Debug and their enums.
 using System;
 using System.IO;
+using System.Net.NetworkInformation;
 
 namespace UnityEngine
 {
@@ -19,7 +20,11 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		// As Unity's desktop player: reachable over the local network while any network interface is up.
+		public static NetworkReachability internetReachability
+		{
+			get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+		}
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
@@ -113,7 +118,8 @@ namespace UnityEngine
 			var text = message == null ? "Null" : message.ToString();
 			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
 			var e = message as Exception;
-			Application.Log(e != null ? e.GetType().Name + ": " + e.Message : text, e != null ? e.StackTrace ?? "" : "", type);
+			// Unity hands on the exception's stack, else the stack of the call (skipping this and the Debug method).
+			Application.Log(e != null ? e.GetType().Name + ": " + e.Message : text, e != null ? e.StackTrace ?? "" : new System.Diagnostics.StackTrace(2, true).ToString(), type);
 		}
 	}
 
