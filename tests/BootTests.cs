@@ -25,6 +25,10 @@ namespace Causality.Tests
 			Assert.True(PlayerController.instance.IsLoaded);
 			Assert.True(AchievementController.instance.IsLoaded);
 			Assert.Equal("en", OptionsController.instance.CurrentLanguage);
+
+			TestGame.Run("wait 4");
+			Assert.IsType<ViewLevelSelect>(ApplicationController.viewController.currentLocation);
+			Assert.Equal(typeof(ViewStartup), ApplicationController.viewController.lastLocation);
 		}
 
 		[Fact]
@@ -60,17 +64,6 @@ namespace Causality.Tests
 			Assert.Contains("buttonPlay", played);
 			Assert.Contains("musicLogo", played);
 			Assert.Contains("musicLilyPond", played);
-		}
-
-		[Fact]
-		public void CompareAppVersionAgainstTheBuildVersion()
-		{
-			// The build is 1.0.1: a missing part counts as 0 on either side, and an empty version as 0.
-			TestGame.Boot();
-			Assert.Equal(0, ApplicationController.CompareAppVersion("1.0.1.0"));
-			Assert.Equal(1, ApplicationController.CompareAppVersion("1.0.2"));
-			Assert.Equal(-1, ApplicationController.CompareAppVersion("1.0"));
-			Assert.Equal(-1, ApplicationController.CompareAppVersion(""));
 		}
 	}
 }

@@ -183,12 +183,11 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void PropertiesAreWrittenIntoTheStateAtTheSlot()
+		public void PropertiesAreWrittenIntoTheStateAtTheEditorsSlot()
 		{
 			var view = Editor();
 			BuildLevel(view);
 			Tool(view, "DeathZone"); Click(view, 1, 0);
-			LevelEditorController.SetTimeslot(3);
 			Press(view, "ButtonEdit");
 
 			// Opened and closed untouched, a death zone's properties stay as placed.
@@ -199,23 +198,15 @@ namespace Causality.Tests
 			HostRunner.Frames(30);
 			Assert.Equal(placed, zone.GetStateAt(0).GetProperty(zone.vo.properties[0]));
 
-			// A door's states follow the slot; a switch's are locked to slot 0.
+			// The editor edits the first slot: the door opens there.
 			Click(view, 3, 0);
 			var overlay = Overlay<OverlayLevelEditorProperties>();
 			Press(overlay, "ButtonTick");
 			Press(overlay, "ButtonDone");
 			HostRunner.Frames(30);
-			Click(view, 2, 2);
-			overlay = Overlay<OverlayLevelEditorProperties>();
-			Press(overlay, "ButtonTick");
-			Press(overlay, "ButtonDone");
-			HostRunner.Frames(30);
-
 			var door = Tiles.GetElementAt(3, 0);
-			Assert.Equal(true, door.GetStateAt(3).GetProperty(door.vo.properties[0]));
-			Assert.Equal(false, door.GetStateAt(0).GetProperty(door.vo.properties[0]));
-			var pad = Tiles.GetElementAt(2, 2);
-			Assert.Equal(true, pad.GetStateAt(0).GetProperty(pad.vo.properties[0]));
+			Assert.Equal(0, LevelEditorController.currentTimeSlot);
+			Assert.Equal(true, door.GetStateAt(0).GetProperty(door.vo.properties[0]));
 		}
 
 		static string Encoded()

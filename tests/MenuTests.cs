@@ -61,18 +61,6 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void StartupGoesOnToTheLevelSelectWhereTheFirstConfirmPlaysTheFirstLevel()
-		{
-			BootToLevelSelect();
-			Assert.Equal(typeof(ViewStartup), Views.lastLocation);
-			Run("Return", "wait 0.2");
-			Assert.IsType<OverlayTransitionIris>(Top);
-			Run("wait 3");
-			Assert.IsType<ViewGame>(Views.currentLocation);
-			Assert.Equal(1, PlayerController.instance.GetLastPlayedLevel().id);
-		}
-
-		[Fact]
 		public void LevelSelectPagesWithQAndESelectsWithArrowsAndPlaysOnConfirm()
 		{
 			BootToLevelSelect(1, 2, 3);

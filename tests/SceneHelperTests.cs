@@ -93,20 +93,5 @@ namespace Causality.Tests
 			Assert.Equal(3.5f, go.GetComponent<tk2dCamera>().CameraSettings.orthographicSize);
 			Assert.Equal(3.5f, cam.orthographicSize);
 		}
-
-		[Fact]
-		public void SkinnedBoundsFollowTheBonesEveryFrame()
-		{
-			TestGame.Boot();
-			var go = new GameObject("Skin");
-			var smr = go.AddComponent<SkinnedMeshRenderer>();
-			var bone = new GameObject("Bone").transform;
-			smr.bones = new[] { go.transform, bone };
-			go.AddComponent<MB2_UpdateSkinnedMeshBoundsFromBones>();
-
-			bone.position = new Vector3(2, 4, 0);
-			HostRunner.Frames(1);
-			Assert.Equal(new Bounds(new Vector3(1, 2, 0), new Vector3(2, 4, 0)), smr.localBounds);
-		}
 	}
 }

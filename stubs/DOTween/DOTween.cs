@@ -10,16 +10,8 @@ namespace DG.Tweening.Core
 	public delegate void DOSetter<in T>(T pNewValue);
 }
 
-namespace DG.Tweening.Core.Enums
-{
-	// Where a tween stands in its run (DG.Tweening.Core.Enums is imported by the game).
-	public enum TweenState { Waiting, Running, Done }
-}
-
 namespace DG.Tweening
 {
-	using DG.Tweening.Core.Enums;
-
 	public delegate void TweenCallback();
 
 	public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutExpo, InBack, OutBack }
@@ -32,6 +24,9 @@ namespace DG.Tweening
 
 	public class Tweener
 	{
+		// Where a tween stands in its run.
+		internal enum TweenState { Waiting, Running, Done }
+
 		internal object id, target;
 		internal float duration, delay, elapsed;
 		internal int loops = 1;
@@ -147,7 +142,7 @@ namespace DG.Tweening
 		{
 			foreach (var t in tweens.ToArray())
 			{
-				if (t.state == TweenState.Done) continue;
+				if (t.state == Tweener.TweenState.Done) continue;
 				// Safe mode: a tween whose target is destroyed, or that throws, is killed instead of breaking the frame.
 				if (Gone(t.target) || Gone(t.id)) { t.Kill(); continue; }
 				try { t.Step(Time.deltaTime); }

@@ -255,12 +255,10 @@ namespace UnityEngine
 			foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "Update", null);
 			FlushDestroys();
 			Invokes.Run();
-			Coroutines.Run(Coroutines.Phase.Update);
+			Coroutines.Run();
 			FlushDestroys();
 			foreach (var mb in Behaviours()) if (mb.started && mb.live && !mb.destroyed) Messages.Send(mb, "LateUpdate", null);
 			EngineHost.RaiseAfterUpdate();
-			FlushDestroys();
-			Coroutines.Run(Coroutines.Phase.EndOfFrame);
 			FlushDestroys();
 			SceneManager.RunPending();
 			if (!Application.quitting) return;

@@ -45,16 +45,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
@@ -68,7 +58,6 @@ namespace UnityEngine
 
 	internal static class Coroutines
 	{
-		internal enum Phase { Update, EndOfFrame }
 		static readonly List<Coroutine> running = new List<Coroutine>();
 
 		internal static void Clear() { running.Clear(); }
@@ -122,11 +111,9 @@ namespace UnityEngine
 			running.Remove(co);
 		}
 
-		static bool Ready(Coroutine co, Phase phase)
+		static bool Ready(Coroutine co)
 		{
 			var w = co.waitFor;
-			if (w is WaitForEndOfFrame) return phase == Phase.EndOfFrame;
-			if (phase != Phase.Update) return false;
 			if (w is Coroutine c) return c.done;
 			if (w is AsyncOperation op) return op.isDone;
 			if (Time.frameCount <= co.yieldFrame) return false;
@@ -134,13 +121,13 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static void Run(Phase phase)
+		internal static void Run()
 		{
 			foreach (var co in running.ToArray())
 			{
 				if (co.done) continue;
 				if (co.owner.destroyed) { Finish(co); continue; }
-				if (Ready(co, phase)) Advance(co);
+				if (Ready(co)) Advance(co);
 			}
 		}
 

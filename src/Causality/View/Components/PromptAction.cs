@@ -48,7 +48,7 @@ namespace Causality.View.Components
 			UtilsAnimation.PlayForwards(_animation);
 		}
 
-		public void Hide(bool force)
+		public void Hide(bool force = false)
 		{
 			if (IsShowing)
 			{

@@ -83,7 +83,7 @@ namespace Causality.View.Components
 		/// force sets alpha at once without killing tweens, so a fade still running can overwrite
 		/// it.
 		/// </summary>
-		public void Hide(bool force) {
+		public void Hide(bool force = false) {
 			
 			if(!IsShowing && !force) return;
 			

@@ -111,7 +111,7 @@ namespace Causality.View.Components
 			_routine = StartCoroutine(RoutineShow(clip, delay));
 		}
 
-		public void Stop(bool force)
+		public void Stop(bool force = false)
 		{
 			if(!IsShowing) return;
 			

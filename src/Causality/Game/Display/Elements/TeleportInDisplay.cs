@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using DG.Tweening.Core.Enums;
 using Causality.Game.Display.FX;
 using Causality.Game.Audio;
 using Causality.Game.Elements;

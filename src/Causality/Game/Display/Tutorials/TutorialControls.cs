@@ -166,17 +166,17 @@ namespace Causality.Game.Display.Tutorials
 
 		private void HandleEventTimelineUp(ComponentGameTimeline sender)
 		{
-			_gui.promptDrag.Stop(false);
+			_gui.promptDrag.Stop();
 
 			StartCoroutine(CheckStageComplete(0.35f));
 		}
 
 		private void HandleEventTimelineDown(ComponentGameTimeline sender)
 		{
-			_promptAction.Hide(false);
-			_promptActionController.Hide(false);
+			_promptAction.Hide();
+			_promptActionController.Hide();
 
-			_gui.promptDrag.Stop(false);
+			_gui.promptDrag.Stop();
 		}
 
 		private void HandleEventDirectionSet(GameInputController sender)
@@ -188,8 +188,8 @@ namespace Causality.Game.Display.Tutorials
 			{
 				if (d == Direction.Forward)
 				{
-					_promptAction.Hide(false);
-					_promptActionController.Hide(false);
+					_promptAction.Hide();
+					_promptActionController.Hide();
 
 					_stage++;
 					// Started by name so StopCoroutine("ShowTimeControlDown") can cancel it.
@@ -204,7 +204,7 @@ namespace Causality.Game.Display.Tutorials
 				{
 					StopCoroutine("ShowTimeControlDown");
 
-					_gui.promptDrag.Stop(false);
+					_gui.promptDrag.Stop();
 
 					_stage--;
 					StartCoroutine(CheckStageComplete(1f));
@@ -216,17 +216,17 @@ namespace Causality.Game.Display.Tutorials
 		{
 			_leverDown = true;
 
-			_promptActionController.Hide(false);
-			_promptAction.Hide(false);
+			_promptActionController.Hide();
+			_promptAction.Hide();
 
-			_gui.promptDrag.Stop(false);
+			_gui.promptDrag.Stop();
 		}
 
 		private void HandleEndChangeTime(GameInputController sender)
 		{
 			_leverDown = false;
 
-			_gui.promptDrag.Stop(false);
+			_gui.promptDrag.Stop();
 
 			StartCoroutine(CheckStageComplete(0.35f));
 		}
@@ -242,7 +242,7 @@ namespace Causality.Game.Display.Tutorials
 			{
 				if (display.playhead >= 4)
 				{
-					_gui.promptDrag.Stop(false);
+					_gui.promptDrag.Stop();
 
 					_timeline.IsLocked = false;
 					_inputController.IsActionsLocked = false;
