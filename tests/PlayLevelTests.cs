@@ -62,6 +62,8 @@ namespace Causality.Tests
 		public void CharacterAndDoorDisplaysFollowTheTimeline()
 		{
 			Play(2);
+			// The floor is built: a quad per tile of the level.
+			Assert.Equal(Engine.levelData.floor.Count * 4, Object.FindObjectOfType<LevelMeshRenderer>().mesh.vertices.Length);
 			// The door's clips get the content art would give them: open lowers the door (scale y 1 to 0), close raises it.
 			var door = Display.GetDisplayForElement(Engine.GetElementForID(4));
 			var anim = door.GetComponent<Animation>();

@@ -80,8 +80,8 @@ namespace Causality.Game.Display
 		}
 
 		/// <summary>
-		/// Builds one display per level element, plus the connections. theme and sceneComponents
-		/// are set first because the displays read them in their Setup.
+		/// Builds one display per level element, the floor and the connections. theme and
+		/// sceneComponents are set first because the displays read them in their Setup.
 		/// </summary>
 		public void Configure(GameEngine engine, SceneComponents sceneComponents, ThemeVO theme)
 		{
@@ -95,12 +95,16 @@ namespace Causality.Game.Display
 			_clones = new List<CharacterDisplay>();
 			_fadedClones = new HashSet<CharacterDisplay>();
 
+			var tiles = new LevelTileManager();
+			tiles.floor.AddRange(engine.levelData.floor);
+			tiles.struts.AddRange(engine.levelData.struts);
 			var elements = engine.levelData.elements;
 			for (int i = 0, l = elements.Count; i < l; i++)
 			{
 				var element = elements[i];
 				var display = CreateDisplay(element);
 				display.Setup(element, engine.GetFloorAt(element.startX, element.startZ), this);
+				tiles.elements.Add(new ElementTile(element, display.transform, element.startX, element.startZ));
 
 				var pad = display as DirectionDisplay;
 				if (pad != null)
@@ -112,6 +116,10 @@ namespace Causality.Game.Display
 
 			// The engine has already calculated the first timeline, which may hold time-jump clones.
 			UpdateClones();
+
+			var floor = FindObjectOfType<LevelMeshRenderer>();
+			floor.Setup();
+			LevelRenderer.UpdateFloor(floor, tiles, theme);
 
 			connections = FindObjectOfType<ConnectionMeshRenderer>();
 			connections.Setup(engine);
