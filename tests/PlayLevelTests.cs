@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Causality.Game;
 using Causality.Game.Display;
 using Causality.Game.Display.Elements;
@@ -43,12 +44,18 @@ namespace Causality.Tests
 		public void FirstLevelPlayedWithKeysIsSavedAndGoesOnToTheNext()
 		{
 			string save = TestGame.Boot();
+			// The pad's spin cue gets the content art would give it: a second of sound.
+			AudioController.instance.GetAudioClip("tileSpin", "Game").SetData(Enumerable.Repeat(0.5f, 88200).ToArray(), 0);
 			Run("wait 3", "Return", "wait 6");
 			Assert.Equal(1, Game.level.id);
 			Assert.Equal(GameDisplayState.Ready, Display.state);
 
 			Run(FirstSteps);
-			Run("wait 6");
+			// Holding E across the turned pad streamed its cue, and the audio timeline comes to rest at the playhead.
+			Run("wait 1");
+			Assert.Contains(0.5f, Display.GetComponent<AudioSource>().streamed);
+			Assert.Equal(Display.playhead, Display.audioTimeline.time, 2);
+			Run("wait 5");
 
 			Assert.Equal(2, Game.level.id);
 			Assert.Equal(GameDisplayState.Ready, Display.state);

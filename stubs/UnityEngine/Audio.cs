@@ -1,5 +1,6 @@
-// Stands in for Unity's audio (AudioSource, AudioClip, AudioSettings, UnityEngine.Audio.AudioMixer/AudioMixerGroup): holders that keep their settings; a source records what it plays; no sound is heard.
+// Stands in for Unity's audio (AudioSource, AudioClip, AudioSettings, UnityEngine.Audio.AudioMixer/AudioMixerGroup): holders that keep their settings; a source records what it plays and streams its filters; no sound is heard.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Audio;
 
 namespace UnityEngine.Audio
@@ -20,8 +21,21 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public int samples, channels = 1;
-		// A placeholder clip holds silence.
-		public bool GetData(float[] data, int offsetSamples) { System.Array.Clear(data, 0, data.Length); return true; }
+		// A placeholder clip holds silence; values set on a clip are kept.
+		float[] values = new float[0];
+		public bool GetData(float[] data, int offsetSamples)
+		{
+			System.Array.Clear(data, 0, data.Length);
+			System.Array.Copy(values, offsetSamples * channels, data, 0, Mathf.Min(data.Length, values.Length - offsetSamples * channels));
+			return true;
+		}
+		public bool SetData(float[] data, int offsetSamples)
+		{
+			samples = Mathf.Max(samples, offsetSamples + data.Length / channels);
+			System.Array.Resize(ref values, samples * channels);
+			data.CopyTo(values, offsetSamples * channels);
+			return true;
+		}
 	}
 
 	public class AudioSource : Behaviour
@@ -32,10 +46,41 @@ namespace UnityEngine
 		public AudioMixerGroup outputAudioMixerGroup;
 
 		public readonly List<AudioClip> played = new List<AudioClip>();
+		// What the filters beside the source gave back, frame after frame.
+		public readonly List<float> streamed = new List<float>();
+		static readonly List<AudioSource> playing = new List<AudioSource>();
+		static bool hooked;
+		// Unity's default output is stereo.
+		const int kChannels = 2;
 
-		public void Play() { played.Add(clip); }
+		public void Play()
+		{
+			played.Add(clip);
+			if (!playing.Contains(this)) playing.Add(this);
+			if (!hooked) { hooked = true; EngineHost.AfterUpdate += Stream; }
+		}
 		public void PlayOneShot(AudioClip c, float volumeScale) { played.Add(c); }
-		public void Stop() { }
+		public void Stop() { playing.Remove(this); }
+
+		// Once a frame, the frame's output values go through OnAudioFilterRead of the behaviours beside each playing source.
+		static void Stream()
+		{
+			foreach (var s in playing.ToArray())
+			{
+				if (s == null) { playing.Remove(s); continue; }
+				if (!s.isActiveAndEnabled) continue;
+				var data = new float[Mathf.RoundToInt(Time.deltaTime * AudioSettings.outputSampleRate) * kChannels];
+				bool filtered = false;
+				foreach (var mb in s.GetComponents<MonoBehaviour>())
+				{
+					var m = mb.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+					if (m == null || !mb.isActiveAndEnabled) continue;
+					try { m.Invoke(mb, new object[] { data, kChannels }); filtered = true; }
+					catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+				}
+				if (filtered) s.streamed.AddRange(data);
+			}
+		}
 	}
 
 	public static class AudioSettings
