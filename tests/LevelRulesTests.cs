@@ -128,6 +128,9 @@ namespace Causality.Tests
 				var timeline = engine.currentTimeline;
 				Assert.True(timeline.IsComplete && timeline.next == null && !timeline.HasParadox, level.file + " is not completed by its solution");
 				Assert.Equal(solution.Length, engine.usedActions);
+				// A stalker dies on the way, so its level's achievement can be earned.
+				foreach (var stalker in engine.GetElements<StalkerElement>())
+					Assert.True(((StalkerState)timeline.last.GetStateForElement(stalker)).IsDead, level.file + "'s stalker survives its solution");
 				used.UnionWith(engine.elements.Select(e => e.vo.id));
 				jumped |= timeline.depth > 0;
 			}
