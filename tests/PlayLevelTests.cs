@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Causality.Game;
 using Causality.Game.Display;
 using Causality.Game.Display.Elements;
@@ -25,13 +26,14 @@ namespace Causality.Tests
 		static ViewGame Game { get { return ApplicationController.viewController.currentLocation as ViewGame; } }
 
 		// Boots and opens a shipped level through the iris and ViewGameLoad, as the level select does, until play starts.
-		static void Play(int id)
+		static string Play(int id)
 		{
-			TestGame.Boot();
+			string save = TestGame.Boot();
 			Run("wait 3");
 			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewGameLoad>(DataController.instance.GetLevelForID(id)));
 			WaitUntil(() => Display != null && Display.state == GameDisplayState.Ready);
 			Assert.Equal(id, Game.level.id);
+			return save;
 		}
 
 		static DirectionState PadAt(int slot)
@@ -63,6 +65,20 @@ namespace Causality.Tests
 			TestGame.Boot(save);
 			Assert.True(PlayerController.instance.HasCompleted(DataController.instance.GetLevelForID(1)));
 			Assert.False(PlayerController.instance.HasCompleted(DataController.instance.GetLevelForID(2)));
+		}
+
+		[Fact]
+		public void CompletingSetOneUnlocksItsAchievementSavesItAndReportsItOnce()
+		{
+			// Levels 1 and 2 are done; Crumble is solved with the pad Up at slot 1 and Forward at slot 3.
+			string save = Play(3);
+			PlayerController.instance.CompleteLevel(DataController.instance.GetLevelForID(1));
+			PlayerController.instance.CompleteLevel(DataController.instance.GetLevelForID(2));
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1", "E", "wait 1", "E", "wait 1", "RightArrow", "Return", "wait 1", "Return", "wait 1", "hold E 3", "wait 6");
+
+			TestGame.Boot(save);
+			Assert.True(ApplicationController.dataProvider.HasUnlockedAchievement(AchievementController.instance.GetAchievementForID("ACHIEVEMENT_ID_SET_1_COMPLETE")));
+			Assert.Single(Regex.Matches(File.ReadAllText(Path.Combine(save, "GUA-offline-queue.dat")), "ea=Set1Complete"));
 		}
 
 		[Fact]
