@@ -5,9 +5,7 @@ using System.Text;
 using Causality.Game;
 using Causality.Game.Elements;
 using Causality.Game.States;
-using Causality.Host;
 using Causality.Model;
-using Causality.Model.Data;
 using UnityEngine;
 using Xunit;
 
@@ -30,23 +28,10 @@ namespace Causality.Tests
 			{ "Rendezvous", new[] { (3, 2, Direction.Up) } },
 		};
 
+		// The game started as the program starts it: its DataController holds every shipped element, level set and theme.
 		public LevelRulesTests()
 		{
-			// A clean world with a DataController holding every shipped element, level set and theme.
-			EngineHost.Init(HostRunner.ResourcesFolder, TestGame.NewSaveFolder());
-			var go = new GameObject("DataController");
-			go.SetActive(false);
-			var data = go.AddComponent<DataController>();
-			data.elements = LoadAll<ElementVO>("Data/Elements");
-			data.levelSets = LoadAll<LevelSetVO>("Data/LevelSets");
-			data.themes = LoadAll<ThemeVO>("Data/Themes");
-			go.SetActive(true);
-		}
-
-		static T[] LoadAll<T>(string folder) where T : Object
-		{
-			return Directory.GetFiles(Path.Combine(HostRunner.ResourcesFolder, folder), "*.json").OrderBy(f => f)
-				.Select(f => Resources.Load<T>(folder + "/" + Path.GetFileNameWithoutExtension(f))).ToArray();
+			TestGame.Boot();
 		}
 
 		static GameEngine Load(string xml)
