@@ -88,11 +88,18 @@ namespace Causality.Tests
 			string before = Encoded();
 
 			// With the camera-point tool on, the dialog's Save button is clicked over the grid: the click only saves.
+			// A name in a folder that does not exist fails: the error is logged and the dialog stays for another name.
 			Press(view, "ButtonCameraPoint");
 			Press(view, "ButtonMenu");
 			Press(Overlay<OverlayLevelEditorMenu>(), "ButtonSave");
 			var saveOverlay = Overlay<OverlayLevelEditorSave>();
-			Run("click " + At(Camera.main.WorldToScreenPoint(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>().bounds.center)), "type first");
+			string clickName = "click " + At(Camera.main.WorldToScreenPoint(saveOverlay.transform.Find("ComponentTextInput/SpriteBg").GetComponent<Collider>().bounds.center));
+			Run(clickName, "type nodir/first");
+			ClickButton(saveOverlay, "ButtonSave");
+			HostRunner.Frames(30);
+			Assert.Contains("t=exception&exd=%28Exception%29DirectoryNotFoundException", File.ReadAllText(Path.Combine(save, "GUA-offline-queue.dat")));
+			Assert.True(saveOverlay.gameObject.activeInHierarchy);
+			Run(clickName, "type first");
 			ClickButton(saveOverlay, "ButtonSave");
 			HostRunner.Frames(30);
 			Assert.Equal(before, File.ReadAllText(Path.Combine(save, "first.xml")));
@@ -121,17 +128,31 @@ namespace Causality.Tests
 			BuildLevel(view);
 			string before = Encoded();
 
-			Press(view, "ButtonTest");
-			WaitUntil(() => ApplicationController.viewController.currentLocation is ViewGame);
-			Assert.IsType<ViewGame>(ApplicationController.viewController.currentLocation);
-			HostRunner.Wait(3);
+			// By mouse on a 1280x720 screen, the editor's Test button and then the game's Menu button lie in the upper right corner.
+			var views = ApplicationController.viewController;
+			foreach (var back in new[] { "Escape", "click 1230 670" })
+			{
+				Run("click 1230 670");
+				WaitUntil(() => views.currentLocation is ViewGame);
+				Assert.IsType<ViewGame>(views.currentLocation);
+				HostRunner.Wait(3);
 
-			// The game's back key leaves a tested level for the editor, which rebuilds the level.
-			Run("Escape");
-			WaitUntil(() => ApplicationController.viewController.currentLocation is ViewLevelEditor);
-			HostRunner.Wait(2);
-			Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);
-			Assert.Equal(before, Encoded());
+				// The game's back key, or its Menu button, leaves a tested level for the editor, which rebuilds the level.
+				Run(back);
+				WaitUntil(() => views.currentLocation is ViewLevelEditor);
+				HostRunner.Wait(2);
+				Assert.IsType<ViewLevelEditor>(views.currentLocation);
+				Assert.Equal(before, Encoded());
+			}
+
+			// Quit goes to the level select, whose menu takes the mouse: Settings and Back.
+			Run("click 50 670");
+			ClickButton(Overlay<OverlayLevelEditorMenu>(), "ButtonQuit");
+			WaitUntil(() => views.currentLocation is ViewLevelSelect);
+			Run("wait 2", "Escape", "wait 1", "click 640 376", "wait 1");
+			Assert.True(views.IsOverlayOpen<OverlaySettings>());
+			Run("click 640 194", "wait 1");
+			Assert.True(views.IsOverlayOpen<OverlayMenu>());
 		}
 
 		[Fact]

@@ -61,7 +61,7 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void LevelSelectPagesWithQAndESelectsWithArrowsAndPlaysOnConfirm()
+		public void LevelSelectPagesWithQAndEOrTheArrowsSelectsAndPlays()
 		{
 			BootToLevelSelect(1, 2, 3);
 			// Opens on the set of the next level to play: set 2.
@@ -75,8 +75,17 @@ namespace Causality.Tests
 			Run("E", "wait 1");
 			Assert.Equal(0f, LevelSelect.levelSetScroll, 2);
 
-			// Set 1 is complete, so the first step lands on the bonus level 4, then wraps to 1, then 2.
-			Run("RightArrow", "RightArrow", "RightArrow", "Return", "wait 0.2");
+			// By mouse on a 1280x720 screen: the next and previous arrows, and the menu button.
+			Run("click 1220 360", "wait 1");
+			Assert.Equal(kPage, LevelSelect.levelSetScroll, 2);
+			Run("click 60 360", "wait 1");
+			Assert.Equal(0f, LevelSelect.levelSetScroll, 2);
+			Run("click 1230 670", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+			Run("Escape", "wait 1");
+
+			// Set 1 is complete, so the first step lands on the bonus level 4, then wraps to 1, then 2, which the tooltip's Play button plays.
+			Run("RightArrow", "RightArrow", "RightArrow", "click 640 140", "wait 0.2");
 			Assert.IsType<OverlayTransitionIris>(Top);
 			Run("wait 3");
 			Assert.IsType<ViewGame>(Views.currentLocation);
@@ -141,8 +150,10 @@ namespace Causality.Tests
 		[Fact]
 		public void ResetDataAsksFirstThenClearsProgressAndReturnsToTheLevelSelect()
 		{
-			BootToLevelSelect(1, 2, 3);
+			// A first play: the level select takes a mouse release as the confirm to play.
+			BootToLevelSelect();
 			var first = DataController.instance.GetFirstLevel();
+			PlayerController.instance.CompleteLevel(first);
 			OpenFromMenu(3);
 			Run("UpArrow", "Return", "wait 1");
 			Assert.IsType<OverlayAlert>(Top);
@@ -152,7 +163,8 @@ namespace Causality.Tests
 			Assert.IsType<OverlaySettings>(Top);
 			Assert.True(PlayerController.instance.HasCompleted(first));
 
-			Run("Return", "wait 1", "LeftArrow", "Return", "wait 0.2");
+			// By mouse, Reset data and the alert's OK: the click that confirms does not also start the first level.
+			Run("click 640 276", "wait 1", "click 540 300", "wait 0.2");
 			Assert.False(PlayerController.instance.HasCompleted(first));
 			Assert.True(Views.IsOverlayOpen<OverlayTransition>());
 			Run("wait 3");

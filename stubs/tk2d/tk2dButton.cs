@@ -1,4 +1,5 @@
-// Stands in for 2D Toolkit's tk2dButton: a click (mouse down and up) whose screen point hits the button's collider through its camera raises ButtonPressedEvent.
+// Stands in for 2D Toolkit's tk2dButton: a click (mouse down and up) whose screen point hits the button's collider through its camera raises ButtonPressedEvent after the frame's Update.
+using System;
 using UnityEngine;
 
 public class tk2dButton : MonoBehaviour
@@ -13,18 +14,23 @@ public class tk2dButton : MonoBehaviour
 
 	static tk2dButton down;
 
-	static tk2dButton() { EngineHost.BeforeUpdate += CheckPress; }
+	static tk2dButton() { EngineHost.AfterUpdate += CheckPress; }
 
 	// Raises ButtonPressedEvent as a click on the button does.
 	public void Press() { ButtonPressedEvent?.Invoke(this); }
 
-	// Once a frame: a click presses a button, when the left button is released over the one it went down on.
+	// Once a frame, after Update: a click presses a button, when the left button is released over the one it went down on.
+	// An error in a handler is logged, as Unity logs a script's exception, and the frame goes on.
 	static void CheckPress()
 	{
 		if (Input.GetMouseButtonDown(0)) down = ButtonUnderPointer();
 		if (!Input.GetMouseButtonUp(0)) return;
 		var up = ButtonUnderPointer();
-		if (up != null && up == down) up.Press();
+		if (up != null && up == down)
+		{
+			try { up.Press(); }
+			catch (Exception e) { Debug.LogException(e); }
+		}
 		down = null;
 	}
 
