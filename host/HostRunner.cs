@@ -54,6 +54,16 @@ namespace Causality.Host
 					Wait(Number(hold[1]));
 					EngineHost.KeyUp(held);
 					break;
+				case "down":
+					EngineHost.KeyDown(Enum.Parse<KeyCode>(arg, true));
+					break;
+				case "up":
+					EngineHost.KeyUp(Enum.Parse<KeyCode>(arg, true));
+					break;
+				case "move":
+					var to = arg.Split(' ');
+					EngineHost.MouseMove(Number(to[0]), Number(to[1]));
+					break;
 				case "click":
 				case "drag":
 					// Presses at the first point, moves through the others a frame each, releases at the last (a click has one point).

@@ -18,11 +18,7 @@ namespace Causality.Tests
 	{
 		static ViewLevelEditor Editor(string save = null)
 		{
-			// A fresh process has no listeners on the editor's static events; views of earlier tests' worlds still do.
-			foreach (var f in typeof(LevelEditorController).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
-			{
-				if (typeof(System.Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-			}
+			ClearStaticEvents();
 			HostRunner.Start(save ?? NewSaveFolder(), true);
 			HostRunner.Frames(5);
 			return Assert.IsType<ViewLevelEditor>(ApplicationController.viewController.currentLocation);

@@ -84,6 +84,13 @@ namespace Causality.Tests
 			Assert.IsType<OverlayMenu>(Top);
 			Run("Escape", "wait 1");
 
+			// A page drag still held when Escape opens the menu ends there: the page snaps into place.
+			Run("move 900 200", "down Mouse0", "move 700 200");
+			Assert.NotEqual(0f, LevelSelect.levelSetScroll, 2);
+			Run("Escape", "wait 1");
+			Assert.Equal(0f, LevelSelect.levelSetScroll, 2);
+			Run("up Mouse0", "Escape", "wait 1");
+
 			// Set 1 is complete, so the first step lands on the bonus level 4, then wraps to 1, then 2, which the tooltip's Play button plays.
 			Run("RightArrow", "RightArrow", "RightArrow", "click 640 140", "wait 0.2");
 			Assert.IsType<OverlayTransitionIris>(Top);

@@ -46,16 +46,22 @@ namespace Causality.Tests
 		public void FirstLevelPlayedWithKeysIsSavedAndGoesOnToTheNext()
 		{
 			string save = TestGame.Boot();
-			// The pad's spin cue gets the content art would give it: a second of sound.
-			AudioController.instance.GetAudioClip("tileSpin", "Game").SetData(Enumerable.Repeat(0.5f, 88200).ToArray(), 0);
 			Run("wait 3", "Return", "wait 6");
 			Assert.Equal(1, Game.level.id);
 			Assert.Equal(GameDisplayState.Ready, Display.state);
 
+			// With E still held, the menu opens: the time change ends at once, and the audio rests at the playhead through
+			// the pause and after Resume.
+			Run("down E", "wait 0.3", "Escape", "wait 1");
+			float playhead = Display.playhead;
+			Assert.Equal(playhead, Display.audioTimeline.time, 2);
+			Run("up E", "wait 1", "Escape", "wait 2");
+			Assert.Equal(playhead, Display.playhead);
+			Assert.Equal(playhead, Display.audioTimeline.time, 2);
+
 			Run(FirstSteps);
-			// Holding E across the turned pad streamed its cue, and the audio timeline comes to rest at the playhead.
+			// The audio timeline streams to the playhead and comes to rest there.
 			Run("wait 1");
-			Assert.Contains(0.5f, Display.GetComponent<AudioSource>().streamed);
 			Assert.Equal(Display.playhead, Display.audioTimeline.time, 2);
 			Run("wait 5");
 

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using Causality.Host;
 using Causality.Model;
 using UnityEngine;
@@ -18,9 +19,22 @@ namespace Causality.Tests
 		public static string Boot(string save = null)
 		{
 			save = save ?? NewSaveFolder();
+			ClearStaticEvents();
 			HostRunner.Start(save, false);
 			WaitUntil(() => BootstrapController.instance.IsDone);
 			return save;
+		}
+
+		/// <summary>A fresh process has no listeners on the game's static events; views of earlier tests' worlds still do.</summary>
+		public static void ClearStaticEvents()
+		{
+			foreach (var type in new[] { typeof(ApplicationController), typeof(LevelEditorController) })
+			{
+				foreach (var f in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+				{
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+				}
+			}
 		}
 
 		/// <summary>Steps frames until done holds, at most 15 seconds of game time.</summary>

@@ -155,8 +155,20 @@ namespace Causality
             _version = new AppVersion(ApplicationDefs.kAppVersion);
 
             viewController = FindObjectOfType<UView.ViewController>();
+            // The fade opens under the overlays over the game or the level select and closes after them: EventGameOverlay
+            // tells their input so.
+            viewController.EventShowComplete += HandleViewEvent;
+            viewController.EventHideComplete += HandleViewEvent;
 
             Instantiate(prefabInControl);
+        }
+
+        void HandleViewEvent(UView.ViewController sender, Type view, UView.ViewDisplayMode displayMode)
+        {
+            if (view == typeof(Causality.View.OverlayFade) && EventGameOverlay != null)
+            {
+                EventGameOverlay(this, sender.IsOverlayOpen<Causality.View.OverlayFade>());
+            }
         }
 
         public static void SetDataProvider(IGameDataProvider dp)

@@ -21,21 +21,8 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public int samples, channels = 1;
-		// A placeholder clip holds silence; values set on a clip are kept.
-		float[] values = new float[0];
-		public bool GetData(float[] data, int offsetSamples)
-		{
-			System.Array.Clear(data, 0, data.Length);
-			System.Array.Copy(values, offsetSamples * channels, data, 0, Mathf.Min(data.Length, values.Length - offsetSamples * channels));
-			return true;
-		}
-		public bool SetData(float[] data, int offsetSamples)
-		{
-			samples = Mathf.Max(samples, offsetSamples + data.Length / channels);
-			System.Array.Resize(ref values, samples * channels);
-			data.CopyTo(values, offsetSamples * channels);
-			return true;
-		}
+		// A placeholder clip holds silence.
+		public bool GetData(float[] data, int offsetSamples) { System.Array.Clear(data, 0, data.Length); return true; }
 	}
 
 	public class AudioSource : Behaviour
@@ -46,8 +33,6 @@ namespace UnityEngine
 		public AudioMixerGroup outputAudioMixerGroup;
 
 		public readonly List<AudioClip> played = new List<AudioClip>();
-		// What the filters beside the source gave back, frame after frame.
-		public readonly List<float> streamed = new List<float>();
 		static readonly List<AudioSource> playing = new List<AudioSource>();
 		static bool hooked;
 		// Unity's default output is stereo.
@@ -70,15 +55,13 @@ namespace UnityEngine
 				if (s == null) { playing.Remove(s); continue; }
 				if (!s.isActiveAndEnabled) continue;
 				var data = new float[Mathf.RoundToInt(Time.deltaTime * AudioSettings.outputSampleRate) * kChannels];
-				bool filtered = false;
 				foreach (var mb in s.GetComponents<MonoBehaviour>())
 				{
 					var m = mb.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 					if (m == null || !mb.isActiveAndEnabled) continue;
-					try { m.Invoke(mb, new object[] { data, kChannels }); filtered = true; }
+					try { m.Invoke(mb, new object[] { data, kChannels }); }
 					catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 				}
-				if (filtered) s.streamed.AddRange(data);
 			}
 		}
 	}

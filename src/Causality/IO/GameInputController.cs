@@ -395,6 +395,8 @@ namespace Causality.IO
                 _keyDown = false;
                 ClearMouse();
                 UpdateTime(wasTouchDown);
+                // A key still held keeps the change going through UpdateTime, so it is ended here.
+                if (IsTimeChanging) EndTimeChange();
             }
 
             Input.ResetInputAxes();
