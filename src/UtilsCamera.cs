@@ -76,7 +76,7 @@ public static class UtilsCamera
                         (screenPoint.y / cam.pixelHeight) * 2 - 1,
                         screenPoint.z);
         Matrix4x4 mvpi = MVPi(cam, worldToLocal);
-        return mvpi * p;
+        return mvpi.MultiplyPoint(p);
     }
 
     public static Vector3 SwapPointSpace(Camera from, Camera to, Vector3 point, Matrix4x4 localToWorld, Matrix4x4 worldToLocal)
@@ -84,7 +84,7 @@ public static class UtilsCamera
         Matrix4x4 mvp = MVP(from, localToWorld);
         Matrix4x4 mvpi = MVPi(to, worldToLocal);
         point = mvp.MultiplyPoint(point);
-        point = mvpi * point;
+        point = mvpi.MultiplyPoint(point);
         return point;
     }
 }

@@ -44,10 +44,10 @@ public static class UtilsColor
 
 	public static Color32 Add(Color32 c1, Color32 c2)
 	{
-		c1.r += c2.r;
-		c1.g += c2.g;
-		c1.b += c2.b;
-		c1.a += c2.a;
+		c1.r = (byte)Mathf.Min(255, c1.r + c2.r);
+		c1.g = (byte)Mathf.Min(255, c1.g + c2.g);
+		c1.b = (byte)Mathf.Min(255, c1.b + c2.b);
+		c1.a = (byte)Mathf.Min(255, c1.a + c2.a);
 
 		return c1;
 	}

@@ -73,17 +73,17 @@ public static class UtilsMath
 	public static bool RectIntersection(Vector3 A, Vector3 B, Rect rect, ref Vector3 hitPoint)
 	{
 		List<Vector3> lines = new List<Vector3>();
-		lines.Add(new Vector3(rect.min.x, rect.min.y, 0));
-		lines.Add(new Vector3(rect.max.x, rect.min.y, 0));
+		lines.Add(new Vector3(rect.min.x, 0, rect.min.y));
+		lines.Add(new Vector3(rect.max.x, 0, rect.min.y));
 		
-		lines.Add(new Vector3(rect.max.x, rect.min.y, 0));
-		lines.Add(new Vector3(rect.max.x, rect.max.y, 0));
+		lines.Add(new Vector3(rect.max.x, 0, rect.min.y));
+		lines.Add(new Vector3(rect.max.x, 0, rect.max.y));
 		
-		lines.Add(new Vector3(rect.max.x, rect.max.y, 0));
-		lines.Add(new Vector3(rect.min.x, rect.max.y, 0));
+		lines.Add(new Vector3(rect.max.x, 0, rect.max.y));
+		lines.Add(new Vector3(rect.min.x, 0, rect.max.y));
 		
-		lines.Add(new Vector3(rect.min.x, rect.max.y, 0));
-		lines.Add(new Vector3(rect.min.x, rect.min.y, 0));
+		lines.Add(new Vector3(rect.min.x, 0, rect.max.y));
+		lines.Add(new Vector3(rect.min.x, 0, rect.min.y));
 		
 		return PolygonIntersection(A, B, lines, ref hitPoint);
 	}
@@ -127,7 +127,7 @@ public static class UtilsMath
 			if (LineIntersection(A, B, vA, vB, out result))
 			{
 				intersection = true;
-				float temp = Vector2.Distance(result, A);
+				float temp = Vector3.Distance(result, A);
 				
 				if(temp < dist)
 				{

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,7 +12,7 @@ public static class UtilsPlayerPrefs
 		_builder.Length = 0;
 		foreach(var item in list)
 		{
-			_builder.AppendFormat("{0},", item.ToString());
+			_builder.AppendFormat(CultureInfo.InvariantCulture, "{0},", item);
 		}
 		
 		if(_builder.Length == 0)
@@ -25,13 +26,16 @@ public static class UtilsPlayerPrefs
 	public static IList<T> DeserializeList<T>(string data)
 	{
 		var list = new List<T>();
+		if(data.Length == 0)
+			return list;
+		
 		var arr = data.Split(',');
 		
 		for(int i = 0, c = arr.Length; i < c; i++)
 		{
 			try
 			{
-				list.Add((T)System.Convert.ChangeType(arr[i], typeof(T)));
+				list.Add((T)System.Convert.ChangeType(arr[i], typeof(T), CultureInfo.InvariantCulture));
 			}
 			catch {}
 		}
@@ -44,7 +48,7 @@ public static class UtilsPlayerPrefs
 		_builder.Length = 0;
 		foreach(var kvp in dict)
 		{
-			_builder.AppendFormat("{0}:{1},", kvp.Key.ToString(), kvp.Value.ToString());
+			_builder.AppendFormat(CultureInfo.InvariantCulture, "{0}:{1},", kvp.Key, kvp.Value);
 		}
 		
 		if(_builder.Length == 0)
@@ -65,8 +69,8 @@ public static class UtilsPlayerPrefs
 			var keyVal = pair.Split(':');
 			try
 			{
-				var key = (K)System.Convert.ChangeType(keyVal[0], typeof(K));
-				var val = (V)System.Convert.ChangeType(keyVal[1], typeof(V));
+				var key = (K)System.Convert.ChangeType(keyVal[0], typeof(K), CultureInfo.InvariantCulture);
+				var val = (V)System.Convert.ChangeType(keyVal[1], typeof(V), CultureInfo.InvariantCulture);
 				
 				dict.Add(key, val);
 			}

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using Causality.Game.Display.FX;
 using Causality.Host;
 using Causality.Model;
@@ -92,6 +94,51 @@ namespace Causality.Tests
 			HostRunner.Frames(1);
 			Assert.Equal(3.5f, go.GetComponent<tk2dCamera>().CameraSettings.orthographicSize);
 			Assert.Equal(3.5f, cam.orthographicSize);
+		}
+
+		[Fact]
+		public void ScreenToWorldUndoesWorldToScreenForAMovedPerspectiveCamera()
+		{
+			TestGame.Boot();
+			var cam = new GameObject("Camera").AddComponent<Camera>();
+			cam.orthographic = false;
+			cam.transform.position = new Vector3(1, 2, -10);
+			var p = new Vector3(2, 3, 4);
+			var screen = UtilsCamera.WorldToScreen(cam, Matrix4x4.identity, p);
+			var back = UtilsCamera.ScreenToWorld(cam, Matrix4x4.identity, screen);
+			Assert.True(Vector3.Distance(p, back) < 1e-3f, back.ToString());
+		}
+
+		[Fact]
+		public void Color32AddSaturatesInsteadOfWrapping()
+		{
+			var sum = UtilsColor.Add(new Color32(200, 100, 50, 255), new Color32(100, 200, 10, 1));
+			Assert.Equal(new Color32(255, 255, 60, 255), sum);
+		}
+
+		[Fact]
+		public void RectIntersectionHitsTheNearerSideOfARectOnTheGroundPlane()
+		{
+			// The level lies in the x-z plane, as LineIntersection reads it: the nearer side is hit.
+			var hit = Vector3.zero;
+			Assert.True(UtilsMath.RectIntersection(new Vector3(-1, 0, 0.5f), new Vector3(2, 0, 0.5f), new Rect(0, 0, 1, 1), ref hit));
+			Assert.True(new Vector3(0, 0, 0.5f) == hit, hit.ToString());
+		}
+
+		[Fact]
+		public void UtilsPlayerPrefsListsOfFloatsReadBackOnACommaDecimalLocale()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var data = UtilsPlayerPrefs.SerializeList(new List<float> { 1.5f, 2.25f });
+				Assert.Equal(new List<float> { 1.5f, 2.25f }, UtilsPlayerPrefs.DeserializeList<float>(data));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

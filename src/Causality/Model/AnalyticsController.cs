@@ -84,6 +84,8 @@ namespace Causality.Model
 
 			if (_init && _tracker != null)
 			{
+				_tracker.closeOfflineCacheFile();
+				Application.logMessageReceived -= HandleLog;
 				SetupGoogleAnalyticsTracker();
 			}
 		}
