@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Causality.Game;
@@ -115,6 +116,26 @@ namespace Causality.Tests
 			Assert.Equal("first.xml", LevelEditorController.fileName);
 			Assert.Equal(before, Encoded());
 			Assert.Equal(7, Tiles.floor.Count);
+		}
+
+		[Fact]
+		public void CameraPointAndStrutsWithFractionsReadBackUnderACommaDecimalCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var tiles = new LevelTileManager();
+				tiles.AddTileAt(0, 0);
+				tiles.struts.Add(new Vector2(1.5f, 2f));
+				var data = LevelSerialiser.Decode(LevelSerialiser.Encode(3, new Vector2(0.5f, 1f), 10f, 0f, tiles));
+				Assert.Equal(new Vector2(0.5f, 1f), data.cameraFocusPoint);
+				Assert.Equal(new[] { new Vector2(1.5f, 2f) }, data.struts);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -152,6 +152,18 @@ namespace Causality.Tests
 			Assert.Equal(linked, engine.currentTimeline.IsComplete);
 		}
 
+		// With no state of its own in the previous slot (a null action there), an element starts again from its authored state.
+		[Theory]
+		[InlineData(Switch, "")]
+		[InlineData(TeleportIn, "<jumpSlot>0</jumpSlot>")]
+		[InlineData(Exit, "")]
+		public void ElementWithNoPreviousStateStartsFromItsAuthoredOne(int type, string state)
+		{
+			var engine = Load(Level(4, new[] { "#", "", "###" }, Walker(1, 0, 0) + El(2, Exit, 2, 0) + El(3, type, 0, 2, state)));
+			engine.AddAction(engine.GetElementForID(3), 1, null);
+			Assert.True(engine.currentTimeline.IsComplete);
+		}
+
 		[Theory]
 		[InlineData(1, "0,0 1,0X 1,0X 1,0X")]
 		[InlineData(2, "0,0 1,0 2,0E 2,0E")]
@@ -182,6 +194,14 @@ namespace Causality.Tests
 		}
 
 		[Fact]
+		public void TimelineSetUpAgainCountsItsStalkersOnce()
+		{
+			var engine = Load(Level(4, new[] { "####" }, Walker(1, 0, 0) + El(2, Stalker, 3, 0, "<direction>Back</direction>")));
+			engine.baseTimeline.Setup(engine.elements);
+			Assert.Equal(1, engine.baseTimeline.stalkersCount);
+		}
+
+		[Fact]
 		public void TimeJumpAddsACloneThatSpawnsAtTheExitPortal()
 		{
 			var engine = Load(Level(6, new[] { "####", "", "###" }, Walker(1, 0, 0) + El(2, TeleportIn, 2, 0, "<jumpSlot>1</jumpSlot>") +
@@ -195,6 +215,11 @@ namespace Causality.Tests
 			Assert.Equal("0,2 0,2 1,2 2,2 3,2E", string.Join(" ", Enumerable.Range(0, 5).Select(i => StateOf(engine, clone.id, i)).Select(s => s.x + "," + s.z + (s.IsAtExit ? "E" : ""))));
 			Assert.True(timeline.IsComplete);
 			Assert.Equal(4, timeline.completeSlot);
+			Assert.True(engine.HasTeleporters);
+
+			// A level without teleporters loaded next on the same engine has none.
+			engine.Load(Level(3, new[] { "###" }, Walker(1, 0, 0) + El(2, Exit, 2, 0)));
+			Assert.False(engine.HasTeleporters);
 		}
 
 		[Fact]
@@ -218,6 +243,13 @@ namespace Causality.Tests
 				(secondExit == null ? "" : El(4, Exit, 2, 2, "<group>" + secondExit + "</group>"))));
 			Assert.Equal(complete, engine.currentTimeline.IsComplete);
 			Assert.Equal(complete ? 2 : -1, engine.currentTimeline.completeSlot);
+		}
+
+		[Fact]
+		public void WalkerKeepsItsGroupInEverySlot()
+		{
+			var engine = Load(Level(4, new[] { "###" }, Walker(1, 0, 0, "Forward", "Green") + El(2, Exit, 2, 0, "<group>Green</group>")));
+			Assert.All(Enumerable.Range(0, 4), i => Assert.Equal(CharacterGroup.Green, StateOf(engine, 1, i).group));
 		}
 
 		[Fact]

@@ -138,6 +138,20 @@ namespace Causality.Tests
 		}
 
 		[Fact]
+		public void CameraTurnedThereAndBackReturnsToItsPlace()
+		{
+			Play(2);
+			var scene = Display.sceneComponents;
+			Vector3 start = scene.cameraGame.transform.position;
+			scene.RotateCamera(5f);
+			scene.RotateCamera(-5f);
+			// A turn by no steps moves the camera to the position the float turns stored (the focus shifts a little as it turns in place).
+			scene.RotateCamera(0);
+			Run("wait 1");
+			Assert.True(Vector3.Distance(start, scene.cameraGame.transform.position) < 0.5f);
+		}
+
+		[Fact]
 		public void PadTurnedThroughInputAddsAndRemovesItsAction()
 		{
 			Play(2);

@@ -122,6 +122,7 @@ namespace Causality.Game
             // GetTimeline returns null once all eight are in use.
             timeSlots = levelData.timeslots;
 	    usedActions = 0;
+	    HasTeleporters = false;
 	    floor = levelData.floor;
 	    struts = levelData.struts;
 	    this.levelData = levelData;

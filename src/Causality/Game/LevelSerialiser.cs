@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using Causality.Game.Display;
@@ -24,7 +25,7 @@ namespace Causality.Game
 
             // The root attribute names here must match the ones Decode looks up, since Decode
             // defaults any that are absent rather than failing.
-            xml.AppendFormat("<level version=\"{0}\" timeslots=\"{1}\" cameraPoint=\"{2},{3}\" cameraYOffset=\"{4}\" cameraOrtho=\"{5}\">\n", 
+            xml.AppendFormat(CultureInfo.InvariantCulture, "<level version=\"{0}\" timeslots=\"{1}\" cameraPoint=\"{2},{3}\" cameraYOffset=\"{4}\" cameraOrtho=\"{5}\">\n", 
                 kLevelVersion, timeslots, cameraFocusPoint.x, cameraFocusPoint.y, cameraYOffset, cameraOrthSize);
 
             // floor
@@ -102,7 +103,7 @@ namespace Causality.Game
             for (int i = 0, l = manager.struts.Count; i < l; i++)
             {
                 Vector2 s = manager.struts[i];
-                xml.AppendFormat("{0},{1}", s.x, s.y);
+                xml.AppendFormat(CultureInfo.InvariantCulture, "{0},{1}", s.x, s.y);
                 if (i < l - 1) xml.Append(",");
             }
             // Struts are also written as a flat x,y list; an empty list leaves only the tab before
@@ -133,14 +134,14 @@ namespace Causality.Game
             if (gameNode.Attributes["cameraPoint"] != null)
             {
                 string[] cameraValues = gameNode.Attributes["cameraPoint"].InnerText.Split(',');
-                cameraPoint.x = float.Parse(cameraValues[0]);
-                cameraPoint.y = float.Parse(cameraValues[1]);
+                cameraPoint.x = float.Parse(cameraValues[0], CultureInfo.InvariantCulture);
+                cameraPoint.y = float.Parse(cameraValues[1], CultureInfo.InvariantCulture);
             }
 
-            float cameraYOffset = (gameNode.Attributes["cameraYOffset"] != null) ? float.Parse(gameNode.Attributes["cameraYOffset"].InnerText) : 0;
+            float cameraYOffset = (gameNode.Attributes["cameraYOffset"] != null) ? float.Parse(gameNode.Attributes["cameraYOffset"].InnerText, CultureInfo.InvariantCulture) : 0;
             // Levels saved without camera data fall back to point (0,0), Y offset 0 and
             // orthographic size 10.
-            float cameraOrthSize = (gameNode.Attributes["cameraOrtho"] != null) ? float.Parse(gameNode.Attributes["cameraOrtho"].InnerText) : 10;
+            float cameraOrthSize = (gameNode.Attributes["cameraOrtho"] != null) ? float.Parse(gameNode.Attributes["cameraOrtho"].InnerText, CultureInfo.InvariantCulture) : 10;
 
             FloorTileList floor = new FloorTileList();
             List<AbstractElement> elements = new List<AbstractElement>();
@@ -148,7 +149,7 @@ namespace Causality.Game
             List<Vector2> struts = new List<Vector2>();
 
              // floor
-            string[] floors = gameNode["floor"].InnerText.Split(',');
+            string[] floors = gameNode["floor"].InnerText.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
             // Steps seven values per tile; index i+1 is the fixed 0 and is skipped.
             for (int i = 0, l = floors.Length; i < l; i += 7)
             {
@@ -212,7 +213,7 @@ namespace Causality.Game
                 string[] strutString = strutNode.InnerText.Split(',');
                 for (int i = 0, l = strutString.Length; i < l; i += 2)
                 {
-                    Vector2 s = new Vector2(float.Parse(strutString[i]), float.Parse(strutString[i+1]));
+                    Vector2 s = new Vector2(float.Parse(strutString[i], CultureInfo.InvariantCulture), float.Parse(strutString[i+1], CultureInfo.InvariantCulture));
                     struts.Add(s);
                 }
             }

@@ -88,13 +88,12 @@ namespace Causality.Game
 
         public void RotateCamera(float amount)
         {
-            _rotationAmount += amount;
-            SetCameraRotation(_rotationAmount);
+            SetCameraRotation(_rotationAmount + amount);
         }
 
         /// <summary>
-        /// Sets the rotation right away with no tween; position is rotated about the focus but only
-        /// stored, not applied.
+        /// Sets the rotation right away with no tween; position is rotated about the focus by the
+        /// change from the last rotation set, but only stored, not applied.
         /// </summary>
         public void SetCameraRotation(float rotationY)
         {
@@ -102,7 +101,8 @@ namespace Causality.Game
 
             // rotate camera position according to its current position
             Vector3 dist = _posAngled - focusPoint;
-            _posAngled = focusPoint + Quaternion.Euler(0, rotationY, 0)*dist;
+            _posAngled = focusPoint + Quaternion.Euler(0, rotationY - _rotationAmount, 0)*dist;
+            _rotationAmount = rotationY;
 
 
             Vector3 euler = new Vector3(45, 45 + rotationY, 0);

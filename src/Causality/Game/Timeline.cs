@@ -164,6 +164,7 @@ namespace Causality.Game
             timejumpCount = 0;
             elementsCount = 0;
             charactersCount = 0;
+            stalkersCount = 0;
 
             _elementLookup.Clear();
 

@@ -211,9 +211,9 @@ namespace Causality.Game.Audio
                 else
                 {
                     data[i] = track.GetSampleAt(_samplePosition);
-                    // Clamped so the playhead never leaves the track, even when the target is
-                    // sampleCount, one past the end.
-                    _samplePosition = Mathf.Clamp(_samplePosition + _sampleDir, 0, track.sampleCount-1);
+                    // Clamped so the playhead stops at the track's ends; sampleCount, one past the
+                    // end, is a target it reaches, and silence follows.
+                    _samplePosition = Mathf.Clamp(_samplePosition + _sampleDir, 0, track.sampleCount);
                 }
             }
         }

@@ -136,9 +136,12 @@ namespace Causality.Game.Audio
 
             AudioSample s = new AudioSample(key, ConvertTimeToSample(time), _dataCache[key]);
             
+            lock (lockObject)
+            {
             if (!_samples.Contains(s))
             {
                 _samples.Add(s);
+            }
             }
         }
 

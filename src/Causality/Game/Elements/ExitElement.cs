@@ -29,7 +29,7 @@ namespace Causality.Game.Elements
             // Once a matching character reaches the exit, CharacterAtExit stays true for every
             // later slot.
             Timeslot prevslot = timeSlot.prev;
-            ExitState prevState = (prevslot == null) ? null : prevslot.GetStateForElement(this) as ExitState;
+            ExitState prevState = (prevslot == null) ? null : prevslot.GetStateForElement(this) as ExitState ?? GetStaticStateAt(0) as ExitState;
 
 			if (prevslot == null)
 			{
@@ -54,8 +54,8 @@ namespace Causality.Game.Elements
 					}
                 }
 
-                // prevState is known to be non-null here whenever prevslot is non-null, because
-                // the null check above has already returned.
+                // prevState is non-null here: with no exit state in the previous slot it is the
+                // static state.
                 return new ExitState(this, prevState.group, characterMatch, timeSlot);
             }
             else

@@ -30,7 +30,7 @@ namespace Causality.Game.Elements
         public override AbstractElementState GetStateAt(Timeline timeline, Timeslot timeSlot)
         {
             Timeslot prevslot = timeSlot.prev;
-            SwitchState prevState = (prevslot == null) ? null : prevslot.GetStateForElement(this) as SwitchState;
+            SwitchState prevState = (prevslot == null) ? null : prevslot.GetStateForElement(this) as SwitchState ?? GetStaticStateAt(0) as SwitchState;
 
             if (prevslot == null)
             {

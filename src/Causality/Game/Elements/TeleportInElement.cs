@@ -21,7 +21,7 @@ namespace Causality.Game.Elements
         public override AbstractElementState GetStateAt(Timeline timeline, Timeslot timeSlot)
         {
             Timeslot prevslot = timeSlot.prev;
-            TeleportInState prevState = (prevslot == null) ? GetStaticStateAt(0) as TeleportInState : prevslot.GetStateForElement(this) as TeleportInState;
+            TeleportInState prevState = (prevslot == null) ? GetStaticStateAt(0) as TeleportInState : prevslot.GetStateForElement(this) as TeleportInState ?? GetStaticStateAt(0) as TeleportInState;
 
             if (prevslot == null || _outgoing.Count == 0)
             {

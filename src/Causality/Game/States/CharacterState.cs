@@ -42,6 +42,7 @@ namespace Causality.Game.States
             this.z = z;
             this.direction = direction;
             this.facing = facing;
+            this.group = character.group;
 
             this.IsDead = IsDead;
             this.IsAtExit = IsAtExit;

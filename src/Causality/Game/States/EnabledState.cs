@@ -19,9 +19,10 @@ namespace Causality.Game.States
         }
         public EnabledState(AbstractElement zone, XmlNode node) : base(zone, node)
         {
-            // A missing enabled element loads as false. This constructor does not assign
-            // enabledSlot.
+            // A missing enabled element loads as false. enabledSlot starts at -1, as in the
+            // Timeslot constructor.
             enabled = node["enabled"] != null ? bool.Parse(node["enabled"].InnerText) : false;
+            enabledSlot = -1;
         }
         public EnabledState(AbstractElement zone, bool enabled, int enabledSlot, Timeslot timeslot) : base(zone, timeslot)
         {
