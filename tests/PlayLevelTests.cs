@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -5,6 +6,8 @@ using Causality.Game;
 using Causality.Game.Display;
 using Causality.Game.Display.Elements;
 using Causality.Game.Display.FX;
+using Causality.Game.Display.Tools;
+using Causality.Game.Elements;
 using Causality.Game.States;
 using Causality.Model;
 using Causality.Model.Data;
@@ -28,11 +31,18 @@ namespace Causality.Tests
 		// Boots and opens a shipped level through the iris and ViewGameLoad, as the level select does, until play starts.
 		static string Play(int id)
 		{
+			string save = Open(() => DataController.instance.GetLevelForID(id));
+			Assert.Equal(id, Game.level.id);
+			return save;
+		}
+
+		// The level is a LevelVO, or level XML as the editor's Test gives it.
+		static string Open(System.Func<object> level)
+		{
 			string save = TestGame.Boot();
 			Run("wait 3");
-			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewGameLoad>(DataController.instance.GetLevelForID(id)));
+			ApplicationController.viewController.OpenOverlay<OverlayTransitionIris>(TransitionVO.In<ViewGameLoad>(level()));
 			WaitUntil(() => Display != null && Display.state == GameDisplayState.Ready);
-			Assert.Equal(id, Game.level.id);
 			return save;
 		}
 
@@ -121,6 +131,70 @@ namespace Causality.Tests
 		}
 
 		[Fact]
+		public void StalkerTakenByADeathZoneVanishesOnlyOnceItsKillSlotIsPassed()
+		{
+			// A row of five tiles: the stalker walks Back from x 4 onto the death zone at x 3, live in slot 1 (killed at 1.3).
+			Open(() => "<level version=\"1.0\" timeslots=\"4\"><floor>0,0,0,0,1,0,0,1,0,0,0,1,0,1,2,0,0,0,1,0,1,3,0,0,0,1,0,1,4,0,0,0,0,0,1</floor><elements>" +
+				"<element id=\"1\" type=\"1\" position=\"0,0,0\"><state slot=\"0\"><direction>Forward</direction><group>Blue</group></state></element>" +
+				"<element id=\"2\" type=\"10\" position=\"4,0,0\"><state slot=\"0\"><direction>Back</direction></state></element>" +
+				"<element id=\"3\" type=\"6\" position=\"3,0,0\"><state slot=\"0\"><enabledSlot>1</enabledSlot></state></element></elements><connections></connections></level>");
+			var stalker = Display.GetDisplayForElement(Engine.GetElementForID(2));
+			Display.playhead = 0.5f;
+			Assert.True(stalker.gameObject.activeSelf);
+			Display.playhead = 1.5f;
+			Assert.False(stalker.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void StateAnimatorWithEveryWeightZeroSamplesNoNaN()
+		{
+			Play(2);
+			var animator = Display.GetDisplayForElement(Engine.GetElementForID(1)).GetComponent<StateAnimator>();
+			animator.Setup();
+			animator.UpdateAnimator(0f, 0f, 1f);
+			Assert.All(animator.states, s => Assert.False(float.IsNaN(animator.animation[s.clipName].weight)));
+		}
+
+		[Fact]
+		public void ConnectionMeshesEndSquareAndEachIsBaked()
+		{
+			// Rendezvous: a switch link and a teleport path whose last step runs up z to the point (3,3).
+			Play(6);
+			var v = Display.connections.GetDisplay((AbstractConnectableElement)Engine.GetElementForID(4)).mesh.vertices;
+			Assert.Equal(6f, v[v.Length - 1].z, 3);
+			Assert.Equal(6f, v[v.Length - 2].z, 3);
+
+			var container = new GameObject("Baked").transform;
+			Display.connections.BakeConnectionMeshes(container);
+			Assert.Equal(2, container.Cast<Transform>().Count());
+		}
+
+		[Fact]
+		public void RainSyncedToThePlayheadFallsAgainEachCycle()
+		{
+			Play(2);
+			var rain = new GameObject("Rain").AddComponent<RainFX>();
+			rain.SetDisplay(Display, Display.theme);
+			Display.SetSyncList(new AbstractGameDisplaySynced[] { rain });
+			var mesh = rain.GetComponent<MeshFilter>().mesh;
+			// The drops seen over one fall cycle (each has eight vertices, its streak first).
+			int Falling(int cycle)
+			{
+				var seen = new HashSet<int>();
+				for (int t = 0; t < 20; t++)
+				{
+					Display.playhead = cycle + t * 0.05f;
+					for (int i = 0; i < mesh.vertices.Length; i += 8) if (mesh.vertices[i] != Vector3.zero) seen.Add(i);
+				}
+				return seen.Count;
+			}
+			// All hundred fall in the first cycle and most again in a later one (one that lands just past a cycle's start
+			// can fall between the samples).
+			Assert.Equal(100, Falling(0));
+			Assert.InRange(Falling(4), 80, 100);
+		}
+
+		[Fact]
 		public void PlayheadComesToRestOnASlot()
 		{
 			Play(2);
@@ -170,6 +244,27 @@ namespace Causality.Tests
 			Assert.Equal(0, Engine.usedActions);
 			Assert.False(Engine.baseTimeline.GetSlotAt(1).HasAction(Display.directionPads[0].element));
 			Assert.Equal(0f, Display.playhead);
+		}
+
+		[Fact]
+		public void ResetDuringAPadsTurnLeavesThePadTakingClicks()
+		{
+			Play(2);
+			Run("E", "wait 1", "RightArrow", "Return", "R", "wait 1");
+			Assert.Equal(0, Engine.usedActions);
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1");
+			Assert.Equal(1, Engine.usedActions);
+		}
+
+		[Fact]
+		public void PadAskedForASlotTheTimelineLacksStillFollowsThePlayhead()
+		{
+			Play(2);
+			Run("E", "wait 1", "RightArrow", "Return", "wait 1");
+			var pad = Display.directionPads[0];
+			pad.OnInteraction(Engine, Engine.currentTimeline.Count);
+			Run("Q", "wait 1");
+			Assert.Equal(0f, Mathf.DeltaAngle(GameDefs.GetRotation(Direction.Forward), pad.transform.localEulerAngles.y), 1);
 		}
 
 		[Fact]

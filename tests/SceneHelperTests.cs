@@ -1,4 +1,7 @@
+using System.Linq;
+using Causality.Game;
 using Causality.Game.Display.FX;
+using Causality.Game.Display.Tools;
 using Causality.Host;
 using Causality.Model;
 using Causality.Model.Data;
@@ -76,6 +79,72 @@ namespace Causality.Tests
 			EngineHost.KeyUp(KeyCode.W);
 			HostRunner.Frames(1);
 			Assert.False(noise.EffectActive);
+		}
+
+		[Fact]
+		public void GlitchStartsOverNoiseAndOnlyAGlitchIsEndedByTurningItOff()
+		{
+			TestGame.Boot();
+			var noise = VHSNoiseFX.instance;
+			noise.ToggleNoiseActive(true);
+			noise.ToggleGlitchActive(false);
+			Assert.Equal(VHSNoiseFX.Mode.Noise, noise.mode);
+			noise.ToggleGlitchActive(true);
+			Assert.Equal(VHSNoiseFX.Mode.Glitch, noise.mode);
+		}
+
+		[Fact]
+		public void NoiseCamerasMoveToTheTextureRebuiltOnResolutionChange()
+		{
+			TestGame.Boot();
+			GameObject.Find("Noise Camera").AddComponent<NoiseRunner>();
+			HostRunner.Frames(1);
+			EngineHost.KeyDown(KeyCode.E);
+			HostRunner.Frames(1);
+			var old = Camera.main.targetTexture;
+			Assert.NotNull(old);
+
+			DisplayController.instance.UpdateVideoSettings(1600, 900, false, 0, false);
+			Assert.NotNull(Camera.main.targetTexture);
+			Assert.NotSame(old, Camera.main.targetTexture);
+			EngineHost.KeyUp(KeyCode.E);
+		}
+
+		[Fact]
+		public void CharacterTrailKeepsEachCharactersHalfTurnsAndNoStaleQuads()
+		{
+			// Two characters face each other over one tile: each half-turns back, walks to its end, and so on.
+			TestGame.Boot();
+			var engine = new GameObject("GameEngine").AddComponent<GameEngine>();
+			engine.Load("<level version=\"1.0\" timeslots=\"6\"><floor>0,0,0,0,1,0,0,1,0,0,0,1,0,1,2,0,0,0,0,0,1</floor><elements>" +
+				"<element id=\"1\" type=\"1\" position=\"0,0,0\"><state slot=\"0\"><direction>Forward</direction><group>Blue</group></state></element>" +
+				"<element id=\"2\" type=\"1\" position=\"2,0,0\"><state slot=\"0\"><direction>Back</direction><group>Orange</group></state></element></elements><connections></connections></level>");
+			var timeline = engine.currentTimeline;
+			Vector3[] Trail(int characters, params int[] slots)
+			{
+				var fx = new GameObject("Trail").AddComponent<CharacterTrailFX>();
+				fx.alphaCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+				fx.Setup(timeline.Count, characters);
+				foreach (int slot in slots) fx.Render(timeline, timeline.GetSlotAt(slot), 0.5f);
+				return fx.GetComponent<MeshFilter>().mesh.vertices.ToArray();
+			}
+			// The second character's quads start past the first's whole block; drawn back at slot 0, a trail keeps none
+			// of the longer trail it drew before.
+			var first = Trail(1, timeline.Count - 1);
+			Assert.Equal(first, Trail(2, timeline.Count - 1).Take(first.Length));
+			Assert.Equal(Trail(1, 0), Trail(1, timeline.Count - 1, 0));
+		}
+
+		[Fact]
+		public void CapturedParticleSystemTakesTheEditorsResetBeforeSetup()
+		{
+			TestGame.Boot();
+			var go = new GameObject("Particles");
+			go.SetActive(false);
+			var particles = go.AddComponent<CapturedParticleSystem>();
+			particles.Reset();
+			go.SetActive(true);
+			Assert.True(particles.IsSetup);
 		}
 
 		[Fact]

@@ -255,7 +255,7 @@ namespace Causality.Game.Display
 		
 		public void BakeConnectionMeshes(Transform container)
 		{
-			for(int i = 0, j = _connections.Count; i < j; i++, i++)
+			for(int i = 0, j = _connections.Count; i < j; i++)
 			{
 				Material material = null;
 				var display = _displays[i];

@@ -60,7 +60,7 @@ namespace Causality.Game.Display.Connections
 
 				float piOffset = Mathf.PI / 2f;
 				// The first point has no incoming segment, so it uses angle 0 and its edge is set
-				// from the outgoing normal.
+				// from the outgoing normal; the last point's edge is set from the incoming one.
 				float pointingAngle = i == 0 ? 0f : Mathf.Atan2(current.y - prev.y, current.x - prev.x);
 				float angle = Mathf.Atan2(next.y - current.y, next.x - current.x);
 
@@ -73,7 +73,7 @@ namespace Causality.Game.Display.Connections
 				Vector3 a = GameDefs.vectorZero;
 				Vector3 b = GameDefs.vectorZero;
 
-				if (i == 0) {
+				if (i == 0 || i == count - 1) {
 					a = i == 0 ? pos + nextNormal : pos + normal;
 					b = i == 0 ? pos - nextNormal : pos - normal;
 				} else {

@@ -70,7 +70,10 @@ namespace Causality.Game.Display.Elements
 			Timeline timeline = engine.currentTimeline;
 			Timeslot slot = timeline.GetSlotAt(timeslot);
 			if (slot == null)
+			{
+				_isLocked = false;
 				return;
+			}
 
 			// Input is only taken while the pad is idle, waiting, or settling. While it is lifting
 			// or spinning, the click is dropped.
@@ -242,6 +245,8 @@ namespace Causality.Game.Display.Elements
 			_lastSet = Direction.NotSet;
 			_lastSetDelta = -1f;
 			StopAllCoroutines();
+			// The stopped stages will not finish, so they are dropped for the next edit.
+			_animationStages.Clear();
 			// With forceToNone, the pad settles on its start heading rather than the heading held
 			// in this slot.
 			StartCoroutine(PlayRemoveAnimation(forceToNone ? state.startDirection : state.direction, prevState == null ? state.startDirection : prevState.direction));

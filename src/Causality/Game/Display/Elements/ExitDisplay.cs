@@ -136,8 +136,9 @@ namespace Causality.Game.Display.Elements
             if ( nextState.CharacterAtExit != curState.CharacterAtExit )
             {
 				// The activation plays only in the second half of the step: delta 0.5 gives 0 and
-				// delta 1 gives 1.
-				SetAnimation( nextState.CharacterAtExit, Mathf.Clamp01( ( delta - 0.5f ) / 0.5f ) );
+				// delta 1 gives 1, or back from 1 to 0 when the character leaves.
+				float activation = Mathf.Clamp01( ( delta - 0.5f ) / 0.5f );
+				SetAnimation( nextState.CharacterAtExit, nextState.CharacterAtExit ? activation : 1f - activation );
 			}
             else
             {

@@ -92,7 +92,7 @@ namespace Causality.Game.Display.Elements
 			else if ( nextState.killedBy is DeathZoneElement )
 			{
 				// Hidden as soon as the interpolated time passes the slot where it was killed.
-				_hidden = (1 + curState.timeSlot + delta ) > nextState.killedSlot;
+				_hidden = (curState.timeSlot + delta ) > nextState.killedSlot;
 			}
 			else
 			{

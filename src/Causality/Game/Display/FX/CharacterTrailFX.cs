@@ -127,18 +127,20 @@ namespace Causality.Game.Display.FX
 				if (i < cc)
 				{
 					CharacterElement char1 = characters[i];
+					// Quads left from a longer trail in an earlier frame are cleared first
+					System.Array.Clear(_vertices, vi, _slots * 8);
 					DrawCharacterTrail(char1, timeline, s, vi, delta);
 				}
 				else
 				{
 					// Clear out our mesh between each iteration
-					System.Array.Clear(_vertices, vi, _slots * 4);
+					System.Array.Clear(_vertices, vi, _slots * 8);
 				}
 
 
-				// Each character owns slots*4 vertices, although up to twice that many may be
-				// written by a half-turn-heavy trail.
-				vi += (_slots * 4);
+				// Each character owns slots*8 vertices, room for two quads a slot when a trail
+				// is full of half-turns.
+				vi += (_slots * 8);
 				i += 1;
 			}
 

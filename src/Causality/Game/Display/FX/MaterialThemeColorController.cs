@@ -51,6 +51,12 @@ namespace Causality.Game.Display.FX
 			
 			_lastBlendAmount = blendAmount;
 		}
+
+		protected void OnDestroy()
+		{
+			// Only the play-mode material is this object's own copy.
+			if (Application.isPlaying && _material != null) Destroy(_material);
+		}
 		
 		//
 		// Private

@@ -238,13 +238,13 @@ namespace Causality.Game.Display.FX
 				}
 				else
 				{
-					// Clears only once per cycle, recording the new cycle start for the next fall.
+					//
+					//	Setup for next loop: the cycle the drop falls in next
+					p.min = min;
+
+					// Clears only once per cycle.
 					if (p.cleared == false)
 					{
-						//
-						//	Setup for next loop
-						p.min = min;
-
 						// Once each cycle we need to clear out our mesh
 						System.Array.Clear(_vertices, vi, 8);
 

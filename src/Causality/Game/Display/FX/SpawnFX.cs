@@ -120,6 +120,8 @@ namespace Causality.Game.Display.FX
 			_vertices = vertices.ToArray();
 			_colors = colors.ToArray();
 
+			// A mesh from an earlier Setup is replaced, so it is destroyed.
+			if( _mesh != null ) Destroy( _mesh );
 			_mesh = new Mesh();
 			_mesh.vertices = _vertices;
 
@@ -129,6 +131,11 @@ namespace Causality.Game.Display.FX
 
 			var filter = GetComponent<MeshFilter>();
 			filter.mesh = _mesh;
+		}
+
+		protected void OnDestroy()
+		{
+			if( _mesh != null ) Destroy( _mesh );
 		}
 
 		/// <summary>

@@ -239,7 +239,7 @@ namespace Causality.Game.Display.FX
 				_connection.forceEnabled = false;
 
 				_warpLine.Reveal( 0 );
-				ChangeCharacterMasks( _jump.character, true );
+				ChangeCharacterMasks( _jump.character );
 
 
 				_teleportIn.SetAnimation( true, 1 );

@@ -75,6 +75,8 @@ namespace Causality.Game.Display.FX {
                 vi += 4;
             }
 
+            // Start runs again when count changes, so the earlier mesh is destroyed.
+            if (_mesh != null) DestroyImmediate(_mesh);
             _mesh = new Mesh();
             _mesh.vertices = _vertices;
             _mesh.normals = _normals;
@@ -91,7 +93,8 @@ namespace Causality.Game.Display.FX {
                 // Only two planes turn here, at rates of 1 and 1.4 per second of Time.time.
                 rotationXY = Time.time;
                 rotationYZ = Time.time * 1.4f;
-            } else if (_flatPoints.Length != count) {
+            }
+            if (_flatPoints.Length != count) {
                 Start();
             }
 
@@ -114,6 +117,10 @@ namespace Causality.Game.Display.FX {
 
             _mesh.vertices = _vertices;
             _mesh.normals = _normals;
+        }
+
+        protected void OnDestroy () {
+            if (_mesh != null) DestroyImmediate(_mesh);
         }
     }
 }

@@ -62,6 +62,7 @@ namespace Causality.Game.Display.FX
             // material assets.
             noiseMaterial = Object.Instantiate(noiseMaterial);
             glitchMaterial = Object.Instantiate(glitchMaterial);
+            glitchScrubMaterial = Object.Instantiate(glitchScrubMaterial);
             noiseCamera = GetComponent<Camera>();
             // Vertical UV scale grows with the main camera's pixel height relative to a 640-pixel
             // reference, divided by the display scale, then scaled by kUVMax.
@@ -75,6 +76,11 @@ namespace Causality.Game.Display.FX
         protected void OnDestroy()
         {
             DisplayController.instance.EventResolutionChanged -= HandleResolutionChanged;
+            // The copies made in Awake and the screen texture are this object's own.
+            Destroy(noiseMaterial);
+            Destroy(glitchMaterial);
+            Destroy(glitchScrubMaterial);
+            if (_screenRender) Destroy(_screenRender);
         }
 
         public void AddRenderCamera(Camera cam)
@@ -119,8 +125,8 @@ namespace Causality.Game.Display.FX
         public void ToggleGlitchActive(bool isActive, int count=5, bool useScrubMaterial=true)
         {
             // A repeated call with the same state is ignored, so an ongoing glitch routine is not
-            // restarted.
-            if (isActive == _active) return;
+            // restarted, and turning the glitch off leaves noise or paradox running.
+            if (isActive == (_mode == Mode.Glitch)) return;
             _active = isActive;
             _mode = isActive ? Mode.Glitch : Mode.None;
             _activeMaterial = isActive ? (useScrubMaterial ? glitchScrubMaterial : glitchMaterial) : noiseMaterial;
@@ -175,6 +181,7 @@ namespace Causality.Game.Display.FX
             {
                 _screenRender.DiscardContents();
                 _screenRender.Release();
+                Destroy(_screenRender);
                 _screenRender = null;
             }
 
@@ -273,9 +280,9 @@ namespace Causality.Game.Display.FX
         {
             uvScale = Camera.main.pixelHeight/DisplayController.instance.scale/640f;
             uvScale = kUVMax * uvScale;
-            // Rebuilds the texture at the new size; cameras stay on the old one until Setup or a
-            // toggle rebuilds the stack.
+            // Rebuilds the texture at the new size; a running effect's cameras move to it.
             SetupRenderer();
+            if (_active) SetupRenderStack(_screenRender);
         }
     }
 }

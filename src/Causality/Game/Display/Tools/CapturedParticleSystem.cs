@@ -35,6 +35,13 @@ namespace Causality.Game.Display.Tools
                     {
                         CreateParticleCache();
                     }
+                    if (_system != null)
+                    {
+                        var main = _system.main;
+                        main.maxParticles = _data.maxParticleArrayLength;
+                    }
+                    // New data is drawn on the next Update even when the time is unchanged.
+                    _lastTime = -1f;
                 }
             }
         }
@@ -81,6 +88,8 @@ namespace Causality.Game.Display.Tools
 
         public void Reset()
         {
+            // The editor's Reset hook can come before Setup has found the system.
+            if (_system == null) return;
             _system.Stop();
             _system.Clear();
             _system.time = 0f;

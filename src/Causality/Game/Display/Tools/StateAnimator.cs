@@ -62,9 +62,8 @@ namespace Causality.Game.Display.Tools
                 var state = states[i];
                 totalWeight += state.weight;
             }
-            // If every weight is zero this gives infinity and the resulting weights are not
-            // usable.
-            float iTotalWeight = 1f/totalWeight;
+            // If every weight is zero every state keeps weight zero.
+            float iTotalWeight = totalWeight > 0f ? 1f/totalWeight : 0f;
 
             i = 0;
             for (; i < c; i++)

@@ -279,9 +279,9 @@ namespace Causality.Game.Display.Tutorials
 			}
 			else if (_stage == 2)
 			{
-				// A playhead at 3 or later in stage 2 means the player went forward again, so the
+				// A playhead past 3 in stage 2 means the player went forward again, so the
 				// tutorial goes back to the rewind step.
-				if (display.playhead >= 3)
+				if (display.playhead > 3)
 				{
 					_stage = 1;
 					_gui.promptDrag.ShowUp();
