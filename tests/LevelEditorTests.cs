@@ -156,6 +156,10 @@ namespace Causality.Tests
 		{
 			var view = Editor();
 			Press(view, "ButtonTileAdd");
+			// The chosen tool's button reads selected, the Move button it replaced does not.
+			var buttons = view.GetComponentsInChildren<ComponentEditorButton>();
+			Assert.True(buttons.Single(b => b.name == "ButtonTileAdd").selected);
+			Assert.False(buttons.Single(b => b.name == "ButtonMove").selected);
 			Drag(view, 0, 0, 1, 0, 1, 1);
 			Click(view, 2, 0);
 			FloorTile a = Tiles.GetTileAt(0, 0), b = Tiles.GetTileAt(1, 0), c = Tiles.GetTileAt(1, 1), d = Tiles.GetTileAt(2, 0);

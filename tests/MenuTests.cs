@@ -3,10 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Causality.Game.Display.FX;
 using Causality.Host;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.View;
+using Causality.View.Components.LevelSelect;
 using UnityEngine;
 using UView;
 using Xunit;
@@ -98,6 +100,34 @@ namespace Causality.Tests
 			Assert.IsType<ViewGame>(Views.currentLocation);
 			Assert.Equal(typeof(ViewGameLoad), Views.lastLocation);
 			Assert.Equal(2, PlayerController.instance.GetLastPlayedLevel().id);
+		}
+
+		[Fact]
+		public void ClickedLevelsSelectAndAMenuOpeningReplaysNoClick()
+		{
+			BootToLevelSelect(1);
+			var camera = GameObject.Find("CameraLevels").GetComponent<Camera>();
+			Func<int, ComponentLevel> level = id => UnityEngine.Object.FindObjectsOfType<ComponentLevel>().Single(l => l.vo.id == id);
+			Func<int, string> click = id => "click " + At(camera.WorldToScreenPoint(level(id).transform.position) / VHSNoiseFX.rescale);
+
+			// Level 2 selected after level 1 shows its masks late; deselected before then, it shows none.
+			Run(click(1), "wait 1", click(2), "click 640 600", "wait 1");
+			Assert.False(level(2).transform.Find("Masks").gameObject.activeSelf);
+
+			// With no drag in progress the menu opening replays no click: the one that selected level 1 does not play it.
+			Run(click(1), "wait 1", "Escape", "wait 1");
+			Assert.IsType<OverlayMenu>(Top);
+			Assert.IsType<ViewLevelSelect>(Views.currentLocation);
+			Assert.DoesNotContain(Views.showingOverlays, v => v is OverlayTransitionIris);
+			Run("Escape", "wait 1");
+
+			// The arrow hidden and shown again at once stays shown.
+			var prev = GameObject.Find("ButtonPrev").GetComponent<ComponentArrowButton>();
+			prev.Toggle(false, Color.white);
+			Run("wait 0.1");
+			prev.Toggle(true, Color.white);
+			Run("wait 1");
+			Assert.True(prev.gameObject.activeSelf);
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ using Causality.Game.States;
 using Causality.Model;
 using Causality.Model.Data;
 using Causality.View;
+using Causality.View.Components;
 using UnityEngine;
 using Xunit;
 using static Causality.Tests.TestGame;
@@ -157,6 +158,35 @@ namespace Causality.Tests
 			Run("click " + At(Display.sceneComponents.cameraGame.WorldToScreenPoint(pad.transform.position) / VHSNoiseFX.rescale), "wait 1");
 			Assert.Equal(Direction.Up, PadAt(1).direction);
 			Assert.Equal(1, Engine.usedActions);
+		}
+
+		[Fact]
+		public void TimeJumpLineAndItsBackgroundFollowAResizeAndAShowDuringTheFadeOut()
+		{
+			// Rendezvous: the pad turned Up at slot 2 sends the character through the teleport, back to slot 0.
+			Play(6);
+			Run("E", "wait 1", "E", "wait 1", "RightArrow", "Return", "wait 1");
+			var jump = Object.FindObjectOfType<ComponentTimelineWarp>();
+			Assert.True(jump.IsShowing);
+			// On a wide screen the line has a thicker background line.
+			var lines = jump.GetComponentsInChildren<WarpLine>();
+			Assert.Equal(2, lines.Length);
+
+			// A new resolution lays the timeline out anew: both lines end at the jump's new width.
+			Singleton<DisplayController>.instance.UpdateVideoSettings(1600, 900, false, 0, false);
+			Run("wait 0.5");
+			foreach (var line in lines)
+			{
+				var v = line.GetComponent<MeshFilter>().mesh.vertices;
+				Assert.Equal(jump.width, (v[v.Length - 2].x + v[v.Length - 1].x) / 2, 1);
+			}
+
+			// Shown again while it fades out, the line and its background end opaque.
+			jump.Hide();
+			Run("wait 0.1");
+			jump.Show(jump.start, jump.end, true);
+			Run("wait 1");
+			Assert.All(lines, l => Assert.Equal(1f, l.color.a));
 		}
 
 		[Fact]

@@ -71,9 +71,9 @@ namespace Causality.View
         {
             base.OnShowStart(data);
             _tile = data as ElementTile;
-            // The slot 0 state serves as both the starting values and the baseline that later
-            // edits are compared against.
-            _stateOld = _tile.GetStateAt(0);
+            // The state at the edited slot serves as both the starting values and the baseline
+            // that later edits are compared against.
+            _stateOld = _tile.GetStateAt(_tile.vo.HasStatesLocked ? 0 : LevelEditorController.currentTimeSlot);
             // Elements with locked states always edit slot 0; the others edit the slot the editor
             // is on.
             _state = _stateOld.Clone(new Timeslot(_tile.vo.HasStatesLocked ? 0 : LevelEditorController.currentTimeSlot));

@@ -807,7 +807,7 @@ namespace Causality.View
 				DOTween.Kill(_spriteControllerMenu);
 				DOTween.To(
 						() => _spriteControllerMenu.color,
-						x => _spriteControllerMenu.color = x, theme.colorLevelSelect, 0.25f).SetEase(Ease.InOutSine);
+						x => _spriteControllerMenu.color = x, theme.colorLevelSelect, 0.25f).SetEase(Ease.InOutSine).SetId(_spriteControllerMenu);
 
 				// Killing by this id stops any running scroll tween, which the swipe code also
 				// relies on at mouse down.
@@ -1049,7 +1049,7 @@ namespace Causality.View
 			_blockInput = active;
 
 			// An overlay opening ends any drag in progress so the page snaps into place.
-			if (active) HandleMouseUp();
+			if (active && _mouseDown) HandleMouseUp();
 			Input.ResetInputAxes();
 		}
 	}

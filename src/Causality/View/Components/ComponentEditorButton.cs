@@ -37,9 +37,7 @@ namespace Causality.View.Components
 	
 		public void ToggleSelected (bool selected)
 		{
-			// Stores the inverse of the argument while alpha follows the argument itself, so
-			// selected reads the opposite of the visual state.
-			this.selected = !selected;
+			this.selected = selected;
 			_sprite.color = UtilsColor.SetAlpha (_sprite.color, selected ? 1 : 0.5f);
 		}
 	}

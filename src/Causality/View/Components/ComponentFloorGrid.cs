@@ -90,6 +90,8 @@ namespace Causality.View.Components
 
 			if (_highlights.ContainsKey(rc))
 			{
+				// Reading the mesh made the marker its own copy, which goes with it.
+				Destroy (_highlights[rc].GetComponent<MeshFilter> ().mesh);
 				Destroy (_highlights[rc].gameObject);
 				_highlights[rc] = marker;
 			}
@@ -113,6 +115,7 @@ namespace Causality.View.Components
 
 			if (_highlights.ContainsKey(rc))
 			{
+				Destroy (_highlights[rc].GetComponent<MeshFilter> ().mesh);
 				Destroy (_highlights[rc].gameObject);
 				_highlights.Remove(rc);
 			}
@@ -122,6 +125,7 @@ namespace Causality.View.Components
 		{
 			foreach (Transform marker in _highlights.Values)
 			{
+				Destroy (marker.GetComponent<MeshFilter> ().mesh);
 				Destroy (marker.gameObject);
 			}
 

@@ -370,7 +370,7 @@ namespace Causality.View.Components {
 			float startPoint = _increments[start].transform.localPosition.x;
 			float newSize = Mathf.Abs(endPoint - startPoint);
 			jump.transform.parent = _spriteBarFull.transform;
-			jump.transform.localPosition = new Vector3(endPoint - newSize, 0, 0);
+			jump.transform.localPosition = new Vector3(Mathf.Min(startPoint, endPoint), 0, 0);
 			jump.width = newSize;
 			return jump;
 		}

@@ -34,11 +34,11 @@ namespace Causality.View.Components
 
             _textLabel = this.transform.FindChild("TextLabel").GetComponent<tk2dTextMesh>();
 			_textLabel.text = label;
-            _textLabel.Commit();
             // A locked level hides its number. A completed level uses black text, which shows on
             // the filled sprite.
             if (!isUnlocked) _textLabel.gameObject.SetActive(false);
             else _textLabel.color = isComplete ? Color.black : Color.white;
+            _textLabel.Commit();
 
 			_spriteOutline = this.GetComponent<tk2dSlicedSprite>();
             // Locked outlines are drawn at 0.2 alpha; ShowUnlocked tweens them back to full white.

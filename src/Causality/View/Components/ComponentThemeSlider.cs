@@ -137,7 +137,7 @@ namespace Causality.View.Components
             // Steps by 0.1 and rounds to two places so repeated steps do not drift. For example,
             // 0.3 + 0.1 gives exactly 0.4. At 0 or 1 the clamped result equals _amount, so no
             // sound plays.
-            float v = Mathf.Round( ( _amount + 0.1f * dir ) * 100f ) / 100f;
+            float v = Mathf.Clamp01( Mathf.Round( ( _amount + 0.1f * dir ) * 100f ) / 100f );
             if ( _amount != v )
 			{
 				amount = v;

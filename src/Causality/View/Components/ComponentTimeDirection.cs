@@ -135,13 +135,13 @@ namespace Causality.View.Components {
 			// each other.
 			DOTween.Kill(this, false);
 			DOTween.To(() => clockAlpha, x => clockAlpha = x, 1f, 0.25f)
-				.SetEase(Ease.InCubic);
+				.SetEase(Ease.InCubic).SetId(this);
 		}
 
 		public void HideClock() {
 			DOTween.Kill(this, false);
 			DOTween.To(() => clockAlpha, x => clockAlpha = x, 0f, 0.25f)
-				.SetEase(Ease.OutCubic);
+				.SetEase(Ease.OutCubic).SetId(this);
 		}
 
 		public void UpdateClock(float timeDelta) {

@@ -59,6 +59,10 @@ namespace Causality.View.Components
 				{
 					_width = value;
 					_warpLine.SetDimensions(_width, _height);
+					if (_warpLineBackground != null)
+					{
+						_warpLineBackground.SetDimensions(_width, _height);
+					}
 					Vector3 localPosition = _spriteIcon.transform.localPosition;
 					localPosition.x = _width * 0.5f;
 					localPosition = UtilsGeneric.SnapToPixel(localPosition);
@@ -138,7 +142,7 @@ namespace Causality.View.Components
 
 		/// <summary>
 		/// Ignored while already showing unless force is set. Without force the line keeps its
-		/// current fade and reveal, and the icon stays at zero scale.
+		/// current fade and reveal, and the icon stays at zero scale; the line is opaque either way.
 		/// </summary>
 		public void Show(int start, int end, bool force, float time = 1f)
 		{
@@ -156,10 +160,12 @@ namespace Causality.View.Components
 			{
 				_warpLine.fade = 1f;
 				_warpLine.reveal = 1f;
-				_warpLine.color = UtilsColor.SetAlpha(_warpLine.color, 1f);
 			}
+			_warpLine.color = UtilsColor.SetAlpha(_warpLine.color, 1f);
 			if (_warpLineBackground != null)
 			{
+				// The background's fade from Hide is tracked by its id.
+				DOTween.Kill(_warpLineBackground);
 				_warpLineBackground.fill = 1f;
 				_warpLineBackground.reveal = 0f;
 				_warpLineBackground.fade = 1f;

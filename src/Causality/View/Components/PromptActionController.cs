@@ -61,12 +61,14 @@ namespace Causality.View.Components
 
 		private void HandleDirectionSelected(Causality.IO.GameInputController sender)
 		{
+			// While hidden, a direction change shows nothing and leaves a running fade-out alone.
+			if(!IsShowing) return;
+
 			// Both prompts are killed first so a new cross-fade never competes with an earlier
 			// tween on the same sprite.
 			DOTween.Kill(_promptConfirm);
 			DOTween.Kill(_promptNavigate);
 
-			// While hidden, a direction change only stops running fades and shows nothing.
 			if(IsShowing && sender.selected != null)
 			{
 				DOTween.ToAlpha(() => _promptConfirm.color, x => _promptConfirm.color = x, 1f, 0.5f).SetEase(Ease.OutQuad).SetId(_promptConfirm);
@@ -80,8 +82,7 @@ namespace Causality.View.Components
 		}
 
 		/// <summary>
-		/// force sets alpha at once without killing tweens, so a fade still running can overwrite
-		/// it.
+		/// Running fades are killed first; force then sets alpha at once, else the prompts fade out.
 		/// </summary>
 		public void Hide(bool force = false) {
 			
@@ -89,6 +90,9 @@ namespace Causality.View.Components
 			
 			IsShowing = false;
 			
+			DOTween.Kill(_promptNavigate);
+			DOTween.Kill(_promptConfirm);
+
 			if(force)
 			{
 				_promptNavigate.color = _promptNavigate.color.SetAlpha(0f);
@@ -96,9 +100,6 @@ namespace Causality.View.Components
 			}
 			else
 			{
-				DOTween.Kill(_promptNavigate);
-				DOTween.Kill(_promptConfirm);
-
 				DOTween.ToAlpha(() => _promptNavigate.color, x => _promptNavigate.color = x, 0f, 0.3f).SetEase(Ease.InQuad).SetId(_promptNavigate);
 				DOTween.ToAlpha(() => _promptConfirm.color, x => _promptConfirm.color = x, 0f, 0.3f).SetEase(Ease.InQuad).SetId(_promptConfirm);
 			}

@@ -57,8 +57,8 @@ namespace Causality.View.Components.LevelSelect
 
 			DOTween.Kill(_sprite);
             DOTween.Kill(_spriteController);
-			DOTween.To(() => _sprite.color, x => _sprite.color = x, c, 0.25f).SetEase(Ease.OutQuad);
-            DOTween.To(() => _spriteController.color, x => _spriteController.color = x, c, 0.25f).SetEase(Ease.OutQuad);
+			DOTween.To(() => _sprite.color, x => _sprite.color = x, c, 0.25f).SetEase(Ease.OutQuad).SetId(_sprite);
+            DOTween.To(() => _spriteController.color, x => _spriteController.color = x, c, 0.25f).SetEase(Ease.OutQuad).SetId(_spriteController);
         }
 
 		public void Hide()
@@ -74,8 +74,8 @@ namespace Causality.View.Components.LevelSelect
 			DOTween.Kill(_sprite);
             DOTween.Kill(_spriteController);
             // Only the main sprite's tween deactivates the object; both run 0.25 s.
-            DOTween.To(() => _sprite.color, x => _sprite.color = x, c, 0.25f).SetEase(Ease.InQuad).OnComplete(HandleHideComplete);
-            DOTween.To(() => _spriteController.color, x => _spriteController.color = x, c, 0.25f).SetEase(Ease.InQuad);
+            DOTween.To(() => _sprite.color, x => _sprite.color = x, c, 0.25f).SetEase(Ease.InQuad).SetId(_sprite).OnComplete(HandleHideComplete);
+            DOTween.To(() => _spriteController.color, x => _spriteController.color = x, c, 0.25f).SetEase(Ease.InQuad).SetId(_spriteController);
         }
 
 		private void HandleHideComplete()

@@ -101,6 +101,10 @@ namespace Causality.View.Components.LevelSelect
 
 		public void ToggleSelected(bool selected, bool delayMasks, bool keyboard)
 		{
+            // A pending show from a quick select would otherwise switch on the masks of a level
+            // deselected since.
+            CancelInvoke("ShowMasks");
+
             if(selected)
             {
                 AudioController.instance.Play("levelPress", "Level Select");
