@@ -84,7 +84,7 @@ namespace Causality.Tests
 		}
 
 		[Fact]
-		public void GlitchStartsOverNoiseAndOnlyAGlitchIsEndedByTurningItOff()
+		public void GlitchStartsOverNoiseButNotAParadoxAndOnlyAGlitchIsEndedByTurningItOff()
 		{
 			TestGame.Boot();
 			var noise = VHSNoiseFX.instance;
@@ -93,6 +93,12 @@ namespace Causality.Tests
 			Assert.Equal(VHSNoiseFX.Mode.Noise, noise.mode);
 			noise.ToggleGlitchActive(true);
 			Assert.Equal(VHSNoiseFX.Mode.Glitch, noise.mode);
+
+			// A paradox is not turned on again after a glitch, so a glitch leaves it showing.
+			noise.ToggleGlitchActive(false);
+			noise.ToggleParadoxActive(true);
+			noise.ToggleGlitchActive(true);
+			Assert.Equal(VHSNoiseFX.Mode.Paradox, noise.mode);
 		}
 
 		[Fact]

@@ -125,8 +125,10 @@ namespace Causality.Game.Display.FX
         public void ToggleGlitchActive(bool isActive, int count=5, bool useScrubMaterial=true)
         {
             // A repeated call with the same state is ignored, so an ongoing glitch routine is not
-            // restarted, and turning the glitch off leaves noise or paradox running.
-            if (isActive == (_mode == Mode.Glitch)) return;
+            // restarted, and turning the glitch off leaves noise or paradox running. A glitch may
+            // cover noise, which its caller sets again each frame, but not a paradox, which nothing
+            // turns on again once the glitch ends.
+            if (isActive == (_mode == Mode.Glitch) || _mode == Mode.Paradox) return;
             _active = isActive;
             _mode = isActive ? Mode.Glitch : Mode.None;
             _activeMaterial = isActive ? (useScrubMaterial ? glitchScrubMaterial : glitchMaterial) : noiseMaterial;
