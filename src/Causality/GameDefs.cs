@@ -164,9 +164,9 @@ namespace Causality
 
         /// <summary>
         /// One step along the same cycle: each result's GetRotation is 90 lower, mod 360 (Back 180
-        /// to Down 90). GetTurnDirection2 undoes it.
+        /// to Down 90). GetRightTurnDirection undoes it.
         /// </summary>
-        public static Direction GetTurnDirection1(Direction d)
+        public static Direction GetLeftTurnDirection(Direction d)
         {
             switch (d)
             {
@@ -188,9 +188,9 @@ namespace Causality
         }
 
         /// <summary>
-        /// Inverse of GetTurnDirection1; rotation rises by 90 mod 360.
+        /// Inverse of GetLeftTurnDirection; rotation rises by 90 mod 360.
         /// </summary>
-        public static Direction GetTurnDirection2(Direction d)
+        public static Direction GetRightTurnDirection(Direction d)
         {
             switch (d)
             {

@@ -21,7 +21,7 @@ namespace Causality.Game
 		}
 
 		/// <summary>
-		/// Tries straight ahead, then GetTurnDirection2, then GetTurnDirection1, then back. The
+		/// Tries straight ahead, then a right turn, then a left turn, then back. The
 		/// first passable direction wins. If none passes, it returns false and leaves nextDirection
 		/// unchanged.
 		/// </summary>
@@ -29,10 +29,10 @@ namespace Causality.Game
 		{
 			if (CanMoveInDirection (tile, currentDirection, timeSlot, timeline)) {
 				nextDirection = currentDirection;
-			} else if (CanMoveInDirection (tile, GameDefs.GetTurnDirection2 (currentDirection), timeSlot, timeline)) {
-				nextDirection = GameDefs.GetTurnDirection2 (currentDirection);
-			} else if (CanMoveInDirection (tile, GameDefs.GetTurnDirection1 (currentDirection), timeSlot, timeline)) {
-				nextDirection = GameDefs.GetTurnDirection1 (currentDirection);
+			} else if (CanMoveInDirection (tile, GameDefs.GetRightTurnDirection (currentDirection), timeSlot, timeline)) {
+				nextDirection = GameDefs.GetRightTurnDirection (currentDirection);
+			} else if (CanMoveInDirection (tile, GameDefs.GetLeftTurnDirection (currentDirection), timeSlot, timeline)) {
+				nextDirection = GameDefs.GetLeftTurnDirection (currentDirection);
 			} else if (CanMoveInDirection (tile, GameDefs.GetOppositeDirection (currentDirection), timeSlot, timeline)) {
 				nextDirection = GameDefs.GetOppositeDirection (currentDirection);
 			} else {

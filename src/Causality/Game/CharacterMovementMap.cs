@@ -278,11 +278,11 @@ namespace Causality.Game
                 return true;
 
             // try and turn
-            if (TestDirection(movement, GameDefs.GetTurnDirection2(movement.direction), floor, slot, filled))
+            if (TestDirection(movement, GameDefs.GetRightTurnDirection(movement.direction), floor, slot, filled))
                 return true;
 
-            // Order of preference: reverse, then the second turn, then the first turn.
-            if (TestDirection(movement, GameDefs.GetTurnDirection1(movement.direction), floor, slot, filled))
+            // Order of preference: reverse, then a right turn, then a left turn.
+            if (TestDirection(movement, GameDefs.GetLeftTurnDirection(movement.direction), floor, slot, filled))
                 return true;
 
             return false;
