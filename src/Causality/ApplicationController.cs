@@ -54,9 +54,9 @@ namespace Causality
             }
         }
 
-        public delegate void ApplicationControllerEvent2(ApplicationController sender, bool active);
+        public delegate void ApplicationControllerEvent(ApplicationController sender, bool active);
 
-        public static event ApplicationControllerEvent2 EventGameOverlay;
+        public static event ApplicationControllerEvent EventGameOverlay;
 
         private static ApplicationController _instance;
         private static AppVersion _version;
