@@ -36,8 +36,8 @@ namespace Causality.Model
 			_isSetup = true;
 
 			_elementLookup = new Dictionary<int, ElementVO>();
-			var count1 = elements.Length;
-			for (var i = 0; i < count1; ++i)
+			var elementCount = elements.Length;
+			for (var i = 0; i < elementCount; ++i)
 			{
 				var element = elements[i];
 				// Dictionary.Add throws on a duplicate id, which stops the rest of setup.
@@ -47,17 +47,17 @@ namespace Causality.Model
 			_levelSetLookup = new Dictionary<int, LevelSetVO>();
 			_levelLookup = new Dictionary<int, LevelVO>();
 			levels = new List<LevelVO>();
-			var count2 = levelSets.Length;
-			for (var i = 0; i < count2; ++i)
+			var setCount = levelSets.Length;
+			for (var i = 0; i < setCount; ++i)
 			{
 				var levelSet = levelSets[i];
 				_levelSetLookup.Add(levelSet.id, levelSet);
 
-				var count3 = 0;
+				var levelCount = 0;
 				var levelIndex = 0;
 
-				count3 = levelSet.levels.Length;
-				for (var j = 0; j < count3; ++j)
+				levelCount = levelSet.levels.Length;
+				for (var j = 0; j < levelCount; ++j)
 				{
 					var level = levelSet.levels[j];
 					level.setIndex = levelIndex;
@@ -72,8 +72,8 @@ namespace Causality.Model
 
 				// Bonus levels continue the same index after the regular levels. With 10 regular
 				// levels, the first bonus level gets setIndex 10 and tracking id (set+1)*100+11.
-				count3 = levelSet.bonusLevels.Length;
-				for (var j = 0; j < count3; ++j)
+				levelCount = levelSet.bonusLevels.Length;
+				for (var j = 0; j < levelCount; ++j)
 				{
 					var level = levelSet.bonusLevels[j];
 					level.setIndex = levelIndex;
@@ -85,8 +85,8 @@ namespace Causality.Model
 			}
 
 			_themeLookup = new Dictionary<ThemeName, ThemeVO>();
-			count2 = themes.Length;
-			for (var i = 0; i < count2; ++i)
+			var themeCount = themes.Length;
+			for (var i = 0; i < themeCount; ++i)
 			{
 				var theme = themes[i];
 				_themeLookup.Add(theme.name, theme);
