@@ -31,7 +31,7 @@ namespace Causality.Model
 			set
 			{ 
 				_trackingAnalytics = value;
-				PlayerPrefs.SetInt("keyTrackingAnalytics", (value ? 1 : 0));
+				PlayerPrefs.SetInt(ApplicationDefs.KEY_TRACKING_ANALYTICS, (value ? 1 : 0));
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Causality.Model
 			_instance = this;
 			// Tracking is off in the editor unless analyticsInEditor is set, and otherwise follows
 			// the stored preference, which defaults to on when absent.
-			_trackingAnalytics = (analyticsInEditor || !Application.isEditor) && (!PlayerPrefs.HasKey("keyTrackingAnalytics") || PlayerPrefs.GetInt("keyTrackingAnalytics") == 1);
+			_trackingAnalytics = (analyticsInEditor || !Application.isEditor) && (!PlayerPrefs.HasKey(ApplicationDefs.KEY_TRACKING_ANALYTICS) || PlayerPrefs.GetInt(ApplicationDefs.KEY_TRACKING_ANALYTICS) == 1);
 
 			Init();
 		}
@@ -80,7 +80,7 @@ namespace Causality.Model
 		/// </summary>
 		public void Reset()
 		{
-			PlayerPrefs.DeleteKey("keyClientID");
+			PlayerPrefs.DeleteKey(ApplicationDefs.KEY_CLIENT_ID);
 
 			if (_init && _tracker != null)
 			{
@@ -141,19 +141,19 @@ namespace Causality.Model
 		private void SetupGoogleAnalyticsTracker()
 		{
 			// A stored id shorter than 8 characters is replaced by a freshly generated one.
-			if (PlayerPrefs.HasKey("keyClientID"))
+			if (PlayerPrefs.HasKey(ApplicationDefs.KEY_CLIENT_ID))
 			{
-				_clientID = PlayerPrefs.GetString("keyClientID");
+				_clientID = PlayerPrefs.GetString(ApplicationDefs.KEY_CLIENT_ID);
 			}
 
-			if (_clientID == null || _clientID.Length < 8 || !PlayerPrefs.HasKey("keyClientID"))
+			if (_clientID == null || _clientID.Length < 8 || !PlayerPrefs.HasKey(ApplicationDefs.KEY_CLIENT_ID))
 			{
 				// Use POSIX time and some random numbers + xor'ed device info values
 				int deviceHash = SystemInfo.graphicsDeviceName.GetHashCode() ^ SystemInfo.graphicsDeviceVersion.GetHashCode() ^ SystemInfo.operatingSystem.GetHashCode() ^ SystemInfo.processorType.GetHashCode();
 				// The id is 24 hex digits: eight of seconds since 1970, eight random, eight from
 				// the hash of device details.
 				_clientID = GetPOSIXTime().ToString("X8") + UnityEngine.Random.Range(0, int.MaxValue).ToString("x8") + deviceHash.ToString("X8");
-				PlayerPrefs.SetString("keyClientID", _clientID);
+				PlayerPrefs.SetString(ApplicationDefs.KEY_CLIENT_ID, _clientID);
 				PlayerPrefs.Save();
 			}
 

@@ -144,8 +144,8 @@ namespace Causality.Model
 			tileManager.Clear();
 
 			// These keys are cleared so they no longer point at the previous level.
-			PlayerPrefs.DeleteKey("keyLastFile");
-			PlayerPrefs.DeleteKey("keyLastFilePath");
+			PlayerPrefs.DeleteKey(ApplicationDefs.KEY_LAST_FILE);
+			PlayerPrefs.DeleteKey(ApplicationDefs.KEY_LAST_FILE_PATH);
 			PlayerPrefs.Save();
 
 			if(EventNew != null)
@@ -196,8 +196,8 @@ namespace Causality.Model
 				EventSaved();
 			}
 
-			PlayerPrefs.SetString("keyLastFile", fileName);
-			PlayerPrefs.SetString("keyLastFilePath", filePath);
+			PlayerPrefs.SetString(ApplicationDefs.KEY_LAST_FILE, fileName);
+			PlayerPrefs.SetString(ApplicationDefs.KEY_LAST_FILE_PATH, filePath);
 			PlayerPrefs.Save();
 		}
 
@@ -237,8 +237,8 @@ namespace Causality.Model
 
 			// The current fileName and filePath are stored as they are, so LoadFile sets them
 			// before calling Load.
-			PlayerPrefs.SetString("keyLastFile", fileName);
-			PlayerPrefs.SetString("keyLastFilePath", filePath);
+			PlayerPrefs.SetString(ApplicationDefs.KEY_LAST_FILE, fileName);
+			PlayerPrefs.SetString(ApplicationDefs.KEY_LAST_FILE_PATH, filePath);
 			PlayerPrefs.Save();
 		}
 

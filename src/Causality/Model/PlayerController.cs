@@ -143,7 +143,7 @@ namespace Causality.Model
 
 		public void Save ()
 		{
-			ApplicationController.dataProvider.SaveData ("keyPlayerProgress", _progress);
+			ApplicationController.dataProvider.SaveData (ApplicationDefs.KEY_PLAYER_PROGRESS, _progress);
 		}
 
 		public void Load ()
@@ -202,7 +202,7 @@ namespace Causality.Model
 			try {
 				// Any load failure is logged and replaced by empty progress, so the controller
 				// still ends up loaded.
-				_progress = ApplicationController.dataProvider.LoadData<GameProgressVO> ("keyPlayerProgress");
+				_progress = ApplicationController.dataProvider.LoadData<GameProgressVO> (ApplicationDefs.KEY_PLAYER_PROGRESS);
 			} catch (System.Exception e) {
 				Debug.LogError (e.Message);
 				_progress = new GameProgressVO ();
