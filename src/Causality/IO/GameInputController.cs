@@ -66,9 +66,9 @@ namespace Causality.IO
         }
 
         bool _noiseShowing;
-        public void ShowNoise(float dt, float scrollDelta, float endOfTimeline)
+        public void ShowNoise(float playhead, float scrollDelta, float endOfTimeline)
         {
-            var showNoise = _noiseShowing ? 0 : 0.01f;
+            var scrollThreshold = _noiseShowing ? 0 : 0.01f;
             if (!_noiseShowing)
             {
                 if (scrollDelta < -0.01f || scrollDelta > 0.01f)
@@ -76,15 +76,15 @@ namespace Causality.IO
                     _noiseShowing = true;
                 }
             }
-            var showUp = scrollDelta < -showNoise || ((scrollDelta > showNoise) && endOfTimeline > 0);
+            var showUp = scrollDelta < -scrollThreshold || ((scrollDelta > scrollThreshold) && endOfTimeline > 0);
             noise.ToggleNoiseActive(showUp);
-            noise.scrollSpeed = (dt > 0 && scrollDelta < -0.01f) ? Mathf.Abs(scrollDelta) : 0;
+            noise.scrollSpeed = (playhead > 0 && scrollDelta < -0.01f) ? Mathf.Abs(scrollDelta) : 0;
             noise.offset = Mathf.Lerp(scrollDelta > 0 ? 0 : 20f, 12f, endOfTimeline);
             noise.uvScale = Mathf.Lerp(0.25f, 0.25f, endOfTimeline);
             noise.shake = Mathf.Lerp(0.01f, kLockDelta, endOfTimeline);
 
             if (showUp)
-                MusicController.instance.StartRewind(scrollDelta, dt);
+                MusicController.instance.StartRewind(scrollDelta, playhead);
             else if (MusicController.instance.IsRewindActive)
                 MusicController.instance.StopRewind();
         }
