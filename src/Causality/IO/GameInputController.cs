@@ -233,10 +233,10 @@ namespace Causality.IO
                 ShowNoise(this.playheadController.playhead, delta, noiseAmount);
             }
 
-            var _trackedTime = delta < 0 ? -1 : (delta > 0 ? 1 : 0);
-            if (_trackedTime != _trackedTimeLast)
+            var trackedTime = delta < 0 ? -1 : (delta > 0 ? 1 : 0);
+            if (trackedTime != _trackedTimeLast)
             {
-                _trackedTimeLast = _trackedTime;
+                _trackedTimeLast = trackedTime;
             }
 
             _display.audioTimeline.SetSpeed(delta * kPlayheadUpdateAmount);
@@ -365,8 +365,8 @@ namespace Causality.IO
             {
                 for (int i = 0, l = _display.directionPads.Count; i < l; i++)
                 {
-                    var px = _display.directionPads[i];
-                    px.ToggleSelected(px == pad);
+                    var directionPad = _display.directionPads[i];
+                    directionPad.ToggleSelected(directionPad == pad);
                 }
             }
 
