@@ -64,13 +64,13 @@ namespace Causality.Model
 				return length - 1;
 
 			int value = -1;
-			int maxAttempts = 0;
+			int attempts = 0;
 			// The retries are capped at 10, so a repeat is still possible. With 2 items the chance
 			// is (1/2)^10, about 0.1%.
 			do {
 				value = Random.Range (0, length);
-				maxAttempts++;
-			} while (value == last && maxAttempts < 10);
+				attempts++;
+			} while (value == last && attempts < 10);
 
 			return value;
 		}
