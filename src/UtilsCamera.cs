@@ -11,10 +11,10 @@ public static class UtilsCamera
     /// </summary>
     public static Rect BoundsToScreenRect(Bounds bounds)
     {
-        Vector3 centerPosition = Camera.main.WorldToScreenPoint(new Vector3(bounds.min.x, bounds.max.y, 0));
-        Vector3 outerPosition = Camera.main.WorldToScreenPoint(new Vector3(bounds.max.x, bounds.min.y, 0));
+        Vector3 topLeft = Camera.main.WorldToScreenPoint(new Vector3(bounds.min.x, bounds.max.y, 0));
+        Vector3 bottomRight = Camera.main.WorldToScreenPoint(new Vector3(bounds.max.x, bounds.min.y, 0));
 
-        return new Rect(centerPosition.x, Screen.height - centerPosition.y, outerPosition.x - centerPosition.x, centerPosition.y - outerPosition.y);
+        return new Rect(topLeft.x, Screen.height - topLeft.y, bottomRight.x - topLeft.x, topLeft.y - bottomRight.y);
     }
 
     public static Rect GetCameraWorldRect(Camera cam)
