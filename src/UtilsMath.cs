@@ -127,12 +127,12 @@ public static class UtilsMath
 			if (LineIntersection(A, B, vA, vB, out result))
 			{
 				intersection = true;
-				float temp = Vector3.Distance(result, A);
+				float distance = Vector3.Distance(result, A);
 				
-				if(temp < dist)
+				if(distance < dist)
 				{
 					intersectionPoint = result;
-					dist = temp;
+					dist = distance;
 				}
 			}
 		}
