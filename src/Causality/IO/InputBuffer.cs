@@ -67,12 +67,12 @@ namespace Causality.IO
 			// Clamped so a request larger than the history only sums what is stored.
 			frames = Mathf.Min(frames, _logMax, _log.Count);
 
-			Vector3 temp = GameDefs.vectorZero;
+			Vector3 sum = GameDefs.vectorZero;
 			for (int i = _log.Count - 1; i >= _log.Count - frames; i--)
 			{
-				temp += _log[i];
+				sum += _log[i];
 			}
-			return temp;
+			return sum;
 		}
 
 		public float SampleX(int frames)
@@ -84,12 +84,12 @@ namespace Causality.IO
 
 			frames = Mathf.Min(frames, _logMax, _log.Count);
 
-			float temp = 0;
+			float sum = 0;
 			for (int i = _log.Count - 1; i >= _log.Count - frames; i--)
 			{
-				temp += _log[i].x;
+				sum += _log[i].x;
 			}
-			return temp;
+			return sum;
 		}
 
 		public float SampleY(int frames)
@@ -101,12 +101,12 @@ namespace Causality.IO
 
 			frames = Mathf.Min(frames, _logMax, _log.Count);
 
-			float temp = 0;
+			float sum = 0;
 			for (int i = _log.Count - 1; i >= _log.Count - frames; i--)
 			{
-				temp += _log[i].y;
+				sum += _log[i].y;
 			}
-			return temp;
+			return sum;
 		}
 	}
 }
