@@ -3,8 +3,8 @@ using Causality.Game.Display.Connections;
 using Causality.Game.Elements;
 using Causality.Game.States;
 using Causality.Model.Data;
-using UnityEngine
-    ;using UnityEngine.Rendering;
+using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace Causality.Game.Display
 {
