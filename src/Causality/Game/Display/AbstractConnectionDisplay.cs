@@ -22,6 +22,6 @@ namespace Causality.Game.Display
 		}
 
         public abstract void UpdateState(EnabledState stateCurrent, EnabledState stateNext, float delta, float totalDelta);
-		public abstract void UpdateState(bool enabled, float jd, float ed, float td, float fd);
+		public abstract void UpdateState(bool enabled, float jumpDelta, float enabledDelta, float totalDelta, float slotDelta);
 	}
 }

@@ -108,15 +108,15 @@ namespace Causality.Game.Display.Connections
 			}
 		}
 
-		public override void UpdateState(bool enabled, float jd, float ed, float td, float fd)
+		public override void UpdateState(bool enabled, float jumpDelta, float enabledDelta, float totalDelta, float slotDelta)
 		{
 			if (enabled)
 			{
-				float overlap = fd * .5f;
+				float overlap = slotDelta * .5f;
 
-				// The fill window is stretched by half of fd, so the brightness ramp overlaps the
+				// The fill window is stretched by half of slotDelta, so the brightness ramp overlaps the
 				// end of the fill.
-				float scalar = UtilsMath.GetScalarBetween(td, jd, ed + overlap);
+				float scalar = UtilsMath.GetScalarBetween(totalDelta, jumpDelta, enabledDelta + overlap);
 				this.fillAmount = Mathf.Lerp(0f, 1f, Mathf.Clamp01(1f - scalar));
 				this.fillBrightness = Mathf.Lerp(1f, 2f, Mathf.Clamp01(UtilsMath.GetScalarBetween(scalar, 0f, overlap)));
 			}

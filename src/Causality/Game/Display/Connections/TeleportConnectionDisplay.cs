@@ -123,13 +123,13 @@ namespace Causality.Game.Display.Connections
 			this.mesh.uv = uvs.ToArray();
 		}
 
-		public override void UpdateState(bool enabled, float jd, float ed, float td, float fd)
+		public override void UpdateState(bool enabled, float jumpDelta, float enabledDelta, float totalDelta, float slotDelta)
 		{
-			this.scrollAmount = 5f * td;
+			this.scrollAmount = 5f * totalDelta;
 
-			// Scalar runs from 1 at jd down to 0 at ed, so the ball travels from the last point to
-			// the first.
-			float scalar = 1f - UtilsMath.GetScalarBetween(td, jd, ed);
+			// Scalar runs from 1 at jumpDelta down to 0 at enabledDelta, so the ball travels from the
+			// last point to the first.
+			float scalar = 1f - UtilsMath.GetScalarBetween(totalDelta, jumpDelta, enabledDelta);
 			int lastIndex = this.vo.points.Length - 1;
 			int currentIndex = Mathf.Clamp(Mathf.FloorToInt(lastIndex * scalar), 0, lastIndex);
 			Vector2 a = this.vo.points[currentIndex];
