@@ -47,7 +47,7 @@ namespace Causality.Game.Display.FX
 			AbstractElement[] elements = engine.currentTimeline.elements;
 			int count = engine.currentTimeline.elementsCount;
 
-			var vora = 0;
+			var vertexIndex = 0;
 			var triangleIndex = 0;
 			const int kVerts = 4;
 			const int kTris = 6;
@@ -80,9 +80,9 @@ namespace Causality.Game.Display.FX
 							end = swap;
 						}
 
-						// Random start offset in cycles between -0.3 and 0.9; vora is this quad's
+						// Random start offset in cycles between -0.3 and 0.9; the particle keeps this quad's
 						// first vertex index.
-						var p = new TimeParticle( UnityEngine.Random.Range( -0.3f, 0.9f ), 0.3f, start, end, vora );
+						var p = new TimeParticle( UnityEngine.Random.Range( -0.3f, 0.9f ), 0.3f, start, end, vertexIndex );
 						_particles.Add( p );
 
 						vertices.Add( GameDefs.vectorZero );
@@ -104,14 +104,14 @@ namespace Causality.Game.Display.FX
 
 						// Two triangles, 0-1-3 and 1-2-3, split the quad into halves that share
 						// the 1-3 diagonal.
-						triangles.Add( vora );
-						triangles.Add( vora + 1 );
-						triangles.Add( vora + 3 );
-						triangles.Add( vora + 1 );
-						triangles.Add( vora + 2 );
-						triangles.Add( vora + 3 );
+						triangles.Add( vertexIndex );
+						triangles.Add( vertexIndex + 1 );
+						triangles.Add( vertexIndex + 3 );
+						triangles.Add( vertexIndex + 1 );
+						triangles.Add( vertexIndex + 2 );
+						triangles.Add( vertexIndex + 3 );
 
-						vora += kVerts;
+						vertexIndex += kVerts;
 						triangleIndex += kTris;
 					}
 				}
