@@ -122,10 +122,10 @@ namespace Causality.Game.Display
 			int n = element.staticStates.Length;
 			for(; i < n; ++i)
 			{
-				AbstractElementState clipTest = element.staticStates[i];
-				if(state.timeSlot == clipTest.timeSlot)
+				AbstractElementState candidate = element.staticStates[i];
+				if(state.timeSlot == candidate.timeSlot)
 				{
-					testState = clipTest;
+					testState = candidate;
 					break;
 				}
 			}
