@@ -128,17 +128,17 @@ namespace Causality.Game.Display.Elements
                 if (state.touchCount == 1 && prev.touchCount == 0)
                 {
                     // decrease by one due to collapse animation lasting "timeSlot" seconds
-                    track.AddAudioEvent("tileWeaken", (float)i - 1.05f);
+                    track.AddAudioEvent("tileWeaken", i - 1.05f);
                 }
                 else if (state.touchCount == 2 && prev.touchCount == 1)
                 {
                     // Collapse leads its slot by 1.15 s, and the splash by 0.5 s, so the splash
                     // comes after the collapse.
-                    track.AddAudioEvent("tileCollapse", (float)i - 1.15f);
+                    track.AddAudioEvent("tileCollapse", i - 1.15f);
 
                     if (this._liquidSplash)
                     {
-                        track.AddAudioEvent("tileLiquidDunk", (float)i - 0.5f);
+                        track.AddAudioEvent("tileLiquidDunk", i - 0.5f);
                     }
                 }
 

@@ -83,7 +83,7 @@ namespace Causality.Game.Display.Elements
 				_animator.SetStateWeight( "fall", fallScale );
 				if ( curState.IsDead == false && nextState.IsDead == true )
 				{
-					_animator.SetStateStartFrame( "fall", (float)current.timeSlot + 0.5f );
+					_animator.SetStateStartFrame( "fall", current.timeSlot + 0.5f );
 				}
 				// The body stays visible through the step it died in and is hidden from the next
 				// slot onward.

@@ -95,7 +95,7 @@ namespace Causality.Game.Display.FX
 						uvs.Add( new Vector2( 1, 1 ) );
 						uvs.Add( new Vector2( 0, 1 ) );
 
-						var c = new Color32( ( byte )255,( byte ) 255, ( byte )255, ( byte )255 );
+						var c = new Color32( 255, 255, 255, 255 );
 
 						colors.Add( c );
 						colors.Add( c );
@@ -184,7 +184,7 @@ namespace Causality.Game.Display.FX
 					_vertices[ particle.vertexIndex + 3 ] = newPos + v4;
 
 					// fade coloring
-					var c = new Color32( ( byte )255, ( byte )255, ( byte )255, ( byte )Mathf.RoundToInt( 255 * fadeCurve.Evaluate( alpha ) ) );
+					var c = new Color32( 255, 255, 255, ( byte )Mathf.RoundToInt( 255 * fadeCurve.Evaluate( alpha ) ) );
 					_colors[ particle.vertexIndex ] = c;
 					_colors[ particle.vertexIndex + 1 ] = c;
 					_colors[ particle.vertexIndex + 2 ] = c;

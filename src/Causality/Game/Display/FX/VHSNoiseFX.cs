@@ -190,8 +190,8 @@ namespace Causality.Game.Display.FX
             // A non-positive scale falls back to 1 so the texture is never zero-sized; at 0.5 on a
             // 1920x1080 camera it is 960x540.
             float renderScale = ApplicationController.renderTextureScale <= 0f ? 1f : ApplicationController.renderTextureScale;
-            int width = (int)((float)noiseCamera.pixelWidth * renderScale);
-            int height = (int)((float)noiseCamera.pixelHeight * renderScale);
+            int width = (int)(noiseCamera.pixelWidth * renderScale);
+            int height = (int)(noiseCamera.pixelHeight * renderScale);
             _screenRender = new RenderTexture(width, height, 24);
             // A render texture needs at least 1 sample, while QualitySettings reports 0 when
             // antialiasing is off.
@@ -239,7 +239,7 @@ namespace Causality.Game.Display.FX
         {
             // With a scaled texture the tk2d scale shrinks by the same ratio, e.g. display scale 2
             // and a 960-wide texture on a 1920-pixel camera give 1.
-            float scaleOut = target == null ? DisplayController.instance.scale : DisplayController.instance.scale * ((float)target.width / (float)noiseCamera.pixelWidth);
+            float scaleOut = target == null ? DisplayController.instance.scale : DisplayController.instance.scale * ((float)target.width / noiseCamera.pixelWidth);
             for (int i = 0, c = _targets.Count; i < c; i++)
             {
                 var cam = _targets[i];

@@ -71,7 +71,7 @@ namespace Causality.Game.Display.Tools
             CapturedParticle[] cache = frame.particles;
             // Override alpha is read before the Tint case overwrites colorOverride.a, so it stays
             // the blend amount.
-            float a = (float) colorOverride.a / 255.0f;
+            float a = colorOverride.a / 255.0f;
             int index = 0;
             int c = particles.Length;
             int cc = cache.Length;

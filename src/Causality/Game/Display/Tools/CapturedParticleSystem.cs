@@ -60,7 +60,7 @@ namespace Causality.Game.Display.Tools
                 // Only time is changed here; Update derives _frame from it on the next frame.
                 if (newFrame == _frame)return;
                 // A single-frame clip divides by zero here.
-                float normTime = (float) newFrame/(float) (frames - 1);
+                float normTime = (float) newFrame/(frames - 1);
                 time = data.duration*normTime;
             }
         }
