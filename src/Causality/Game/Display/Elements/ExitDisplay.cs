@@ -82,8 +82,7 @@ namespace Causality.Game.Display.Elements
         private void SetupConnection( Transform t, bool enabled, Color32 color, float alpha = 255.0f )
         {
             t.gameObject.SetActive( enabled );
-            Material mat = null;
-            mat = t.GetComponent<Renderer>().material;
+            Material mat = t.GetComponent<Renderer>().material;
             if ( enabled )
             {
                 mat.SetColor( ShaderPropertyDefs.k_Color, ((Color)color).SetAlpha( alpha / 255.0f ) );

@@ -36,7 +36,7 @@ namespace Causality.Game.Display.FX
 			_display = display;
 			_cameraGame = display.sceneComponents.cameraGame;
 
-			float height = spawnBounds.size.y + 0;
+			float height = spawnBounds.size.y;
 			float spawnMinY = spawnBounds.min.y;
 			Vector3 heightVec = dir * height;
 
@@ -66,7 +66,7 @@ namespace Causality.Game.Display.FX
 
 				// Lifetime is scaled by 0.3, so a drop falls within under a third of each fall
 				// cycle.
-				TimeParticle tp = new TimeParticle(Random.Range((0f - 0.3f), (0.9f)), 0.3f, pos2, pos, vi);
+				TimeParticle tp = new TimeParticle(Random.Range(-0.3f, 0.9f), 0.3f, pos2, pos, vi);
 				tp.lifeTime *= 0.3f;
 				_particles[pi] = tp;
 
