@@ -19,7 +19,7 @@ namespace Causality.Game.Display
         public virtual void SetPosition(int c, int r)
         {
             // The fixed negative height drops the element slightly below the tile grid height.
-            transform.position = GameDefs.GetWorldPosition(c, r, -0.18f);
+            transform.position = GameDefs.GetWorldPosition(c, r, GameDefs.kFloorOffset);
         }
 
         /// <summary>

@@ -201,7 +201,7 @@ namespace Causality.Game.Display
 					
 					// Grid cells are 2 units apart in world space and the line sits at -0.18 on y,
 					// e.g. (3,-1) becomes (6,-0.18,-2).
-					vertices[i] = new Vector3(point.x * 2, -0.18f, point.y * 2);
+					vertices[i] = new Vector3(point.x * GameDefs.kTileSize, GameDefs.kFloorOffset, point.y * GameDefs.kTileSize);
 					indices[i] = i;
 					colors[i] = Color.green;
 				}

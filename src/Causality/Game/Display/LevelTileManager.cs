@@ -238,7 +238,7 @@ namespace Causality.Game.Display
 			else
 			{
 				// Fallback placement uses 2 world units per cell, e.g. cell (3,1) sits at (6,0,2).
-				trans.position = new Vector3( c * 2f, 0, r * 2f );
+				trans.position = new Vector3( c * GameDefs.kTileSize, 0, r * GameDefs.kTileSize );
 			}
 
 			return trans;

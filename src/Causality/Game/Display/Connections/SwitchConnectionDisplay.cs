@@ -57,9 +57,9 @@ namespace Causality.Game.Display.Connections
 				int hash = this.GetConnectionHash(current, next, prev);
 				// Board cells are two world units apart, and the link sits just below the floor.
 				Vector3 position = new Vector3(
-					current.x * 2,
-					-0.55f,
-					current.y * 2
+					current.x * GameDefs.kTileSize,
+					GameDefs.kConnectionOffset,
+					current.y * GameDefs.kTileSize
 				);
 
 				ConnectionMeshData meshData = renderer.GetMeshData(hash);

@@ -54,9 +54,9 @@ namespace Causality.Game.Display.Connections
 				Vector2 prev = (i - 1 < 0) ? current : vo.points[i-1];
 				Vector2 next = (i + 1 >= count) ? current : vo.points[i+1];
 
-				Vector3 pos = new Vector3(current.x * 2, -0.55f, current.y * 2);
-				Vector3 nextPos = new Vector3(next.x * 2, -0.55f, next.y * 2);
-				Vector3 prevPos = new Vector3(prev.x * 2, -0.55f, prev.y * 2);
+				Vector3 pos = new Vector3(current.x * GameDefs.kTileSize, GameDefs.kConnectionOffset, current.y * GameDefs.kTileSize);
+				Vector3 nextPos = new Vector3(next.x * GameDefs.kTileSize, GameDefs.kConnectionOffset, next.y * GameDefs.kTileSize);
+				Vector3 prevPos = new Vector3(prev.x * GameDefs.kTileSize, GameDefs.kConnectionOffset, prev.y * GameDefs.kTileSize);
 
 				float piOffset = Mathf.PI / 2f;
 				// The first point has no incoming segment, so it uses angle 0 and its edge is set
@@ -144,7 +144,7 @@ namespace Causality.Game.Display.Connections
 			// moved.
 			if (!float.IsNaN(c.x)) {
 				this._teleportBall.gameObject.SetActive(isVisible);
-				this._teleportBall.localPosition = new Vector3(c.x * 2, -0.55f, c.y * 2);
+				this._teleportBall.localPosition = new Vector3(c.x * GameDefs.kTileSize, GameDefs.kConnectionOffset, c.y * GameDefs.kTileSize);
 				// The particles are restarted only when the ball has just become visible, so they
 				// don't trail in from its old position.
 				if (isVisible && !handleParticles) {

@@ -210,7 +210,7 @@ namespace Causality.Game.Display.Elements
 			float next_victory = (nextState.IsAtExit && state.IsAtExit) ? 1 : 0;
 
 			if (!state.isStatic) {
-				Vector3 floorPos = new Vector3(state.x * 2f, 0f, state.z * 2f);
+				Vector3 floorPos = new Vector3(state.x * GameDefs.kTileSize, 0f, state.z * GameDefs.kTileSize);
 				if (nextState.halfTurnDirection != Direction.NotSet) {
 					Vector3 halfPos = GameDefs.GetHalfTurnPosition(nextState.halfTurnDirection, state, floorPos);
 					// A half turn goes out toward the half position in the first half of the step
@@ -224,7 +224,7 @@ namespace Causality.Game.Display.Elements
 						this.SetRotation(nextState.halfTurnDirection, nextState.facing, Mathf.Clamp01((delta - 0.5f) / 0.2f));
 					}
 				} else {
-					Vector3 nextPos = new Vector3(nextState.x * 2f, 0f, nextState.z * 2f);
+					Vector3 nextPos = new Vector3(nextState.x * GameDefs.kTileSize, 0f, nextState.z * GameDefs.kTileSize);
 					this.transform.localPosition = Vector3.Lerp(floorPos, nextPos, delta);
 					this.SetRotation(state.direction, nextState.direction, Mathf.Clamp01(delta / 0.2f));
 				}

@@ -58,8 +58,8 @@ namespace Causality.Game.Display.Elements
 			if ( !curState.isStatic )
 			{
 				// A tile spans two world units, so grid coordinates are doubled.
-				Vector3 posCurrent = new Vector3( (curState.x) * 2, 0.0f, (curState.z) * 2 );
-				Vector3 posNext    = new Vector3( (nextState.x) * 2, 0.0f, (nextState.z) * 2 );
+				Vector3 posCurrent = new Vector3( (curState.x) * GameDefs.kTileSize, 0.0f, (curState.z) * GameDefs.kTileSize );
+				Vector3 posNext    = new Vector3( (nextState.x) * GameDefs.kTileSize, 0.0f, (nextState.z) * GameDefs.kTileSize );
 				transform.localPosition = Vector3.Lerp( posCurrent, posNext, delta );
 				// The turn finishes in the first 20% of the step.
 				SetRotation( curState.direction, nextState.direction, Mathf.Clamp01( delta / 0.2f ) );
