@@ -98,8 +98,8 @@ namespace Causality.Game.Display.Tutorials
 		{
 			// Rounds the audio playhead to a whole slot in the direction of travel, so 4.3 becomes
 			// 5 going forward and 4 going back.
-			if (target > _controller.playhead) _audioPlayhead = Mathf.Ceil(_audioPlayhead / 1.0f) * 1.0f;
-			else _audioPlayhead = Mathf.Floor(_audioPlayhead / 1.0f) * 1.0f;
+			if (target > _controller.playhead) _audioPlayhead = Mathf.Ceil(_audioPlayhead);
+			else _audioPlayhead = Mathf.Floor(_audioPlayhead);
 			
 			if (_tweenerSnap != null) _tweenerSnap.Kill(false);
 			
