@@ -228,7 +228,7 @@ namespace Causality.Game.Display
 
 		private Transform SetupElement(ElementVO vo, Transform container, int c, int r)
 		{
-			string path = "Prefabs/Game/Components/" + vo.prefab;
+			string path = ResourceDefs.kPrefabsGameComponents + vo.prefab;
 			Transform trans = UtilsGeneric.InstantiateFromResource( path,container , true);
 
 			if(trans.GetComponent<AbstractElementDisplay>() != null)

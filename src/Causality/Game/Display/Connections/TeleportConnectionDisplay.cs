@@ -34,7 +34,7 @@ namespace Causality.Game.Display.Connections
 		{
 			// The ball is parented under the renderer and hidden until UpdateState shows it.
 			this._teleportBall = UtilsGeneric.InstantiateFromResource(
-				"Prefabs/Game/Display/" + "PrefabTeleportBallFX",
+				ResourceDefs.kPrefabsGameDisplay + "PrefabTeleportBallFX",
 				renderer.transform, true);
 			this._teleportBall.gameObject.SetActive(false);
 

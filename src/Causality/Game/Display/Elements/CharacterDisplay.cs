@@ -152,7 +152,7 @@ namespace Causality.Game.Display.Elements
 			// Only a character without a parent gets a start marker.
 			if (this._character.parent == null && this._createStart) {
 				this.characterStart = UtilsGeneric.InstantiateFromResource<Animation>(
-					"Prefabs/Game/Display/" + "PrefabCharacterStart",
+					ResourceDefs.kPrefabsGameDisplay + "PrefabCharacterStart",
 					this.transform.parent, true);
 
 				this.characterStart.transform.localPosition = GameDefs.GetWorldPosition(element.startX, element.startZ, -.181f);
@@ -161,7 +161,7 @@ namespace Causality.Game.Display.Elements
 			this._focusTransform = display.sceneComponents.cameraGameTop.transform;
 
 			this._bubble = UtilsGeneric.InstantiateFromResource<CharacterBubble>(
-				"Prefabs/Game/Display/" + "PrefabCharacterBubble",
+				ResourceDefs.kPrefabsGameDisplay + "PrefabCharacterBubble",
 				transform.parent, false);
 			this._bubble.Setup(this);
 			this._bubble.gameObject.SetActive(false);

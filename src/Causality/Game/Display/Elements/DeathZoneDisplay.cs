@@ -44,7 +44,7 @@ namespace Causality.Game.Display.Elements
             // Normalises slot indices against the last slot, so the final slot maps to 1.
             _totalSlots = (element.engine.timeSlots - 1);
 
-            const string kGrabTentacleResource = "Prefabs/Game/Display/" + "PrefabGrabTentacle";
+            const string kGrabTentacleResource = ResourceDefs.kPrefabsGameDisplay + "PrefabGrabTentacle";
             // The grab only exists in this overload; every use of it is guarded by a null check.
             _animationGrab = UtilsGeneric.InstantiateFromResource<Animation>(kGrabTentacleResource, transform, true);
             _animationGrab.transform.localPosition = new Vector3(0, 0, 0);

@@ -40,7 +40,7 @@ namespace Causality.Game.Display.Elements
             {
                 return;
             }
-            warpArea = UtilsGeneric.InstantiateFromResource<WarpArea>("Prefabs/Game/Display/" + "PrefabWarpTeleport", transform, true);
+            warpArea = UtilsGeneric.InstantiateFromResource<WarpArea>(ResourceDefs.kPrefabsGameDisplay + "PrefabWarpTeleport", transform, true);
             warpArea.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
             warpArea.Setup(3.0f);
             // The warp area starts at scale 0, so nothing shows until it is updated or shown.
