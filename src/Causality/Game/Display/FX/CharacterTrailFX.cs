@@ -186,7 +186,6 @@ namespace Causality.Game.Display.FX
 
 			float length = 0f;
 			int k = 0;
-			int ki = 0;
 			int sc = _slots;
 			int poi = 0;
 

@@ -48,9 +48,7 @@ namespace Causality.Game.Display.FX
 			int count = engine.currentTimeline.elementsCount;
 
 			var vertexIndex = 0;
-			var triangleIndex = 0;
 			const int kVerts = 4;
-			const int kTris = 6;
 
 			for( int i = 0; i < count; ++i )
 			{
@@ -112,7 +110,6 @@ namespace Causality.Game.Display.FX
 						triangles.Add( vertexIndex + 3 );
 
 						vertexIndex += kVerts;
-						triangleIndex += kTris;
 					}
 				}
 			}
