@@ -47,10 +47,8 @@ namespace Causality.Game.Display.FX
 			AbstractElement[] elements = engine.currentTimeline.elements;
 			int count = engine.currentTimeline.elementsCount;
 
-			var vora = 0;
-			var triangleIndex = 0;
+			var vertexIndex = 0;
 			const int kVerts = 4;
-			const int kTris = 6;
 
 			for( int i = 0; i < count; ++i )
 			{
@@ -80,9 +78,9 @@ namespace Causality.Game.Display.FX
 							end = swap;
 						}
 
-						// Random start offset in cycles between -0.3 and 0.9; vora is this quad's
+						// Random start offset in cycles between -0.3 and 0.9; the particle keeps this quad's
 						// first vertex index.
-						var p = new TimeParticle( UnityEngine.Random.Range( -0.3f, 0.9f ), 0.3f, start, end, vora );
+						var p = new TimeParticle( UnityEngine.Random.Range( -0.3f, 0.9f ), 0.3f, start, end, vertexIndex );
 						_particles.Add( p );
 
 						vertices.Add( GameDefs.vectorZero );
@@ -95,7 +93,7 @@ namespace Causality.Game.Display.FX
 						uvs.Add( new Vector2( 1, 1 ) );
 						uvs.Add( new Vector2( 0, 1 ) );
 
-						var c = new Color32( ( byte )255,( byte ) 255, ( byte )255, ( byte )255 );
+						var c = new Color32( 255, 255, 255, 255 );
 
 						colors.Add( c );
 						colors.Add( c );
@@ -104,15 +102,14 @@ namespace Causality.Game.Display.FX
 
 						// Two triangles, 0-1-3 and 1-2-3, split the quad into halves that share
 						// the 1-3 diagonal.
-						triangles.Add( vora );
-						triangles.Add( vora + 1 );
-						triangles.Add( vora + 3 );
-						triangles.Add( vora + 1 );
-						triangles.Add( vora + 2 );
-						triangles.Add( vora + 3 );
+						triangles.Add( vertexIndex );
+						triangles.Add( vertexIndex + 1 );
+						triangles.Add( vertexIndex + 3 );
+						triangles.Add( vertexIndex + 1 );
+						triangles.Add( vertexIndex + 2 );
+						triangles.Add( vertexIndex + 3 );
 
-						vora += kVerts;
-						triangleIndex += kTris;
+						vertexIndex += kVerts;
 					}
 				}
 			}
@@ -184,7 +181,7 @@ namespace Causality.Game.Display.FX
 					_vertices[ particle.vertexIndex + 3 ] = newPos + v4;
 
 					// fade coloring
-					var c = new Color32( ( byte )255, ( byte )255, ( byte )255, ( byte )Mathf.RoundToInt( 255 * fadeCurve.Evaluate( alpha ) ) );
+					var c = new Color32( 255, 255, 255, ( byte )Mathf.RoundToInt( 255 * fadeCurve.Evaluate( alpha ) ) );
 					_colors[ particle.vertexIndex ] = c;
 					_colors[ particle.vertexIndex + 1 ] = c;
 					_colors[ particle.vertexIndex + 2 ] = c;
