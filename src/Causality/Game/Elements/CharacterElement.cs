@@ -28,7 +28,7 @@ namespace Causality.Game.Elements
         /// Time-jump clone. The facing is read from the parent's state in the slot where it jumped,
         /// so that slot must already hold the parent's state.
         /// </summary>
-        public CharacterElement(int id, TimeJump jump) : base(false, 5)
+        public CharacterElement(int id, TimeJump jump) : base(false, GameDefs.kOrderCharacter)
         {
             this.id = id;
             this.jump = jump;
@@ -52,7 +52,7 @@ namespace Causality.Game.Elements
             Setup(parent.engine);
         }
 
-        public CharacterElement() : base(false, 5)
+        public CharacterElement() : base(false, GameDefs.kOrderCharacter)
         {
             _spawnSlot = 0;
             jump = null;

@@ -10,7 +10,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public CollapsingTileElement() : base(false, 3)
+        public CollapsingTileElement() : base(false, GameDefs.kOrderPreCharacter)
         {
         }
 

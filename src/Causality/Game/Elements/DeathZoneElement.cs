@@ -10,7 +10,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public DeathZoneElement() : base(false, 3)
+        public DeathZoneElement() : base(false, GameDefs.kOrderPreCharacter)
         {
         }
 

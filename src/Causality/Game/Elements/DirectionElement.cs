@@ -13,7 +13,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public DirectionElement() : base(false, 3)
+        public DirectionElement() : base(false, GameDefs.kOrderPreCharacter)
         {
         }
 

@@ -9,7 +9,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public DoorElement() : base(false, 3)
+        public DoorElement() : base(false, GameDefs.kOrderPreCharacter)
         {
         }
 

@@ -12,7 +12,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public ExitElement() : base(false, 6)
+        public ExitElement() : base(false, GameDefs.kOrderPostCharacter)
         {
         }
         

@@ -14,13 +14,13 @@ namespace Causality.Game.Elements
         {
         }
 
-        public FloorTile() : base(true, 0)
+        public FloorTile() : base(true, GameDefs.kOrderStatic)
         {
             connections = new bool[4];
             neighbours = new FloorTile[4];
         }
 		
-        public FloorTile(int x, int z, int c0, int c1, int c2, int c3) : base(true, 0)
+        public FloorTile(int x, int z, int c0, int c1, int c2, int c3) : base(true, GameDefs.kOrderStatic)
         {
             SetPosition(x, z);
 

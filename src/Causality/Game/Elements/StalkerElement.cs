@@ -17,7 +17,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public StalkerElement() : base(false, 4)
+        public StalkerElement() : base(false, GameDefs.kOrderStalker)
         {
         }
 

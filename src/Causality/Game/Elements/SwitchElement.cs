@@ -12,7 +12,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public SwitchElement() : base(false, 2)
+        public SwitchElement() : base(false, GameDefs.kOrderSwitches)
         {
         }
 

@@ -9,7 +9,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public TeleportInElement() : base(false, 2)
+        public TeleportInElement() : base(false, GameDefs.kOrderSwitches)
         {
         }
 

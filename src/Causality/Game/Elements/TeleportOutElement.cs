@@ -9,7 +9,7 @@ namespace Causality.Game.Elements
         {
         }
 
-        public TeleportOutElement() : base(false, 3)
+        public TeleportOutElement() : base(false, GameDefs.kOrderPreCharacter)
         {
         }
 
