@@ -35,7 +35,7 @@ namespace Causality.Game
 
 	public float timeTotal {
             // Slots are whole time steps, so four slots span 3 time units.
-            get { return 1f * (timeSlots - 1); }
+            get { return GameDefs.kSlotTime * (timeSlots - 1); }
 	}
 
 	public LevelDataVO levelData {
