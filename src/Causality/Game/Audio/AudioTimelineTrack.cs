@@ -170,7 +170,7 @@ namespace Causality.Game.Audio
         {
             // Inverse of ConvertTimeToSample: with 44100 Hz, 2 channels and scale 1, sample 88200
             // maps to 1 second.
-            return (float)samplePosition/(float)channels/frequency * _invertScale;
+            return (float)samplePosition/channels/frequency * _invertScale;
         }
 
         public int ConvertTimeToSample(float time)

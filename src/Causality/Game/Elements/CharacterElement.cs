@@ -46,7 +46,7 @@ namespace Causality.Game.Elements
             // "7_0_0".
             characterID = parent.characterID + "_0";
             
-            _spawnSlot = (int)jump.jumpSlot;
+            _spawnSlot = jump.jumpSlot;
             _startFacing = (jump.slot.GetStateForElement(jump.character) as CharacterState).facing;
 
             Setup(parent.engine);
