@@ -31,13 +31,13 @@ namespace Causality.Game
             }
 
             /// <summary>
-            /// With useTarget true the log takes the tile the character stands on (cx, cz); with
+            /// With useCurrent true the log takes the tile the character stands on (cx, cz); with
             /// false it takes the tile it is heading to (x, z).
             /// </summary>
-            public TileLog(Elements.CharacterElement c, CharacterMovement cm, bool useTarget = true)
+            public TileLog(Elements.CharacterElement c, CharacterMovement cm, bool useCurrent = true)
             {
-                x = useTarget ? cm.cx : cm.x;
-                z = useTarget ? cm.cz : cm.z;
+                x = useCurrent ? cm.cx : cm.x;
+                z = useCurrent ? cm.cz : cm.z;
                 character = c;
                 movement = cm;
             }
