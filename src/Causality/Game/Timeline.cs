@@ -258,13 +258,13 @@ namespace Causality.Game
 
             // setup timeslots
             Timeslot slot = first;
-            Timeslot last = timeline.first;
+            Timeslot sourceSlot = timeline.first;
             while (slot != null)
             {
-                slot.Setup(last, this);
+                slot.Setup(sourceSlot, this);
 
                 slot = slot.next;
-                last = last.next;
+                sourceSlot = sourceSlot.next;
             }
         }
 
