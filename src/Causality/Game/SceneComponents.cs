@@ -127,9 +127,9 @@ namespace Causality.Game
             {
                 // The top-down camera hovers above the focus at the same distance the angled
                 // camera had, which keeps the framing scale about the same.
-                float maxPosition = Vector3.Distance(pos, focusPoint);
+                float distance = Vector3.Distance(pos, focusPoint);
                 _posFlat = focusPoint;
-                _posFlat.y = maxPosition;
+                _posFlat.y = distance;
             }
             else
             {
