@@ -75,8 +75,7 @@ namespace Causality.Game.States
 
         /// <summary>
         /// The hash ignores the fields that Equals compares. That stays consistent only as long as
-        /// base.GetHashCode does not depend on reference identity; the base class is not shown
-        /// here.
+        /// base.GetHashCode does not depend on reference identity.
         /// </summary>
         public override int GetHashCode()
         {
