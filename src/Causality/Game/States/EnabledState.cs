@@ -17,14 +17,14 @@ namespace Causality.Game.States
             enabled = false;
             enabledSlot = -1;
         }
-        public EnabledState(AbstractElement zone, XmlNode node) : base(zone, node)
+        public EnabledState(AbstractElement element, XmlNode node) : base(element, node)
         {
             // A missing enabled element loads as false. enabledSlot starts at -1, as in the
             // Timeslot constructor.
             enabled = node["enabled"] != null ? bool.Parse(node["enabled"].InnerText) : false;
             enabledSlot = -1;
         }
-        public EnabledState(AbstractElement zone, bool enabled, int enabledSlot, Timeslot timeslot) : base(zone, timeslot)
+        public EnabledState(AbstractElement element, bool enabled, int enabledSlot, Timeslot timeslot) : base(element, timeslot)
         {
             this.enabled = enabled;
             this.enabledSlot = enabledSlot;

@@ -17,14 +17,14 @@ namespace Causality.Game.States
             group = CharacterGroup.Blue;
             CharacterAtExit = false;
         }
-        public ExitState(AbstractElement zone, XmlNode node) : base(zone, node)
+        public ExitState(AbstractElement element, XmlNode node) : base(element, node)
         {
             // A missing group defaults to Blue, while an unparsable value throws. Loaded exits
             // never start occupied.
             group = node["group"] != null ? (CharacterGroup)Enum.Parse(typeof(CharacterGroup), node["group"].InnerText) : CharacterGroup.Blue;
             CharacterAtExit = false;
         }
-        public ExitState(AbstractElement zone, CharacterGroup group, bool hasCharacter, Timeslot timeslot) : base(zone, timeslot)
+        public ExitState(AbstractElement element, CharacterGroup group, bool hasCharacter, Timeslot timeslot) : base(element, timeslot)
         {
             this.group = group;
             CharacterAtExit = hasCharacter;

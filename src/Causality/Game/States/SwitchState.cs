@@ -15,7 +15,7 @@ namespace Causality.Game.States
         {
             IsToggle = false;
         }
-        public SwitchState(AbstractElement zone, XmlNode node) : base(zone, node)
+        public SwitchState(AbstractElement element, XmlNode node) : base(element, node)
         {
             // Loaded switches always start off and never enabled, whatever the XML holds for
             // enabled.
@@ -25,7 +25,7 @@ namespace Causality.Game.States
             // IsToggle is optional in XML and defaults to false.
             IsToggle = node["IsToggle"] != null ? bool.Parse(node["IsToggle"].InnerText) : false;
         }
-        public SwitchState(AbstractElement zone, bool enabled, int enabledSlot, bool isToggle, Timeslot timeslot) : base(zone, enabled, enabledSlot, timeslot)
+        public SwitchState(AbstractElement element, bool enabled, int enabledSlot, bool isToggle, Timeslot timeslot) : base(element, enabled, enabledSlot, timeslot)
         {
             IsToggle = isToggle;
         }

@@ -19,7 +19,7 @@ namespace Causality.Game.States
             enabledSlot = -1;
             jumpDepth = -1;
         }
-        public TeleportInState(AbstractElement zone, XmlNode node) : base(zone, node)
+        public TeleportInState(AbstractElement element, XmlNode node) : base(element, node)
         {
             enabled = false;
             // jumpSlot is required in XML. Loaded teleporters start disabled with no jump depth.
@@ -27,7 +27,7 @@ namespace Causality.Game.States
             enabledSlot = -1;
             jumpDepth = -1;
         }
-        public TeleportInState(AbstractElement zone, bool enabled, int jumpSlot, int enabledSlot, Timeslot timeslot) : base(zone, enabled, enabledSlot, timeslot)
+        public TeleportInState(AbstractElement element, bool enabled, int jumpSlot, int enabledSlot, Timeslot timeslot) : base(element, enabled, enabledSlot, timeslot)
         {
             this.jumpSlot = jumpSlot;
             // timeslot and its timeline must be non-null. The depth is taken from the slot the
