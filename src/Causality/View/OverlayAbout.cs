@@ -121,11 +121,11 @@ namespace Causality.View
             _buttonMoreInfo.alpha = 0f;
             _buttonBack.alpha = 0f;
 
-            _spriteDivider.color = ((Color)_theme.colorLevelSelect).SetAlpha(0f);
-            _spriteLogo.color = ((Color)_theme.colorLevelSelect).SetAlpha(0f);
-            _textAbout.color = ((Color)_theme.colorLevelSelect).SetAlpha(0f);
-            _textAbout2.color = ((Color)_theme.colorLevelSelect).SetAlpha(0f);
-            _textCopyright.color = ((Color)_theme.colorLevelSelect).SetAlpha(0f);
+            _spriteDivider.color = _theme.colorLevelSelect.SetAlpha(0f);
+            _spriteLogo.color = _theme.colorLevelSelect.SetAlpha(0f);
+            _textAbout.color = _theme.colorLevelSelect.SetAlpha(0f);
+            _textAbout2.color = _theme.colorLevelSelect.SetAlpha(0f);
+            _textCopyright.color = _theme.colorLevelSelect.SetAlpha(0f);
 
             float delay = 0f;
 

@@ -204,7 +204,7 @@ namespace Causality.View
 							float playhead = _display.currentSlot;
 							// Slot 3 becomes playhead position 3.0; the playhead is only moved,
 							// with a warp glitch, when it differs.
-							float nextPosition = (float)_timeline.timeSlot * 1f;
+							float nextPosition = _timeline.timeSlot;
 						
 							if (nextPosition != playhead) {
 								_inputController.noise.ToggleGlitchActive(true, 5, true);

@@ -107,7 +107,7 @@ namespace Causality.View
 				// their folder part, and this name is used to load and delete.
 				name = name.Substring(LevelEditorController.kFileStorePath.Length + 1);
 
-				ComponentLevelItem level = (ComponentLevelItem) Instantiate(_prefabLevelItem);
+				ComponentLevelItem level = Instantiate(_prefabLevelItem);
 				level.Setup(name, i);
 
 				level.transform.parent = _containerItems;

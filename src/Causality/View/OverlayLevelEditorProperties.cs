@@ -86,7 +86,7 @@ namespace Causality.View
             {
                 var prop = _tile.vo.properties[i];
 
-                var uiLabel = (tk2dTextMesh)Instantiate(_prefabUILabel);
+                var uiLabel = Instantiate(_prefabUILabel);
                 uiLabel.text = prop.displayName.ToUpper();
                 uiLabel.Commit();
                 uiLabel.transform.parent = _containerItems;
@@ -97,22 +97,22 @@ namespace Causality.View
                 // uiComponent null, and the lines after the chain then fail.
                 if (prop.type.IsEnum)
                 {
-                    uiComponent = (UIEnumInput)Instantiate(_prefabUIEnumInput);
+                    uiComponent = Instantiate(_prefabUIEnumInput);
                     (uiComponent as UIEnumInput).Setup(prop.type);
                 }
                 else if (prop.type == typeof(string))
                 {
-                    uiComponent = (UITextInput)Instantiate(_prefabUITextInput);
+                    uiComponent = Instantiate(_prefabUITextInput);
                     (uiComponent as UITextInput).Setup();
                 }
                 else if (prop.type == typeof(bool))
                 {
-                    uiComponent = (UIBoolInput)Instantiate(_prefabUIBoolInput);
+                    uiComponent = Instantiate(_prefabUIBoolInput);
                     (uiComponent as UIBoolInput).Setup();
                 }
                 else if (prop.type == typeof(int))
                 {
-                    uiComponent = (UIIntInput)Instantiate(_prefabUIIntInput);
+                    uiComponent = Instantiate(_prefabUIIntInput);
                     (uiComponent as UIIntInput).minAmount = 0;
                     (uiComponent as UIIntInput).maxAmount = LevelEditorController.totalTimeSlots;
                     (uiComponent as UIIntInput).Setup();

@@ -128,7 +128,7 @@ namespace Causality.View
 
             // Icon and divider start fully transparent in the theme colour, then fade in from
             // zero.
-            _spriteIcon.color = _spriteDivider.color = ((Color)_theme.colorLevelSelect).SetAlpha(0.0f);
+            _spriteIcon.color = _spriteDivider.color = _theme.colorLevelSelect.SetAlpha(0.0f);
             // Tweens left over from a hide still in progress are killed so they cannot fight the
             // new fade-in.
             DOTween.Kill(_spriteIcon);

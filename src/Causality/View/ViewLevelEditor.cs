@@ -95,8 +95,8 @@ namespace Causality.View
 			_buttonRotate.ButtonPressedEvent += HandleEditorButton;
 
 			// Grid and focus marker are children of this view, so they are destroyed with it.
-			_floorGrid = (ComponentFloorGrid)Instantiate(_prefabFloorGrid, transform);
-			_cameraFocusPoint = (Transform)Instantiate (_prefabCameraFocusPoint, transform);
+			_floorGrid = Instantiate(_prefabFloorGrid, transform);
+			_cameraFocusPoint = Instantiate (_prefabCameraFocusPoint, transform);
 
 			sceneComponents = UtilsGeneric.InstantiateFromResource<SceneComponents> ("Prefabs/Game/" + "PrefabSceneComponents", transform, true);
 			sceneComponents.Setup ();

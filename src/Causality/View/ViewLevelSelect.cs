@@ -147,7 +147,7 @@ namespace Causality.View
 			_dots = new tk2dSprite[l];
 			for (; i < l; i++)
 			{
-				var dot = (tk2dSprite)Instantiate(_prefabPageDot);
+				var dot = Instantiate(_prefabPageDot);
 				dot.transform.parent = _anchorLower.transform;
 				dot.transform.localPosition = new Vector3(offsetX + i*kDotSpacing, 0, 0);
 
@@ -794,7 +794,7 @@ namespace Causality.View
 					_spriteTooltip.SetTheme(theme);
 				}
 
-				_spriteControllerMenu.color = ((Color)theme.colorLevelSelect).SetAlpha(1);
+				_spriteControllerMenu.color = theme.colorLevelSelect.SetAlpha(1);
 				_locked = false;
 			}
 			else
@@ -945,7 +945,7 @@ namespace Causality.View
 				{
 					var theme = Singleton<DataController>.instance.GetThemeForName(_levelSets[i].vo.theme);
 
-					colorActive = ((Color)theme.colorLevelSelect).SetAlpha(_selectedFade);
+					colorActive = theme.colorLevelSelect.SetAlpha(_selectedFade);
 				}
 
 				var dot = _dots[i + 1];

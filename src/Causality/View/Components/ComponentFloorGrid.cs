@@ -79,7 +79,7 @@ namespace Causality.View.Components
 		{
 			Vector2 rc = new Vector2 (c, r);
 
-			Transform marker = (Transform)Instantiate (_prefabHighlight, transform);
+			Transform marker = Instantiate (_prefabHighlight, transform);
 
 			float hSpacing = 1f;
 			// Raised 0.05 above the floor so the marker draws over the grid lines.

@@ -133,7 +133,7 @@ namespace Causality.View.Components {
 		}
 
 		public void Layout(){
-			float guiWidth = _gui.cameraGameGUI.pixelWidth / (float)_gui.uiScale;
+			float guiWidth = _gui.cameraGameGUI.pixelWidth / _gui.uiScale;
 
 			// This MUST be a multiple of number of timeSlots or the timeline will have rounding issues
 			_width = guiWidth - kActionsSpacing;
@@ -410,7 +410,7 @@ namespace Causality.View.Components {
 			// Pixel snapping is skipped while dragging so the playhead moves smoothly.
 			_spritePlayhead.transform.localPosition = mouseDown ? playheadPos : UtilsGeneric.SnapToPixel(playheadPos);
 
-			Vector3 time = (Vector3)_spriteBarFull.dimensions;
+			Vector3 time = _spriteBarFull.dimensions;
 			float newTime = Mathf.Lerp(0, _width, delta);
 			if(Mathf.Abs(newTime - time.x) > Mathf.Epsilon) {
 				time.x = newTime;

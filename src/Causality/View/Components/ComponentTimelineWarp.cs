@@ -298,7 +298,7 @@ namespace Causality.View.Components
 		/// </summary>
 		public void SetPlayhead(float playhead)
 		{
-			float num = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, (float)start - 0.01f, end));
+			float num = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, start - 0.01f, end));
 			_warpLine.fill = 1f - num;
 		}
 

@@ -20,7 +20,7 @@ namespace Causality.View.Components.LevelSelect
 			_system1 	  = transform.Find("Particle System Idle").GetComponent<CapturedParticleSystem>();
 			_system2 	  = transform.Find("Particle System Beads").GetComponent<CapturedParticleSystem>();
 			
-			_system1.GetComponent<ParticleSystemRenderer>().material.SetColor("_Color", ((Color)theme.colorLevelSelect).SetAlpha(0.8f));
+			_system1.GetComponent<ParticleSystemRenderer>().material.SetColor("_Color", theme.colorLevelSelect.SetAlpha(0.8f));
 			_system2.colorOverride = theme.colorLevelSelect;
 			_light.rotation = Quaternion.identity;
 		}

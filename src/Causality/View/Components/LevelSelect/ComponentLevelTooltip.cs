@@ -78,8 +78,8 @@ namespace Causality.View.Components.LevelSelect
 		
 		public void SetTheme(ThemeVO theme)
 		{
-			_textLevelName.color = ((Color)theme.colorLevelSelect).SetAlpha(1f);
-			_spriteControllerButton.color = ((Color)theme.colorLevelSelect).SetAlpha(1f);
+			_textLevelName.color = theme.colorLevelSelect.SetAlpha(1f);
+			_spriteControllerButton.color = theme.colorLevelSelect.SetAlpha(1f);
 		}
 		
 		/// <summary>
