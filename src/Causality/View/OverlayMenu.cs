@@ -85,7 +85,7 @@ namespace Causality.View
         {
             AnalyticsController.instance.TrackScreen("Menu");
 
-            float delayStep = 0.0f;
+            float delayStep = kDelayStep;
 
             // The fade backdrop is opened only when absent, so reopening from a child overlay does
             // not stack a second fade.

@@ -175,13 +175,13 @@ namespace Causality.View.Components
 		{
 			int i = 0;
 			int count = _actions.Count;
-			float num = 5f * (float)(count - 1) * 0.5f;
+			float num = kSpacing * (count - 1) * 0.5f;
 			for (; i < count; i++)
 			{
 				ComponentTimelineAction componentTimelineAction = _actions[i];
 				componentTimelineAction.SetIndex(i);
 				Vector3 localPosition = componentTimelineAction.transform.localPosition;
-				localPosition.y = 0f - num + 5f * (float)i;
+				localPosition.y = -num + kSpacing * i;
 				componentTimelineAction.transform.localPosition = localPosition;
 			}
 		}

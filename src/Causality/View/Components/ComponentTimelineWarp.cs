@@ -315,7 +315,7 @@ namespace Causality.View.Components
 		{
 			this.row = row;
 			// Each row raises the arc by 12 above the base of 20; row 2 gives a height of 44.
-			_height = 20f + (float)row * 12f;
+			_height = kBaseHeight + row * kRowHeight;
 			_warpLine.SetDimensions(_width, _height);
 			if (_warpLineBackground != null)
 			{
