@@ -25,11 +25,9 @@ namespace Causality.View.Components
 			set
 			{
 				_alpha = value;
-				tk2dTextMesh textLevelName = _textLevelName;
-				// The text, both dividers and the text again all get the text's colour with the
-				// new alpha; Commit applies it to the mesh.
-				Color color = _textLevelName.color = (_spriteDivider1.color = (_spriteDivider2.color = UtilsColor.SetAlpha(_textLevelName.color, _alpha)));
-				textLevelName.color = color;
+				// The text and both dividers get the text's colour with the new alpha; Commit applies
+				// it to the mesh.
+				_textLevelName.color = _spriteDivider1.color = _spriteDivider2.color = UtilsColor.SetAlpha(_textLevelName.color, _alpha);
 				_textLevelName.Commit();
 			}
 		}
@@ -39,9 +37,7 @@ namespace Causality.View.Components
 			_textLevelName = base.transform.Find("TextLevelName").GetComponent<tk2dTextMesh>();
 			_spriteDivider1 = base.transform.Find("SpriteDivider1").GetComponent<tk2dSlicedSprite>();
 			_spriteDivider2 = base.transform.Find("SpriteDivider2").GetComponent<tk2dSlicedSprite>();
-			tk2dTextMesh textLevelName = _textLevelName;
-			Color color = _textLevelName.color = (_spriteDivider1.color = (_spriteDivider2.color = UtilsColor.SetAlpha(theme.colorLevelSelect, 1f)));
-			textLevelName.color = color;
+			_textLevelName.color = _spriteDivider1.color = _spriteDivider2.color = UtilsColor.SetAlpha(theme.colorLevelSelect, 1f);
 			// Format puts the localised word "Level" before the id.
 			_textLevelName.text = string.Format("{1} {0}", level.trackedId, Singleton<LocalisationController>.instance.GetString("Level"));
 			_textLevelName.Commit();

@@ -136,8 +136,7 @@ namespace Causality.View.Components
 			// The icon only grows while delta is between 0.45 and 0.55, so it pops in around the
 			// middle of the reveal.
 			float scalarBetween = UtilsMath.GetScalarBetween(delta, 0.45f, 0.55f);
-			Vector3 vector = _spriteIcon.scale = Vector3.Lerp(GameDefs.vectorZero, GameDefs.vectorOne, scalarBetween);
-			_spriteIconMask.scale = vector;
+			_spriteIconMask.scale = _spriteIcon.scale = Vector3.Lerp(GameDefs.vectorZero, GameDefs.vectorOne, scalarBetween);
 		}
 
 		/// <summary>
