@@ -410,11 +410,11 @@ namespace Causality.View.Components {
 			// Pixel snapping is skipped while dragging so the playhead moves smoothly.
 			_spritePlayhead.transform.localPosition = mouseDown ? playheadPos : UtilsGeneric.SnapToPixel(playheadPos);
 
-			Vector3 time = _spriteBarFull.dimensions;
-			float newTime = Mathf.Lerp(0, _width, delta);
-			if(Mathf.Abs(newTime - time.x) > Mathf.Epsilon) {
-				time.x = newTime;
-				_spriteBarFull.dimensions = time;
+			Vector3 barDims = _spriteBarFull.dimensions;
+			float barWidth = Mathf.Lerp(0, _width, delta);
+			if(Mathf.Abs(barWidth - barDims.x) > Mathf.Epsilon) {
+				barDims.x = barWidth;
+				_spriteBarFull.dimensions = barDims;
 			}
 
 			int i, max;

@@ -74,9 +74,9 @@ namespace Causality.View.Components {
 				_showingRewind = true;
 				_spriteRewind.gameObject.SetActive(true);
 				_spriteClockOutline.gameObject.SetActive(true);
-				var com2 = _spriteRewind.transform.localPosition;
-				com2.x = delta >= 0 ? 30 : -30;
-				_spriteRewind.transform.localPosition = com2;
+				var position = _spriteRewind.transform.localPosition;
+				position.x = delta >= 0 ? 30 : -30;
+				_spriteRewind.transform.localPosition = position;
 
 				// Old tweens are killed first so a fade-out still running cannot fight the new
 				// fade-in on the same colour.
@@ -97,9 +97,9 @@ namespace Causality.View.Components {
 				_maskRewind.color = _maskRewind.color.SetAlpha(0f);
 				_spriteRewind.color = _spriteRewind.color.SetAlpha(0f);
 
-				var com2 = _spriteRewind.transform.localPosition;
-				com2.x = delta >= 0 ? 30 : -30;
-				_spriteRewind.transform.localPosition = com2;
+				var position = _spriteRewind.transform.localPosition;
+				position.x = delta >= 0 ? 30 : -30;
+				_spriteRewind.transform.localPosition = position;
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 

@@ -122,11 +122,11 @@ namespace Causality.View.Components
 					_tweenHighlight = null;
 				});
 				int j = 0;
-				for (int count2 = _actions.Count; j < count2; j++)
+				for (int count = _actions.Count; j < count; j++)
 				{
-					ComponentTimelineAction componentTimelineAction2 = _actions[j];
-					componentTimelineAction2.transform.DOKill(false);
-					componentTimelineAction2.transform.DOScale(GameDefs.vectorZero, 0.25f).SetEase(Ease.InQuad);
+					ComponentTimelineAction componentTimelineAction = _actions[j];
+					componentTimelineAction.transform.DOKill(false);
+					componentTimelineAction.transform.DOScale(GameDefs.vectorZero, 0.25f).SetEase(Ease.InQuad);
 				}
 			}
 			else if (HasActions)
@@ -141,27 +141,27 @@ namespace Causality.View.Components
 		/// </summary>
 		private void UpdateActions(int count)
 		{
-			int num = _actions.Count;
-			if (count < num)
+			int current = _actions.Count;
+			if (count < current)
 			{
-				while (num > count)
+				while (current > count)
 				{
 					Object.Destroy(_actions[0].gameObject);
 					_actions.RemoveAt(0);
-					num--;
+					current--;
 				}
 				LayoutActions();
 			}
-			else if (count > num)
+			else if (count > current)
 			{
-				while (num < count)
+				while (current < count)
 				{
 					ComponentTimelineAction componentTimelineAction = UtilsGeneric.InstantiateFromResource<ComponentTimelineAction>("Prefabs/View/Components/PrefabTimelineAction", base.transform, true);
 					componentTimelineAction.transform.localPosition = new Vector3(0f, 0f, 0f);
 					componentTimelineAction.Setup();
 					componentTimelineAction.SetColor(_sprite.color, _spriteMask.color);
 					_actions.Add(componentTimelineAction);
-					num++;
+					current++;
 				}
 				LayoutActions();
 			}
@@ -175,13 +175,13 @@ namespace Causality.View.Components
 		{
 			int i = 0;
 			int count = _actions.Count;
-			float num = kSpacing * (count - 1) * 0.5f;
+			float offset = kSpacing * (count - 1) * 0.5f;
 			for (; i < count; i++)
 			{
 				ComponentTimelineAction componentTimelineAction = _actions[i];
 				componentTimelineAction.SetIndex(i);
 				Vector3 localPosition = componentTimelineAction.transform.localPosition;
-				localPosition.y = -num + kSpacing * i;
+				localPosition.y = -offset + kSpacing * i;
 				componentTimelineAction.transform.localPosition = localPosition;
 			}
 		}

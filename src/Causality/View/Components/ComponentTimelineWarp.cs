@@ -297,8 +297,8 @@ namespace Causality.View.Components
 		/// </summary>
 		public void SetPlayhead(float playhead)
 		{
-			float num = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, start - 0.01f, end));
-			_warpLine.fill = 1f - num;
+			float progress = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, start - 0.01f, end));
+			_warpLine.fill = 1f - progress;
 		}
 
 		/// <summary>

@@ -47,8 +47,8 @@ namespace Causality.View.Components.LevelSelect
 		{
 			for (int i = 0, l = levels.Length; i < l; i++) 
 			{
-				var vo = levels[i];
-				if(vo.vo == level) return vo;
+				var component = levels[i];
+				if(component.vo == level) return component;
 			}
 
 			return null;
