@@ -82,8 +82,8 @@ namespace Causality.View
             // engine and display.
             if (_level != null && _level.tutorial != null && _level.tutorial.Length > 0)
             {
-                var prefab = Instantiate<AbstractTutorialDisplay>(Resources.Load<AbstractTutorialDisplay>(_level.tutorial));
-                prefab.Setup(_engine, _display);
+                var tutorial = Instantiate<AbstractTutorialDisplay>(Resources.Load<AbstractTutorialDisplay>(_level.tutorial));
+                tutorial.Setup(_engine, _display);
             }
 
             StartCoroutine(RoutineLevelIntro());

@@ -570,8 +570,8 @@ namespace Causality.View
 					// the cameras.
 					var screenPos = (Input.touchCount > 0 ? Input.GetTouch(0).position : (Vector2)Input.mousePosition) * VHSNoiseFX.rescale;
 
-					var p3 = _cameraLevels.ScreenToWorldPoint(new Vector3(screenPos.x, screenPos.y, -_cameraLevels.transform.position.z));
-					var p4 = Camera.main.ScreenToWorldPoint(screenPos);
+					var levelsPoint = _cameraLevels.ScreenToWorldPoint(new Vector3(screenPos.x, screenPos.y, -_cameraLevels.transform.position.z));
+					var worldPoint = Camera.main.ScreenToWorldPoint(screenPos);
 
 					if (!_mouseDown)
 					{
@@ -582,7 +582,7 @@ namespace Causality.View
 						_mouseDown = true;
 						_mouseBuffer.Clear();
 
-						_mouseLast = p4;
+						_mouseLast = worldPoint;
 						_mouseDelta = 0;
 
 						RaycastHit hit;
@@ -592,7 +592,7 @@ namespace Causality.View
 
 					if (!_mouseHit)
 					{
-						_mouseBuffer.Capture(p3);
+						_mouseBuffer.Capture(levelsPoint);
 
 						var dx = _mouseBuffer.last.x - _mouseBuffer.current.x;
 						var dy = _mouseBuffer.last.y - _mouseBuffer.current.y;
@@ -609,8 +609,8 @@ namespace Causality.View
 							levelSetScroll = Mathf.Clamp(levelSetScroll + dx, left, right);
 						}
 
-						_mouseDelta += Vector2.Distance(p4, _mouseLast);
-						_mouseLast = p4;
+						_mouseDelta += Vector2.Distance(worldPoint, _mouseLast);
+						_mouseLast = worldPoint;
 
 						// Dragging more than 25 units drops the selection.
 						if (_mouseDelta > 25)
@@ -697,13 +697,13 @@ namespace Causality.View
 			// first, then the main camera for UI.
 			if (result == _setIndex && _mouseDelta < kClickDelta)
 			{
-				var worldPosition = Camera.main.WorldToScreenPoint(_mouseLast);
-				var r1 = _cameraLevels.ScreenPointToRay(worldPosition);
-				var r2 = Camera.main.ScreenPointToRay(worldPosition);
+				var screenPosition = Camera.main.WorldToScreenPoint(_mouseLast);
+				var levelsRay = _cameraLevels.ScreenPointToRay(screenPosition);
+				var mainRay = Camera.main.ScreenPointToRay(screenPosition);
 
 				RaycastHit hit;
 
-				if (Physics.Raycast(r1, out hit))
+				if (Physics.Raycast(levelsRay, out hit))
 				{
 					var selectable = hit.transform.GetComponentInParent<ComponentLevel>();
 					if (selectable != null)
@@ -725,7 +725,7 @@ namespace Causality.View
 				}
 				else
 				{
-					var hit2 = Physics.Raycast(r2) ;
+					var hit2 = Physics.Raycast(mainRay) ;
 					// Deselect only when the click hit nothing in either camera, so UI taps keep
 					// the selection.
 					if (!hit2)
