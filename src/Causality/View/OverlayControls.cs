@@ -143,7 +143,7 @@ namespace Causality.View
 			HandleBackPressed(null);
 		}
 
-		public override void OnDeviceChanged(global::Causality.IO.UIInputController sender)
+		public override void OnDeviceChanged(UIInputController sender)
 		{
 			bool isController = (sender.activeInputSource == InputSource.Controller);
 			_layoutController.gameObject.SetActive(isController);

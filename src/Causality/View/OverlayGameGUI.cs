@@ -120,7 +120,7 @@ namespace Causality.View
 			_lastTd = -1;
 
 			if (_level != null) {
-				theme = Singleton<global::Causality.Model.DataController>.instance.GetThemeForLevel(_level);
+				theme = Singleton<DataController>.instance.GetThemeForLevel(_level);
 			} else if (theme == null) {
 				theme = _display.theme;
 			}
