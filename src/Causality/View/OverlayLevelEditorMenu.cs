@@ -30,11 +30,6 @@ namespace Causality.View
         tk2dButton _buttonQuit;
         UIIntInput _timeSlots;
 
-
-
-
-
-
         protected override void OnCreate()
         {
             _textLevelName = transform.FindChild(kTextLevelName).GetComponent<tk2dTextMesh>();
@@ -67,18 +62,12 @@ namespace Causality.View
             _timeSlots.Setup();
         }
 
-
-
         private void HandleQuitPressed(tk2dButton source)
         {
             // The location change is requested before this overlay closes.
             this.ChangeLocation<ViewLevelSelect>(null);
             this.CloseOverlay<OverlayLevelEditorMenu>();
         }
-
-
-
-
 
         protected override void OnShowStart(object data)
         {
@@ -109,11 +98,6 @@ namespace Causality.View
                 sprite.transform.localPosition = position;
             }
         }
-
-
-
-
-
 
         private void HandleNewPressed(tk2dButton source)
         {

@@ -42,14 +42,6 @@ namespace Causality.View
         AbstractElementState _state;
         Dictionary<PropertyVO, AbstractUIComponent> _properties;
 
-
-
-
-
-
-
-
-
         protected override void OnCreate()
         {
             _textTitle = transform.FindChild(kTextTitle).GetComponent<tk2dTextMesh>();
@@ -61,13 +53,7 @@ namespace Causality.View
             _buttonDone.ButtonPressedEvent += HandleDonePressed;
         }
 
-
-
-
-
-
         protected override void OnShowStart(object data)
-
         {
             base.OnShowStart(data);
             _tile = data as ElementTile;
@@ -126,8 +112,6 @@ namespace Causality.View
 
             }
         }
-
-
 
         protected override void OnHideStart()
         {

@@ -18,13 +18,6 @@ namespace Causality.View
         tk2dButton _buttonCancel;
         UITextInput _textInput;
 
-
-
-
-
-
-
-
         protected override void OnCreate()
         {
             _textInput = transform.FindChild(kComponentTextInput).GetComponent<UITextInput>();
@@ -39,12 +32,6 @@ namespace Causality.View
             _buttonSave.ButtonPressedEvent += HandleSavePressed;
             _buttonCancel.ButtonPressedEvent += HandleCancelPressed;
         }
-
-
-
-
-
-
 
         private void HandleSavePressed(tk2dButton source)
         {
