@@ -98,14 +98,14 @@ namespace Causality.View
 			_floorGrid = Instantiate(_prefabFloorGrid, transform);
 			_cameraFocusPoint = Instantiate (_prefabCameraFocusPoint, transform);
 
-			sceneComponents = UtilsGeneric.InstantiateFromResource<SceneComponents> ("Prefabs/Game/" + "PrefabSceneComponents", transform, true);
+			sceneComponents = UtilsGeneric.InstantiateFromResource<SceneComponents> (ResourceDefs.kPrefabsGame + "PrefabSceneComponents", transform, true);
 			sceneComponents.Setup ();
 
-			_floorRenderer = UtilsGeneric.InstantiateFromResource<LevelMeshRenderer> ("Prefabs/Game/" + "PrefabLevelMeshRenderer", transform, true);
+			_floorRenderer = UtilsGeneric.InstantiateFromResource<LevelMeshRenderer> (ResourceDefs.kPrefabsGame + "PrefabLevelMeshRenderer", transform, true);
 			_floorRenderer.transform.localPosition = new Vector3 (0, 0, 0);
 			_floorRenderer.Setup();
 
-			_connectionRenderer = UtilsGeneric.InstantiateFromResource<ConnectionMeshRenderer> ("Prefabs/Game/" + "PrefabConnectionMeshRenderer", transform, true);
+			_connectionRenderer = UtilsGeneric.InstantiateFromResource<ConnectionMeshRenderer> (ResourceDefs.kPrefabsGame + "PrefabConnectionMeshRenderer", transform, true);
 			_connectionRenderer.transform.localPosition = new Vector3 (0, 0, 0);
 			_connectionRenderer.Setup();
 

@@ -438,7 +438,7 @@ namespace Causality.View
 					if (level.vo.isBonus)
 					{
 						// Animate the level unlocking
-						var testchamber = UtilsGeneric.InstantiateFromResource<Animation>(string.Concat("Prefabs/Game/Display/", "PrefabCharacterStart"), level.transform, false);
+						var testchamber = UtilsGeneric.InstantiateFromResource<Animation>(ResourceDefs.kPrefabsGameDisplay + "PrefabCharacterStart", level.transform, false);
 						testchamber.transform.Find("BaseLight").gameObject.SetActive(false);
 						testchamber.transform.Find("ActivationEffect/Particle System Streaks").gameObject.layer = LayerMask.NameToLayer("GameParticles");
 						testchamber.transform.localPosition = new Vector3(0, -0.65f, 0);

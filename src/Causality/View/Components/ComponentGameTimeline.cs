@@ -86,7 +86,7 @@ namespace Causality.View.Components {
 			_spriteBarBg.gameObject.SetActive(Singleton<DisplayController>.instance.GetScaleGameCamera());
 
 			for(i = 0; i < max; ++i) {
-				ComponentTimelineFrame inc = UtilsGeneric.InstantiateFromResource<ComponentTimelineFrame>("Prefabs/View/Components/" + "PrefabTimelineIncrement", _spriteBarFull.transform, true);
+				ComponentTimelineFrame inc = UtilsGeneric.InstantiateFromResource<ComponentTimelineFrame>(ResourceDefs.kPrefabsViewComponents + "PrefabTimelineIncrement", _spriteBarFull.transform, true);
 				inc.Setup();
 				_increments[i] = inc;
 			}
@@ -95,7 +95,7 @@ namespace Causality.View.Components {
 			_timeJumps = new ComponentTimelineWarp[6];
 
 			for(i = 0; i < 6; ++i) {
-				ComponentTimelineWarp jump = UtilsGeneric.InstantiateFromResource<ComponentTimelineWarp>("Prefabs/View/Components/" + "PrefabTeleportLine", _spriteBarFull.transform, true);
+				ComponentTimelineWarp jump = UtilsGeneric.InstantiateFromResource<ComponentTimelineWarp>(ResourceDefs.kPrefabsViewComponents + "PrefabTeleportLine", _spriteBarFull.transform, true);
 				jump.Setup();
 				jump.gameObject.SetActive(false);
 				_timeJumps[i] = jump;
@@ -109,7 +109,7 @@ namespace Causality.View.Components {
 				TeleportInElement teleport = warps[i];
 				TeleportInState teleportState = engine.currentTimeline.GetSlotAt(0).GetStateForElement(teleport) as TeleportInState;
 				
-				ComponentTimelineWarpIcon timelineTeleport = UtilsGeneric.InstantiateFromResource<ComponentTimelineWarpIcon>("Prefabs/View/Components/" + "PrefabTimelineWarp", _spriteBarFull.transform, true);
+				ComponentTimelineWarpIcon timelineTeleport = UtilsGeneric.InstantiateFromResource<ComponentTimelineWarpIcon>(ResourceDefs.kPrefabsViewComponents + "PrefabTimelineWarp", _spriteBarFull.transform, true);
 				timelineTeleport.Setup(teleportState.jumpSlot, theme.colorGUI);
 				_teleportIcons[i] = timelineTeleport;
 			}
@@ -123,7 +123,7 @@ namespace Causality.View.Components {
 				DeathZoneElement deathZone = deathZones[i];
 				DeathZoneState deathZoneState = engine.currentTimeline.GetSlotAt(0).GetStateForElement(deathZone) as DeathZoneState;
 
-				ComponentTimelineDeathZone timelineDeathZone = UtilsGeneric.InstantiateFromResource<ComponentTimelineDeathZone>("Prefabs/View/Components/" + "PrefabTimelineDeathZone", _spriteBarFull.transform, true);
+				ComponentTimelineDeathZone timelineDeathZone = UtilsGeneric.InstantiateFromResource<ComponentTimelineDeathZone>(ResourceDefs.kPrefabsViewComponents + "PrefabTimelineDeathZone", _spriteBarFull.transform, true);
 				timelineDeathZone.Setup(deathZoneState.enabledSlot);
 				_deathZoneIcons[i] = timelineDeathZone;
 			}

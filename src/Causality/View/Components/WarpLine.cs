@@ -108,9 +108,9 @@ namespace Causality.View.Components
 			
 			// The material is instantiated so that the colour, fill, reveal and fade set on it
 			// affect only this line.
-			_material = UnityEngine.Object.Instantiate(Resources.Load<Material>(string.Concat("Materials/", "MaterialWarpLine")));
+			_material = UnityEngine.Object.Instantiate(Resources.Load<Material>(ResourceDefs.kMaterials + "MaterialWarpLine"));
 			
-			Texture2D texture = Resources.Load<Texture2D>("Textures/" + (ApplicationController.IsHighDPIAssets ? "line@2x" : "line"));
+			Texture2D texture = Resources.Load<Texture2D>(ResourceDefs.kTextures + (ApplicationController.IsHighDPIAssets ? "line@2x" : "line"));
 			_material.mainTexture = texture;
 			
 			MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
