@@ -86,7 +86,7 @@ namespace Causality.View
 
             // When waiting, the overlay stays up until the target view reports its show is
             // complete, hiding any load hitch behind the fade.
-            if ((_transition.waitTillShowComplete))
+            if (_transition.waitTillShowComplete)
             {
                 // Subscribes before ChangeLocation so a target that completes its show at once is
                 // still caught.

@@ -122,7 +122,7 @@ namespace Causality.View
             yield return null;
             yield return null;
 
-            if ((_transition.waitTillShowComplete))
+            if (_transition.waitTillShowComplete)
             {
                 // Subscribes before ChangeLocation so a target that shows at once is still caught.
                 _controller.EventShowComplete += HandleEventShowComplete;

@@ -83,12 +83,11 @@ namespace Causality.View.Components {
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.25f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.25f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 				// The mask lags the sprite by 0.1 seconds so the sprite shows before the mask
 				// covers it.
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.25f).SetDelay(0.1f).SetEase(Ease.OutQuad).SetId((
-					_maskRewind ));
-				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.25f).SetDelay(0.1f).SetEase(Ease.OutQuad).SetId(_maskRewind);
+				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 				_lastDir = rd;
 			}
 			// A direction flip while already showing restarts the fade and slide from the inner
@@ -103,10 +102,9 @@ namespace Causality.View.Components {
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetId(( _spriteRewind));
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetDelay(0.1f).SetId((
-					_maskRewind ));
-				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetId(_spriteRewind);
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetDelay(0.1f).SetId(_maskRewind);
+				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 
 			}
 			// Mirroring by scale makes one sprite point either way; it is set on every call so it
@@ -122,10 +120,8 @@ namespace Causality.View.Components {
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 0f, 0.25f).SetEase(Ease.InQuad).SetId((
-					_spriteRewind ));
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 0f, 0.15f).SetEase(Ease.InQuad).SetId((
-					_maskRewind ));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 0f, 0.25f).SetEase(Ease.InQuad).SetId(_spriteRewind);
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 0f, 0.15f).SetEase(Ease.InQuad).SetId(_maskRewind);
 				_showingRewind = false;
 			}
 		}
