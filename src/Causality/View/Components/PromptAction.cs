@@ -27,7 +27,7 @@ namespace Causality.View.Components
 		public void Reset()
 		{
 			// Does nothing before Setup has found the Animation.
-			if (!(_animation == null))
+			if (_animation != null)
 			{
 				_adapter.DOKill();
 				// Cancels any pending deactivation so that a Show during a hide fade is not
