@@ -11,7 +11,7 @@ namespace Causality.View.Components
 	/// </summary>
 	public sealed class ComponentTimelineFrame : MonoBehaviour
 	{
-		private const float kScale = 3.846154E-01f;
+		private const float kScale = 0.3846154f;
 
 		private const float kSpacing = 5f;
 
