@@ -250,7 +250,7 @@ namespace Causality.View
 
             // Returns to the settings overlay with whichever context opened this one: the level if
             // set, else the theme.
-            _controller.OpenOverlay<OverlaySettings>((_level != null) ? (object)_level : (object)_theme, this);
+            _controller.OpenOverlay<OverlaySettings>((_level != null) ? (object)_level : _theme, this);
         }
 
         private void HandleApplyPressed(tk2dButton source)
