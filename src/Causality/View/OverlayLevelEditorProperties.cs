@@ -42,14 +42,6 @@ namespace Causality.View
         AbstractElementState _state;
         Dictionary<PropertyVO, AbstractUIComponent> _properties;
 
-
-
-
-
-
-
-
-
         protected override void OnCreate()
         {
             _textTitle = transform.FindChild(kTextTitle).GetComponent<tk2dTextMesh>();
@@ -61,13 +53,7 @@ namespace Causality.View
             _buttonDone.ButtonPressedEvent += HandleDonePressed;
         }
 
-
-
-
-
-
         protected override void OnShowStart(object data)
-
         {
             base.OnShowStart(data);
             _tile = data as ElementTile;
@@ -86,7 +72,7 @@ namespace Causality.View
             {
                 var prop = _tile.vo.properties[i];
 
-                var uiLabel = (tk2dTextMesh)Instantiate(_prefabUILabel);
+                var uiLabel = Instantiate(_prefabUILabel);
                 uiLabel.text = prop.displayName.ToUpper();
                 uiLabel.Commit();
                 uiLabel.transform.parent = _containerItems;
@@ -97,22 +83,22 @@ namespace Causality.View
                 // uiComponent null, and the lines after the chain then fail.
                 if (prop.type.IsEnum)
                 {
-                    uiComponent = (UIEnumInput)Instantiate(_prefabUIEnumInput);
+                    uiComponent = Instantiate(_prefabUIEnumInput);
                     (uiComponent as UIEnumInput).Setup(prop.type);
                 }
                 else if (prop.type == typeof(string))
                 {
-                    uiComponent = (UITextInput)Instantiate(_prefabUITextInput);
+                    uiComponent = Instantiate(_prefabUITextInput);
                     (uiComponent as UITextInput).Setup();
                 }
                 else if (prop.type == typeof(bool))
                 {
-                    uiComponent = (UIBoolInput)Instantiate(_prefabUIBoolInput);
+                    uiComponent = Instantiate(_prefabUIBoolInput);
                     (uiComponent as UIBoolInput).Setup();
                 }
                 else if (prop.type == typeof(int))
                 {
-                    uiComponent = (UIIntInput)Instantiate(_prefabUIIntInput);
+                    uiComponent = Instantiate(_prefabUIIntInput);
                     (uiComponent as UIIntInput).minAmount = 0;
                     (uiComponent as UIIntInput).maxAmount = LevelEditorController.totalTimeSlots;
                     (uiComponent as UIIntInput).Setup();
@@ -126,8 +112,6 @@ namespace Causality.View
 
             }
         }
-
-
 
         protected override void OnHideStart()
         {

@@ -74,21 +74,20 @@ namespace Causality.View.Components {
 				_showingRewind = true;
 				_spriteRewind.gameObject.SetActive(true);
 				_spriteClockOutline.gameObject.SetActive(true);
-				var com2 = _spriteRewind.transform.localPosition;
-				com2.x = delta >= 0 ? 30 : -30;
-				_spriteRewind.transform.localPosition = com2;
+				var position = _spriteRewind.transform.localPosition;
+				position.x = delta >= 0 ? 30 : -30;
+				_spriteRewind.transform.localPosition = position;
 
 				// Old tweens are killed first so a fade-out still running cannot fight the new
 				// fade-in on the same colour.
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.25f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.25f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 				// The mask lags the sprite by 0.1 seconds so the sprite shows before the mask
 				// covers it.
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.25f).SetDelay(0.1f).SetEase(Ease.OutQuad).SetId((
-					_maskRewind ));
-				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.25f).SetDelay(0.1f).SetEase(Ease.OutQuad).SetId(_maskRewind);
+				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 				_lastDir = rd;
 			}
 			// A direction flip while already showing restarts the fade and slide from the inner
@@ -97,16 +96,15 @@ namespace Causality.View.Components {
 				_maskRewind.color = _maskRewind.color.SetAlpha(0f);
 				_spriteRewind.color = _spriteRewind.color.SetAlpha(0f);
 
-				var com2 = _spriteRewind.transform.localPosition;
-				com2.x = delta >= 0 ? 30 : -30;
-				_spriteRewind.transform.localPosition = com2;
+				var position = _spriteRewind.transform.localPosition;
+				position.x = delta >= 0 ? 30 : -30;
+				_spriteRewind.transform.localPosition = position;
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetId(( _spriteRewind));
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetDelay(0.1f).SetId((
-					_maskRewind ));
-				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(( _spriteRewind));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetId(_spriteRewind);
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 1f, 0.5f).SetEase(Ease.InOutQuad).SetDelay(0.1f).SetId(_maskRewind);
+				_spriteRewind.transform.DOLocalMoveX(delta >= 0 ? 50 : -50, 0.5f).SetEase(Ease.OutQuad).SetId(_spriteRewind);
 
 			}
 			// Mirroring by scale makes one sprite point either way; it is set on every call so it
@@ -122,10 +120,8 @@ namespace Causality.View.Components {
 				DOTween.Kill(_spriteRewind, false);
 				DOTween.Kill(_maskRewind, false);
 
-				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 0f, 0.25f).SetEase(Ease.InQuad).SetId((
-					_spriteRewind ));
-				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 0f, 0.15f).SetEase(Ease.InQuad).SetId((
-					_maskRewind ));
+				DOTween.ToAlpha(() => _spriteRewind.color, x => _spriteRewind.color = x, 0f, 0.25f).SetEase(Ease.InQuad).SetId(_spriteRewind);
+				DOTween.ToAlpha(() => _maskRewind.color, x => _maskRewind.color = x, 0f, 0.15f).SetEase(Ease.InQuad).SetId(_maskRewind);
 				_showingRewind = false;
 			}
 		}

@@ -136,8 +136,7 @@ namespace Causality.View.Components
 			// The icon only grows while delta is between 0.45 and 0.55, so it pops in around the
 			// middle of the reveal.
 			float scalarBetween = UtilsMath.GetScalarBetween(delta, 0.45f, 0.55f);
-			Vector3 vector = _spriteIcon.scale = Vector3.Lerp(GameDefs.vectorZero, GameDefs.vectorOne, scalarBetween);
-			_spriteIconMask.scale = vector;
+			_spriteIconMask.scale = _spriteIcon.scale = Vector3.Lerp(GameDefs.vectorZero, GameDefs.vectorOne, scalarBetween);
 		}
 
 		/// <summary>
@@ -298,8 +297,8 @@ namespace Causality.View.Components
 		/// </summary>
 		public void SetPlayhead(float playhead)
 		{
-			float num = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, (float)start - 0.01f, end));
-			_warpLine.fill = 1f - num;
+			float progress = Mathf.Clamp01(UtilsMath.GetScalarBetween(playhead, start - 0.01f, end));
+			_warpLine.fill = 1f - progress;
 		}
 
 		/// <summary>
@@ -315,7 +314,7 @@ namespace Causality.View.Components
 		{
 			this.row = row;
 			// Each row raises the arc by 12 above the base of 20; row 2 gives a height of 44.
-			_height = 20f + (float)row * 12f;
+			_height = kBaseHeight + row * kRowHeight;
 			_warpLine.SetDimensions(_width, _height);
 			if (_warpLineBackground != null)
 			{
