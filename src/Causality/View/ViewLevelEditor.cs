@@ -138,10 +138,10 @@ namespace Causality.View
 
 			// Reopens the last file only when nothing is loaded yet, so returning from a test
 			// keeps the edited level.
-			if (PlayerPrefs.HasKey ("keyLastFile") && !LevelEditorController.HasLevelLoaded) 
+			if (PlayerPrefs.HasKey (ApplicationDefs.KEY_LAST_FILE) && !LevelEditorController.HasLevelLoaded) 
 			{
-				Debug.LogFormat("LOAD {0}", PlayerPrefs.GetString ("keyLastFile"));
-				LevelEditorController.LoadFile (PlayerPrefs.GetString ("keyLastFile"), PlayerPrefs.GetString ("keyLastFilePath"));
+				Debug.LogFormat("LOAD {0}", PlayerPrefs.GetString (ApplicationDefs.KEY_LAST_FILE));
+				LevelEditorController.LoadFile (PlayerPrefs.GetString (ApplicationDefs.KEY_LAST_FILE), PlayerPrefs.GetString (ApplicationDefs.KEY_LAST_FILE_PATH));
 			} 
 			else if (!LevelEditorController.HasLevelLoaded && _controller.lastLocation != typeof(ViewGame))
 			{
