@@ -45,10 +45,10 @@ namespace Causality.Game
 
         static IEnumerator RoutineLoadComponents(string levelData, ThemeVO theme)
         {
-            var containerConnections = UtilsGeneric.InstantiateFromResource("Prefabs/Game/" + "PrefabConnectionMeshRenderer");
-            var containerTiles = UtilsGeneric.InstantiateFromResource("Prefabs/Game/" + "PrefabLevelMeshRenderer");
-            var containerElements = UtilsGeneric.InstantiateFromResource("Prefabs/Game/" + "PrefabGameController");
-            var sceneComponents = UtilsGeneric.InstantiateFromResource<SceneComponents>("Prefabs/Game/" + "PrefabSceneComponents");
+            var containerConnections = UtilsGeneric.InstantiateFromResource(ResourceDefs.kPrefabsGame + "PrefabConnectionMeshRenderer");
+            var containerTiles = UtilsGeneric.InstantiateFromResource(ResourceDefs.kPrefabsGame + "PrefabLevelMeshRenderer");
+            var containerElements = UtilsGeneric.InstantiateFromResource(ResourceDefs.kPrefabsGame + "PrefabGameController");
+            var sceneComponents = UtilsGeneric.InstantiateFromResource<SceneComponents>(ResourceDefs.kPrefabsGame + "PrefabSceneComponents");
             sceneComponents.Setup();
             sceneComponents.cameraGame.backgroundColor = new Color32(0, 0, 0, 255);
 
@@ -58,7 +58,7 @@ namespace Causality.Game
             var inputController = UnityEngine.Object.FindObjectOfType<GameInputController>();
             yield return null;
 
-            var materials = Resources.Load<ThemeMaterials>("Data/" + "ThemeMaterials");
+            var materials = Resources.Load<ThemeMaterials>(ResourceDefs.kData + "ThemeMaterials");
             materials.UpdateMaterials(theme);
 
             engine.Load(levelData);
