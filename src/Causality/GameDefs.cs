@@ -242,16 +242,16 @@ namespace Causality
             switch (group)
             {
                 case CharacterGroup.Orange:
-                    return Resources.Load<Texture2D>("Textures/" + "symbol_circle");
+                    return Resources.Load<Texture2D>(ResourceDefs.kTextures + "symbol_circle");
 
                 case CharacterGroup.Purple:
-                    return Resources.Load<Texture2D>("Textures/" + "symbol_triangle");
+                    return Resources.Load<Texture2D>(ResourceDefs.kTextures + "symbol_triangle");
 
                 case CharacterGroup.Blue:
-                    return Resources.Load<Texture2D>("Textures/" + "symbol_cross");
+                    return Resources.Load<Texture2D>(ResourceDefs.kTextures + "symbol_cross");
 
                 case CharacterGroup.Green:
-                    return Resources.Load<Texture2D>("Textures/" + "symbol_diamond");
+                    return Resources.Load<Texture2D>(ResourceDefs.kTextures + "symbol_diamond");
             }
             return null;
         }
